@@ -1,0 +1,15 @@
+/*
+ * Channel view model kinds: Input 0, Output 1, Other 255.
+ */
+namespace SpeakerManager.ViewModels
+{
+    /// <summary>
+    /// 通道视图模型类型
+    /// </summary>
+    public enum ChannelViewModelType
+    {
+        Input = 0,      //输入
+        Output = 1,     //输出
+        Other = 255,    //其他
+    }
+}

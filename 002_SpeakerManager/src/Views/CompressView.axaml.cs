@@ -1,0 +1,24 @@
+// CompressView.axaml.cs
+using Avalonia.Markup.Xaml;
+using Avalonia.Controls;
+
+namespace SpeakerManager.Views
+{
+    public class CompressView : UserControl
+    {
+        public CompressView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// When loadXaml is false, the markup is not loaded, so the control gets none of its XAML
+        /// content.
+        /// </summary>
+        public void InitializeComponent(bool loadXaml = true)
+        {
+            if (loadXaml)
+                AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

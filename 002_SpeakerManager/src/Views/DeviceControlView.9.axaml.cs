@@ -1,0 +1,25 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Threading;
+using FluentAvalonia.UI.Controls;
+using SpeakerManager.Assets;
+using SpeakerManager.ViewModels;
+using SD = System.Drawing;
+using DrawingPoint = System.Drawing.Point;
+
+using SpeakerManager.Models;
+using Avalonia.Media.Imaging;
+using SpeakerManager.Controls;
+using static SpeakerManager.ViewModels.DeviceControlViewModel;
+using Avalonia.Media;
+using SpeakerManager.Views.Dialogs;
+using SpeakerManager.Services.Controls;
+
+namespace SpeakerManager.Views;
+public partial class DeviceControlView : UserControl
+{
+}

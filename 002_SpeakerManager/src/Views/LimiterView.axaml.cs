@@ -1,0 +1,16 @@
+/*
+ * Ties this user control class to its layout markup.
+ */
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace SpeakerManager.Views;
+
+public partial class LimiterView : UserControl
+{
+    public LimiterView()
+    {
+        // Named controls in the markup are unavailable until this runs.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,45 @@
+/*
+ * Polls the upgrade upload off the UI thread, shows the percentage in a task dialog's progress
+ * bar, and closes the dialog with OK at 100.
+ */
+using System;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.Threading;
+using FluentAvalonia.Styling;
+using FluentAvalonia.UI.Controls;
+using SpeakerManager.ViewModels;
+
+namespace SpeakerManager.Views;
+
+public partial class MainView : UserControl
+{
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    private static async void ShowUpgradeProgress(DeviceViewModel viewModel, TaskDialog td)
+    {
+        await Task.Run(async () =>
+        {
+            int progress = 0;
+            var state = TaskDialogProgressState.Normal;
+            int delay = 200;
+            while (progress < 100)
+            {
+                await Task.Delay(delay);
+                var upgrade = viewModel.DataService.UpgradeTransmissionDataService;
+                // Truncated percentage: 512 of 2048 bytes gives 25, and the loop ends only once
+                // the position reaches the total.
+                progress = (int)((float)upgrade.UploadPosition / upgrade.UploadTotalSize * 100f);
+                td.SetProgressBarState(progress, state);
+            }
+
+            // Hide is posted to the UI thread because this loop runs on a pool thread.
+            Dispatcher.UIThread.Post(() => td.Hide(TaskDialogStandardResult.OK));
+        });
+    }
+}

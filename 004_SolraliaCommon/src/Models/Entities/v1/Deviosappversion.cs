@@ -1,0 +1,12 @@
+#nullable disable
+
+namespace Solralia.Common.Models.Entities.v1;
+
+public partial class Deviosappversion
+{
+    /// <summary>
+    /// Older table of iOS app versions with their store links.
+    /// </summary>
+    public string Version { get; set; }
+    public string Storeurl { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Solralia.Common.Models.RequestAndResponse
+{
+    /// <summary>
+    /// Carries no data.
+    /// </summary>
+    public class FirmwareUpdateResponseModel
+    {
+    }
+}

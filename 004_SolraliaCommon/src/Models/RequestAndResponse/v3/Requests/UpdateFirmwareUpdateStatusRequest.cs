@@ -1,0 +1,10 @@
+namespace Solralia.Common.Models.RequestAndResponse.v3.Requests
+{
+    public class UpdateFirmwareUpdateStatusRequest
+    {
+        /// <summary>
+        /// Holds the new status name.
+        /// </summary>
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using MineDor.Services;
+using System.Threading.Tasks;
+
+namespace MineDor.ViewModels;
+
+public class ViewModelBase : ObservableObject
+{
+    /// <summary>
+    /// Show message dialog
+    /// </summary>
+    protected async Task ShowMessageAsync(string message, string title = "Information")
+    {
+        // The title is passed first here, while callers give the message first.
+        await DialogService.ShowOkBox(title, message);
+    }
+
+    /// <summary>
+    /// Show error dialog
+    /// </summary>
+    protected async Task ShowErrorAsync(string message, string title = "Error")
+    {
+        await DialogService.ShowErrorBox(title, message);
+    }
+
+    /// <summary>
+    /// Show confirmation dialog
+    /// </summary>
+    protected async Task<bool> ShowConfirmationAsync(string message, string title = "Confirm")
+    {
+        // Returns the dialog's result, with "Yes" and "No" as the two button labels.
+        return await DialogService.ShowCustomDialog(title, message, "Yes", "No");
+    }
+}

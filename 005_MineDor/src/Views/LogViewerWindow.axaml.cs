@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+using MineDor.ViewModels;
+
+namespace MineDor.Views;
+
+public partial class LogViewerWindow : Window
+{
+    public LogViewerWindow()
+    {
+        InitializeComponent();
+        // Each window creates its own view model, so log state isn't shared.
+        DataContext = new LogViewerViewModel();
+    }
+}
