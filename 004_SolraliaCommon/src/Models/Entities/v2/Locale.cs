@@ -1,7 +1,5 @@
 #nullable disable
 
-using Microsoft.EntityFrameworkCore;
-
 namespace Solralia.Common.Models.Entities.v2;
 
 public partial class Locale

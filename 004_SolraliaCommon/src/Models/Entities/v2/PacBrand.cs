@@ -1,0 +1,8 @@
+#nullable disable
+
+namespace Solralia.Common.Models.Entities.v2;
+
+public partial class PacBrand
+{
+    public int Id { get; set; }
+}
