@@ -3,7 +3,7 @@ namespace CompiledAvaloniaXaml
     [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
     public partial class ResourceDictionaryBuilder
     {
-        class CheckmarkIconClosure
+        partial class CheckmarkIconClosure
         {
             public static object Build_359(global::System.IServiceProvider ctx)
             {

@@ -24,9 +24,9 @@ namespace CompiledAvaloniaXaml
                 // The context is created from the service provider but is not read afterwards; the
                 // icon needs nothing from it.
                 XamlIlContext.Context<global::Avalonia.Styling.Styles?> context = CreateContext(serviceProvider);
-                return new global::FluentAvalonia.UI.Controls.SymbolIconSource
+                return new global::FluentAvalonia.UI.Controls.FASymbolIconSource
                 {
-                    @Symbol = global::FluentAvalonia.UI.Controls.Symbol.Checkmark,
+                    @Symbol = global::FluentAvalonia.UI.Controls.FASymbol.Checkmark,
                 };
             }
         }

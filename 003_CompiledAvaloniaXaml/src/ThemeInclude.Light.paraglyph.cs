@@ -1,6 +1,5 @@
 namespace CompiledAvaloniaXaml
 {
-    [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     public partial class ResourceDictionaryBuilder
     {
         /// <summary>
