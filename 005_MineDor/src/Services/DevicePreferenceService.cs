@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Avalonia.Media;
 using MineDor.Models;
-using Solralia.Common.Services;
 using LiteDB;
 
 namespace MineDor.Services;

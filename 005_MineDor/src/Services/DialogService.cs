@@ -11,21 +11,21 @@ namespace MineDor.Services;
 /// </summary>
 public static class DialogService
 {
-    private static ContentDialog? _currentDialog;
+    private static FAContentDialog? _currentDialog;
 
-    public static ContentDialog? CurrentDialog => _currentDialog;
+    public static FAContentDialog? CurrentDialog => _currentDialog;
 
     public static async Task ShowOkBox(string title, string message)
     {
         // This replaces any tracked dialog without hiding it.
-        _currentDialog = new ContentDialog
+        _currentDialog = new FAContentDialog
         {
             Title = title,
             Content = message,
             PrimaryButtonText = "Ok",
             IsPrimaryButtonEnabled = true,
             IsSecondaryButtonEnabled = false,
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
         await _currentDialog.ShowAsync();
@@ -41,12 +41,12 @@ public static class DialogService
         // Close any existing dialog first
         CloseCurrentDialog();
         
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = message,
             PrimaryButtonText = "Ok",
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
         
@@ -68,14 +68,14 @@ public static class DialogService
     /// </summary>
     public static async Task ShowErrorBox(string title, string message)
     {
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = message,
             PrimaryButtonText = "Ok",
             IsPrimaryButtonEnabled = true,
             IsSecondaryButtonEnabled = false,
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
         await dialog.ShowAsync();
@@ -83,7 +83,7 @@ public static class DialogService
 
     public static async Task<bool> ShowCustomDialog(string title, string message, string primaryButtonText, string secondaryButtonText)
     {
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = message,
@@ -91,12 +91,12 @@ public static class DialogService
             SecondaryButtonText = secondaryButtonText,
             IsPrimaryButtonEnabled = true,
             IsSecondaryButtonEnabled = true,
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
         
         var result = await dialog.ShowAsync();
-        return result == ContentDialogResult.Primary;
+        return result == FAContentDialogResult.Primary;
     }
 
     public static async Task<string?> ShowEmailInputDialog(string title, string message)
@@ -118,7 +118,7 @@ public static class DialogService
             }
         };
         
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = stackPanel,
@@ -126,13 +126,13 @@ public static class DialogService
             CloseButtonText = "Cancel",
             IsPrimaryButtonEnabled = true,
             IsSecondaryButtonEnabled = false,
-            DefaultButton = ContentDialogButton.Primary,
+            DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
         
         var result = await dialog.ShowAsync();
         // Returns raw text with no validation. Cancel, Escape or close all yield null.
-        return result == ContentDialogResult.Primary ? textBox.Text : null;
+        return result == FAContentDialogResult.Primary ? textBox.Text : null;
     }
 
     /// <summary>
@@ -141,7 +141,7 @@ public static class DialogService
     /// </summary>
     public static void ShowWaitIndicator(string title, string message)
     {
-        var dialog = new ContentDialog
+        var dialog = new FAContentDialog
         {
             Title = title,
             Content = new StackPanel
@@ -149,7 +149,7 @@ public static class DialogService
                 Orientation = Avalonia.Layout.Orientation.Vertical,
                 Children =
                 {
-                    new FluentAvalonia.UI.Controls.ProgressRing { IsActive = true, Width = 50, Height = 50 },
+                    new FluentAvalonia.UI.Controls.FAProgressRing { IsActive = true, Width = 50, Height = 50 },
                     new TextBlock { Text = message, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center, Margin = new Avalonia.Thickness(0, 12, 0, 0) }
                 }
             },
@@ -166,7 +166,7 @@ public static class DialogService
     /// <summary>
     /// Sets the current dialog reference for closing purposes
     /// </summary>
-    public static void SetCurrentDialog(ContentDialog? dialog)
+    public static void SetCurrentDialog(FAContentDialog? dialog)
     {
         _currentDialog = dialog;
     }

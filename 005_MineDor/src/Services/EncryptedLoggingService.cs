@@ -54,11 +54,11 @@ namespace MineDor.Services
                                       .MinimumLevel.Debug()
                                       .WriteTo.Sink(encryptedSink);
 
-                if (AppSettings.SentryEnabled && !string.IsNullOrEmpty(AppSettings.SentryDsn))
+                if (SecureAppSettings.SentryEnabled && !string.IsNullOrEmpty(SecureAppSettings.SentryDsn))
                 {
                     loggerConfig.WriteTo.Sentry(options =>
                     {
-                        options.Dsn = AppSettings.SentryDsn;
+                        options.Dsn = SecureAppSettings.SentryDsn;
                         options.MinimumBreadcrumbLevel = LogEventLevel.Information;
                         options.MinimumEventLevel = LogEventLevel.Error;
                         options.AttachStacktrace = true;

@@ -732,7 +732,7 @@ namespace MineDor.Services
                     using (port)
                     {
                         // Tries to open the port up to 3 times, 250 ms apart.
-                        if (FirmwareHelpers.TryOpenPort(port, maxAttempts: 3, delayMs: 250))
+                        if (FirmwareHelpers.TryOpenPort(port, maxRetries: 3, retryDelayMs: 250))
                         {
                             Console.WriteLine("CDC port opened successfully: " + cdcPortFound);
 

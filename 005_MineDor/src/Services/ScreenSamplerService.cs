@@ -10,12 +10,12 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform;
 using System.Drawing;
 using System.Drawing.Imaging;
+using PixelFormat = System.Drawing.Imaging.PixelFormat;
 using System.Drawing.Drawing2D;
 using Microsoft.Win32.SafeHandles;
 
 using Timer = System.Timers.Timer;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
-using MineDor.Config;
 using MineDor.Enums;
 
 namespace MineDor.Services
@@ -124,7 +124,7 @@ namespace MineDor.Services
         {
             // Create a dedicated STA thread for screen capture
             _staThread = new Thread(ScreenCaptureThreadMain, 1024 * 1024); // 1MB stack size
-            _staThread.SetApartmentState(ApartmentState.STA);
+            if (OperatingSystem.IsWindows()) _staThread.SetApartmentState(ApartmentState.STA);
             _staThread.IsBackground = true;
             _staThread.Start();
         }

@@ -17,6 +17,9 @@ namespace MineDor.Services
         /// </summary>
         private static Models.UserPreferences? _cached;
 
+        /// <summary>False until the settings were saved once (the first run).</summary>
+        public static bool Exists => File.Exists(SettingsPath);
+
         public static Models.UserPreferences Load()
         {
             if (_cached != null) return _cached;

@@ -21,7 +21,7 @@ public class VolumeService : IDisposable
 
     public bool IsInitialized => _endpointVolume != null;
 
-    private readonly MMDeviceEnumerator _deviceEnumerator = new();
+    private readonly MMDeviceEnumerator? _deviceEnumerator = OperatingSystem.IsWindows() ? new() : null;
 
     public VolumeService(string deviceName)
     {
@@ -31,6 +31,7 @@ public class VolumeService : IDisposable
 
     private void TryInitializeDevice()
     {
+        if (_deviceEnumerator == null) return; // CoreAudio is Windows-only.
         try
         {
             // Matches a case-insensitive substring of the friendly name. The first match in
@@ -135,6 +136,6 @@ public class VolumeService : IDisposable
             _endpointVolume.OnVolumeNotification -= OnVolumeNotification;
 
         // The notification handler is detached before the enumerator is released.
-        _deviceEnumerator.Dispose();
+        _deviceEnumerator?.Dispose();
     }
 }

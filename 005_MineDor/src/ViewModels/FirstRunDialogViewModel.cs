@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MineDor.Services;
 using MineDor.Views;
-using Microsoft.Extensions.Logging;
 using Serilog;
 
 namespace MineDor.ViewModels
@@ -93,6 +92,7 @@ namespace MineDor.ViewModels
                     };
 
                     mainWindow.Show();
+                    desktop.MainWindow = mainWindow;
 
                     // Close FirstRunDialog immediately after showing MainWindow
                     // Show() returns immediately (non-blocking), so we can close right away

@@ -76,6 +76,7 @@ public partial class LogViewerViewModel : ViewModelBase
     public string LogCountText => $"Log Files: {LogFiles.Count}";
     public string SelectedFileText => $"Selected: {Path.GetFileName(SelectedLogFile)}";
     public string ContentLengthText => $"Content: {DecryptedContent.Length:N0} characters";
+    public string LineCountText => $"Lines: {DecryptedContent.Split('\n').Length:N0}";
     /// <summary>
     /// This is evaluated on each read, so it shows the time of the last binding refresh rather than
     /// of the last load.

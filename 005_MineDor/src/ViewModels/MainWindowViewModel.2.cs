@@ -14,13 +14,12 @@ using MineDor.Models;
 using MineDor.Services;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
-using MineDor.Extensions;
 using System.Threading.Tasks;
 using System.IO;
 using Solralia.Common.Models.DTO.v3.Firmware.Responses;
 using Velopack;
 using Velopack.Sources;
-using Enums = MineDor.Data.Enums;
+using Enums = MineDor.Enums;
 
 namespace MineDor.ViewModels;
 

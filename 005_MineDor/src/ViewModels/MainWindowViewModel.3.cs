@@ -3,12 +3,9 @@ using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using FluentAvalonia.UI.Windowing;
-using Hid.Net;
 using MineDor.Data;
 using MineDor.Enums;
-using MineDor.Extensions;
 using MineDor.Interface;
-using MineDor.Logic;
 using MineDor.Models;
 using MineDor.Services;
 using LiteDB;
@@ -399,7 +396,6 @@ using System.Threading.Tasks;
          
          // Clear cached device when creating new service
          _cachedDevice = null;
-         _cachedService = null;
  
          ScreenSamplerService = new ScreenSamplerService();
          // Pass parameters directly to the service
@@ -484,14 +480,12 @@ using System.Threading.Tasks;
      /// Gets or creates a cached HID device for ScreenSampler operations
      /// </summary>
      /// <returns>Cached HidDevice instance</returns>
-     private async Task<HidDevice> GetOrCreateDevice()
+     private async Task<HidDeviceWrapper> GetOrCreateDevice()
      {
-         // This is not synchronized, so two frames arriving together before the first
-         // initialization completes can each create a service.
+         // The first frame after a new sampler service caches the current device.
          if (_cachedDevice == null)
          {
-             _cachedService = new HidNetService();
-             _cachedDevice = await _cachedService.InitializeAsync();
+             _cachedDevice = CurrentDevice;
          }
          
          return _cachedDevice;
@@ -573,7 +567,7 @@ using System.Threading.Tasks;
          }
      }
      
-     public async Task WriteCustomColors(HidDevice device, string topLeft, string topRight, string bottomLeft, string bottomRight)
+     public async Task WriteCustomColors(HidDeviceWrapper device, string topLeft, string topRight, string bottomLeft, string bottomRight)
      {
          if (CurrentDevice == null) return;
          
@@ -618,7 +612,7 @@ using System.Threading.Tasks;
          });
      }
 
-     public async Task WriteCustomColorsWithSubZones(HidDevice device, string topLeft1, string topLeft2, string topLeft3, 
+     public async Task WriteCustomColorsWithSubZones(HidDeviceWrapper device, string topLeft1, string topLeft2, string topLeft3, 
                                         string bottomLeft1, string bottomLeft2, string bottomLeft3,
                                         string topRight1, string topRight2, string topRight3, 
                                         string bottomRight1, string bottomRight2, string bottomRight3)
@@ -662,7 +656,7 @@ using System.Threading.Tasks;
          });
      }
      
-     public async Task WriteCustomColorsWithQualitySubZones(HidDevice device, string left1, string left2, string left3, string left4, string left5, string left6, string right1, string right2, string right3, string right4, string right5, string right6)
+     public async Task WriteCustomColorsWithQualitySubZones(HidDeviceWrapper device, string left1, string left2, string left3, string left4, string left5, string left6, string right1, string right2, string right3, string right4, string right5, string right6)
      {
          if (CurrentDevice == null) return;
          
@@ -702,7 +696,7 @@ using System.Threading.Tasks;
          });
      }
      
-     public async Task WriteCustomColorsWithDefaultSubZones(HidDevice device, string left1, string left2, string right1, string right2)
+     public async Task WriteCustomColorsWithDefaultSubZones(HidDeviceWrapper device, string left1, string left2, string right1, string right2)
      {
          if (CurrentDevice == null) return;
          
@@ -743,7 +737,7 @@ using System.Threading.Tasks;
          });
      }
      
-     public async Task WriteCustomColorsWithTwoZones(HidDevice device, string left, string right)
+     public async Task WriteCustomColorsWithTwoZones(HidDeviceWrapper device, string left, string right)
      {
          if (CurrentDevice == null) return;
          

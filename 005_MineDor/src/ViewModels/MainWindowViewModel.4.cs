@@ -14,11 +14,10 @@ using Solralia.Common.Models.DTO.v3.Firmware.Responses;
 using MineDor.Models;
 using MineDor.Services;
 using Serilog;
-using Enums = MineDor.Data.Enums;
+using Enums = MineDor.Enums;
 using System.Diagnostics;
 using MineDor.Data;
 using Version = System.Version;
-using Solralia.Common.Hardware;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Runtime.InteropServices.ObjectiveC;
@@ -28,7 +27,6 @@ using SkiaSharp;
 using System.IO.Compression;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using MineDor.Assets;
 using LiveChartsCore;
 using LiveChartsCore.Painting;
 using LiveChartsCore.SkiaSharpView;
@@ -644,7 +642,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     $"[CheckFirmwareUpdate] Firmware update available: Version: {firmware.Version}. URL: {firmware.Files[0].DownloadUrl}",
                     null);
 
-                var confirmationDialog = new ContentDialog
+                var confirmationDialog = new FAContentDialog
                 {
                     Title = "Firmware Update Available",
                     Content =
@@ -653,12 +651,12 @@ public partial class MainWindowViewModel : ViewModelBase
                     SecondaryButtonText = "Cancel",
                     IsPrimaryButtonEnabled = true,
                     IsSecondaryButtonEnabled = true,
-                    DefaultButton = ContentDialogButton.Primary,
+                    DefaultButton = FAContentDialogButton.Primary,
                     FullSizeDesired = false,
                 };
                 
                 var confirmDialog = await confirmationDialog.ShowAsync();
-                if (confirmDialog != ContentDialogResult.Primary)
+                if (confirmDialog != FAContentDialogResult.Primary)
                 {
                     // User canceled the update, exit the method.
                     return;
@@ -691,7 +689,7 @@ public partial class MainWindowViewModel : ViewModelBase
                 {
                     DialogService.CloseCurrentDialog();
                     // The short pause lets the closing dialog finish before another is shown,
-                    // since only one ContentDialog can be open at a time.
+                    // since only one FAContentDialog can be open at a time.
                     await Task.Delay(200);
                     DialogService.ShowOkBoxNonBlocking("Firmware Update Interrupted", "It appears that your product was disconnected during the update process.\n\nPlease ensure your USB cable is connected and the update will resume automatically.\n\nIf you believe everything is connected properly and are still experiencing issues, please contact Solralia customer support:\nhttps://support.speakermaker.example/requests/new");
                 }
@@ -726,7 +724,7 @@ public partial class MainWindowViewModel : ViewModelBase
         [RelayCommand]
         public async Task FactoryReset()
         {
-            var resetDialog = new ContentDialog
+            var resetDialog = new FAContentDialog
             {
                 Title = "Factory Reset",
                 Content = "This will restore your speaker to its original factory settings. All paired devices and custom configurations will be lost.\nAre you sure you want to continue?",
@@ -734,11 +732,11 @@ public partial class MainWindowViewModel : ViewModelBase
                 SecondaryButtonText = "No",
                 IsPrimaryButtonEnabled = true,
                 IsSecondaryButtonEnabled = true,
-                DefaultButton = ContentDialogButton.Primary,
+                DefaultButton = FAContentDialogButton.Primary,
                 FullSizeDesired = false,
             };
             var result = await resetDialog.ShowAsync();
-            if (result is not ContentDialogResult.Primary)
+            if (result is not FAContentDialogResult.Primary)
             {
                 return;
             }

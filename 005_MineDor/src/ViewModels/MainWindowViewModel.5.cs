@@ -4,7 +4,6 @@ using System.Collections.Frozen;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using System.Management;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Reflection.Metadata;
@@ -15,19 +14,14 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Hid.Net.Windows;
 using MineDor.Models;
 using MineDor.Services;
-using MineDor.Services.CHC;
-using MineDor.Services.Slua;
-using MineDor.Services.Slua.Metadata;
 using MineDor.Views;
 using Solralia.Common.Models.DTO.v3.Firmware.Responses;
-using SolraliaGUILocalize.Models;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using SkiaSharp;
-using static MineDor.ViewModels.Enums;
+using MineDor.Enums;
 
 namespace MineDor.ViewModels
 {

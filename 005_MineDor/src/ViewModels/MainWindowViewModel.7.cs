@@ -52,71 +52,12 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty]
     private bool showLogViewer;
 
-    partial void OnActiveTabChanged(string? value)
-    {
-        App.LoggingService.LogInfo($"ActiveTab changed to: {value}");
-        
-        // Refresh device state when entering a device related tab
-        if (CurrentDevice != null && 
-            (value == "DeviceControl" || value == "LightingView" || value == "EqualizerView"))
-        {
-            App.LoggingService.LogInfo($"ActiveTab changed to {value} - refreshing device state");
-            // This is fire-and-forget on a pool thread, so exceptions from the refresh are not
-            // observed here. The tab change does not wait for the device.
-            Task.Run(async () => await RefreshDeviceState(false));
-
-            if (value == "DeviceControl")
-            {
-                // The dropdown refresh runs 100 ms later and is marshalled back to the UI thread,
-                // because ForceDropdownRefresh touches bound controls.
-                Task.Run(async () => 
-                {
-                    // Short delay to ensure UI is ready
-                    await Task.Delay(100);
-                    await Dispatcher.UIThread.InvokeAsync(() =>
-                    {
-                        ForceDropdownRefresh();
-                        App.LoggingService.LogInfo("ActiveTab - Forced UI refresh for DeviceControl tab");
-                    });
-                });
-            }
-        }
-        
-        // Log state after tab change for debugging
-        if (value == "DeviceControl")
-        {
-            App.LoggingService.LogInfo($"ActiveTab changed to DeviceControl: Current SubwooferLevel = {SubwooferLevel}");
-        }
-    }
 
     /// <summary>
     /// Handle screen sync polling rate changes
     /// </summary>
     [ObservableProperty] 
     private int screenSyncPollingRate;
-    /// <summary>
-    /// With no sampler yet, the value only lives in the property. The sampler has to read it when
-    /// it is created.
-    /// </summary>
-    partial void OnScreenSyncPollingRateChanged(int value)
-    {
-        if (ScreenSamplerService != null)
-        {
-            // Update the base rate and reset dynamic rate (user choice takes precedence)
-            ScreenSamplerService.UpdateBasePollingRate(value);
-            
-            // Only reset if user is actively adjusting (not during error scenarios)
-            if (ScreenSamplerService.ErrorCount == 0)
-            {
-                ScreenSamplerService.ResetPollingRate(); // Apply new base rate immediately
-                App.LoggingService.LogInfo($"OnScreenSyncPollingRateChanged: User updated to {value}ms - reset to base rate");
-            }
-            else
-            {
-                App.LoggingService.LogInfo($"OnScreenSyncPollingRateChanged: User updated to {value}ms - keeping current rate due to errors");
-            }
-        }
-    }
 
     /// <summary>
     /// Handle brightness level changes and send to device
@@ -124,11 +65,6 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] 
     private int brightnessLevel = 3;
     
-    partial void OnBrightnessLevelChanged(int value)
-    {
-        // Fire and forget - apply setting asynchronously
-        Task.Run(async () => await SetBrightness());
-    }
 
     /// <summary>
     /// Handle subwoofer level changes
@@ -136,82 +72,15 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] 
     private double subwooferLevel = 1.0;
     
-    partial void OnSubwooferLevelChanged(double value)
-    {
-        App.LoggingService.LogInfo($"OnSubwooferLevelChanged: Property changed to {value} (type: {value.GetType()})");
-    }
 
     [ObservableProperty] 
     private double smoothingFactor = 0.15;
-    partial void OnSmoothingFactorChanged(double value)
-    {
-        // Each change is written to settings at once, then passed to the sampler together with the
-        // current Vibrancy. A null sampler just skips the push.
-        UserPreferences.SmoothingFactor = value;
-        MineDor.Services.SettingsManager.Save(UserPreferences);
-        ScreenSamplerService?.SetParameters(value, Vibrancy);
-        App.LoggingService.LogInfo($"OnSmoothingFactorChanged: Updated to {value}");
-    }
 
     [ObservableProperty] 
     private double vibrancy = 1.5;
-    partial void OnVibrancyChanged(double value)
-    {
-        // This is saved immediately and paired with the current SmoothingFactor, because
-        // SetParameters always takes both values.
-        UserPreferences.Vibrancy = value;
-        MineDor.Services.SettingsManager.Save(UserPreferences);
-        ScreenSamplerService?.SetParameters(SmoothingFactor, value);
-        App.LoggingService.LogInfo($"OnVibrancyChanged: Updated to {value}");
-    }
 
     [ObservableProperty] 
     private PerformanceMode selectedPerformanceMode = PerformanceMode.Medium;
-    partial void OnSelectedPerformanceModeChanged(PerformanceMode value)
-    {
-        // The mode is persisted as its integer value.
-        UserPreferences.SelectedPerformanceMode = (int)value;
-        MineDor.Services.SettingsManager.Save(UserPreferences);
-        
-        // Update polling rate based on performance mode
-        var newPollingRate = GetPollingRateForMode(value);
-        
-        // Index 5 is treated as Screen Sync here. A running sampler is restarted so the new mode
-        // takes effect, and the rate is not set directly in that case.
-        if (ScreenSamplerService?.IsRunning == true && SelectedLightModeIndex == 5)
-        {
-            // Running Screen Sync mode - restart to apply performance mode change
-            App.LoggingService.LogInfo($"OnSelectedPerformanceModeChanged: Restarting screen react service for performance mode change to {value}");
-            Task.Run(async () => await RestartScreenReactService());
-        }
-        else if (ScreenSamplerService != null)
-        {
-            // Service exists but not running - update service directly
-            ScreenSamplerService.SetPerformanceMode(value);
-            // The base rate is updated even while errors are counted, so a later reset picks up
-            // the new mode's rate.
-            ScreenSamplerService.UpdateBasePollingRate(newPollingRate);
-            
-            // Only reset if no errors are occurring
-            if (ScreenSamplerService.ErrorCount == 0)
-            {
-                ScreenSamplerService.ResetPollingRate();
-                // Setting this property also runs OnScreenSyncPollingRateChanged, which pushes the
-                // same rate to the sampler again.
-                ScreenSyncPollingRate = newPollingRate;
-                App.LoggingService.LogInfo($"OnSelectedPerformanceModeChanged: Updated to {value} (polling rate: {newPollingRate}ms) - reset to base rate");
-            }
-            else
-            {
-                App.LoggingService.LogInfo($"OnSelectedPerformanceModeChanged: Updated to {value} (base rate: {newPollingRate}ms) - keeping current rate due to errors");
-            }
-        }
-        else
-        {
-            // No service yet - just update UI
-            ScreenSyncPollingRate = newPollingRate;
-        }
-    }
     #endregion
     #region Button Command Handlers
     /// <summary>
@@ -220,152 +89,39 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] 
     private int selectedLightModeIndex = 0;
 
-    /// <summary>
-    /// Device RGB state is read before the visibility flags are raised, so the toggles reflect the
-    /// device when the dependent properties re-evaluate.
-    /// </summary>
-    partial void OnSelectedLightModeIndexChanged(int value)
-    {
-        // Update device state first, then handle UI updates
-        ReadDeviceRGBStateAndUpdateToggles();
-        
-        // Trigger property changes for UI update - using Debug to avoid log spam
-        App.LoggingService.LogInfo($"OnSelectedLightModeIndexChanged: {value} - UI should update now");
-        
-        // Update brightness slider state
-        BrightnessEnabled = value switch
-        {
-            6 => false, // Lights Off
-            4 => true,  // Dynamic
-            5 => true,  // Screen Sync
-            _ => true   // All other modes
-        };
-        
-        // Force UI update for dependent properties
-        OnPropertyChanged(nameof(SelectedLightModeDescription));
-        OnPropertyChanged(nameof(ShowPrimaryColorOption));
-        OnPropertyChanged(nameof(ShowMusicReactPresets));
-        OnPropertyChanged(nameof(ShowAuroraPresets));
-        OnPropertyChanged(nameof(ShowRainbowToggle));
-        OnPropertyChanged(nameof(ShowBreatheToggle));
-        OnPropertyChanged(nameof(ShowStaticToggle));
-        OnPropertyChanged(nameof(ShowAuroraToggle));
-        OnPropertyChanged(nameof(ShowMusicReactToggle));
-        OnPropertyChanged(nameof(IsDynamicLightingReadOnly));
-        OnPropertyChanged(nameof(IsComboBoxEnabled));
-        OnPropertyChanged(nameof(IsDynamicLightingEnabled));
-        OnPropertyChanged(nameof(DynamicLightingActive));
-        OnPropertyChanged(nameof(BrightnessEnabled));
-        OnPropertyChanged(nameof(ShowBrightnessSlider));
-        
-        // Use SyncDeviceStateWithUI instead to avoid performance issues
-        if (DynamicLightingActive)
-        { // If the user selects a specific light mode, make sure the dynamic lighting switch (internal device state) is OFF
-            DynamicLightingActive = false;
-        }
-        SyncDeviceStateWithUI();
-
-        // Validate the selected index is within the collection range before accessing
-        if (value >= 0 && value < this.lightModeOptions.Count)
-        {
-            // Additional validation for Screen Sync mode - check if there's a mismatch
-            if (value == 7)
-            {
-                // Ensure SelectedLightModeItem is set to Screen Sync to match SelectedLightModeIndex
-                SelectedLightModeItem = this.lightModeOptions[value];
-                App.LoggingService.LogInfo($"OnSelectedLightModeIndexChanged - Also set SelectedLightModeItem to: {SelectedLightModeItem?.Key}");
-            }
-        }
-    }
 
     [ObservableProperty] 
     private MusicReactColor? selectedMusicReactColor = MusicReactColorList.DefaultColor;
     
     // Add logging to track changes to SelectedMusicReactColor
-    partial void OnSelectedMusicReactColorChanged(MusicReactColor? value)
-    {
-        App.LoggingService.LogInfo($"OnSelectedMusicReactColorChanged - New value: {value?.Name ?? "null"}");
-        
-        // Notify dependent UI elements
-        OnPropertyChanged(nameof(SelectedMusicReactColor));
-    }
 
     [ObservableProperty]
     private bool showAdvancedSettings;
     
-    partial void OnShowAdvancedSettingsChanged(bool value)
-    {
-        UserPreferences.ShowAdvancedSettings = value;
-        MineDor.Services.SettingsManager.Save(UserPreferences);
-        App.LoggingService.LogInfo($"ShowAdvancedSettings changed to: {value}");
-    }
 
     [ObservableProperty] 
     private bool dynamicLightingActive = false;
     
-    partial void OnDynamicLightingActiveChanged(bool value)
-    {
-        OnPropertyChanged(nameof(DynamicLightingInactive));
-    }
 
     // Flags that make some of the "one click" operations to happen
     // Default is asynchronous "run in background" :) I am really lazy to put "asych" before all these...
     [ObservableProperty] 
     private bool rainbowDefaultCustomToggle = false;
-    /// <summary>
-    /// Only switching the toggle on sends the default command. Switching it off sends nothing.
-    /// </summary>
-    partial void OnRainbowDefaultCustomToggleChanged(bool value)
-    {
-        if (value) SendDefaultCommand();
-    }
     
     [ObservableProperty] 
     private bool breatheDefaultCustomToggle = false;
-    partial void OnBreatheDefaultCustomToggleChanged(bool value)
-    {
-        OnPropertyChanged(nameof(ShowPrimaryColorOption));
-        // Turning Breathe either on or off clears the Static toggle.
-        StaticDefaultCustomToggle = false; // Turn off Static since Breathe doesn't support it on some devices
-    }
 
     [ObservableProperty] 
     private bool staticDefaultCustomToggle = false;
 
-    partial void OnStaticDefaultCustomToggleChanged(bool value)
-    {
-        OnPropertyChanged(nameof(ShowPrimaryColorOption));
-        StaticDefaultCustomToggle = false;
-    }
 
 
     [ObservableProperty]
     private bool musicReactDefaultCustomToggle = true;
-    partial void OnMusicReactDefaultCustomToggleChanged(bool value)
-    {
-        // Notify UI to update presets visibility when music react toggle changes
-        OnPropertyChanged(nameof(ShowMusicReactPresets));
-        // As with Rainbow, only the on transition sends the default command.
-        if (value) SendDefaultCommand();
-    }
 
     [ObservableProperty]
     private bool auroraCoolWarmToggle = false;
     
-    partial void OnAuroraCoolWarmToggleChanged(bool value)
-    {
-        // Notify UI to update presets visibility when aurora toggle changes
-        OnPropertyChanged(nameof(ShowAuroraPresets));
-        
-        // If aurora mode is currently selected, re-apply as defaults to ensure settings persist
-        if (SelectedLightModeIndex == 3)
-        {
-            App.LoggingService.LogInfo($"OnAuroraCoolWarmToggleChanged - User changed toggle to {(value ? "Cool" : "Warm")}");
-            // The toggle value is passed in, so the background task uses the state at change time,
-            // not a later one.
-            Task.Run(async () => await ApplyAuroraCoolWarmValues(value));
-        }
-    }
     
     #endregion Observable Properties & Delegate Handlers
 

@@ -88,7 +88,7 @@ public partial class MainWindowViewModel : ViewModelBase
                 await Task.Delay(1000);
 
                 // Run the device's firmware update off the UI thread
-                success = await Task.Run(() => CurrentDevice.FirmwareUpdate(filePath));
+                success = await Task.Run(() => CurrentDevice.UpdateFirmware(filePath));
 
                 // The wait dialog is closed before the result is checked, so success and failure
                 // leave the same dialog state.

@@ -3,7 +3,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Hid.Net;
 using MineDor.Data;
 using MineDor.Enums;
 using MineDor.Interface;
@@ -521,8 +520,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private bool _isCdcRecoveryInProgress = false;
     
     // Cached device connection
-    private HidDevice _cachedDevice;
-    private HidNetService _cachedService;
+    private HidDeviceWrapper _cachedDevice;
     
     // Cached firmware check scheduled off the constructor path
     private System.Threading.Timer _firmwareCheckTimer;

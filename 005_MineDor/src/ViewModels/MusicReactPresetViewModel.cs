@@ -27,4 +27,7 @@ public partial class MusicReactPresetViewModel : ObservableObject
     [ObservableProperty] public string name;
     [ObservableProperty] public string imagePath;
     [ObservableProperty] public MusicReactColor color;
+
+    /// <summary>The tile's preview: the preset's primary colour.</summary>
+    public Avalonia.Media.IBrush PreviewBrush => new Avalonia.Media.SolidColorBrush(Color?.PrimaryColor ?? Avalonia.Media.Colors.Transparent);
 }

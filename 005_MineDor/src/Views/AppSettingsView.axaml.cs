@@ -16,11 +16,18 @@ public partial class AppSettingsView : UserControl
         DataContext = viewModel;
     }
 
+    /// <summary>Parameterless constructor for the XAML loader; DataContext comes from the parent.</summary>
+    public AppSettingsView()
+    {
+        InitializeComponent();
+    }
+
     private void StartWithWindows_CheckedChanged(object? sender, RoutedEventArgs e)
     {
         // A three-state ToggleSwitch can report null; it is treated as no choice and leaves the
         // Run entry untouched.
         if (!StartWindowsSwitch.IsChecked.HasValue) return;
+        if (!OperatingSystem.IsWindows()) return; // the Run key is Windows-only
 
         bool shouldStart = StartWindowsSwitch.IsChecked.Value;
 
@@ -59,7 +66,7 @@ public partial class AppSettingsView : UserControl
         // (the default state) doesn't need a prompt.
         if (!enable)
         {
-            var dialog = new ContentDialog
+            var dialog = new FAContentDialog
             {
                 Title = "Disable Close to Tray?",
                 Content = "Turning this off will fully exit the app when the " +
@@ -69,11 +76,11 @@ public partial class AppSettingsView : UserControl
                 CloseButtonText = "Cancel",
                 IsPrimaryButtonEnabled = true,
                 IsSecondaryButtonEnabled = false,
-                DefaultButton = ContentDialogButton.Primary,
+                DefaultButton = FAContentDialogButton.Primary,
                 FullSizeDesired = false,
             };
             
-            if (await dialog.ShowAsync() == ContentDialogResult.None)
+            if (await dialog.ShowAsync() == FAContentDialogResult.None)
             {
                 // User canceled/closed the dialog without confirming ->
                 // keep the switch on and make no change.

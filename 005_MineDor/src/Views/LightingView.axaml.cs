@@ -36,7 +36,7 @@ public partial class LightingView : UserControl
         InitializeComponent();
     }
 
-    private void ColorPickerButton_OnFlyoutConfirmed(ColorPickerButton sender, ColorButtonColorChangedEventArgs args)
+    private void ColorPickerButton_OnFlyoutConfirmed(object? sender, ColorChangedEventArgs args)
     {
 
     }

@@ -1,5 +1,9 @@
 using Avalonia.Controls;
-using MineDor.Converters;  // Для конвертеров, используемых в XAML
+using Avalonia.Controls.Templates;
+using Avalonia.Threading;
+using MineDor.Converters;
+using MineDor.Services;
+using MineDor.ViewModels;  // Для конвертеров, используемых в XAML
 
 namespace MineDor.Views;
 
@@ -11,7 +15,21 @@ public partial class MainWindow : Window
         // keys.
         AddConverterResources();
         InitializeComponent();
+        DeviceTiles.ItemTemplate = new FuncDataTemplate<HidDeviceWrapper>((_, _) => BuildDeviceTile());
+        DataContextChanged += (_, _) => AppSettingsHost.Content = DataContext is MainWindowViewModel vm ? new AppSettingsView(vm) : null;
     }
+
+    // Developer-mode gate (seven logo clicks). The password is not in the repo: this per-run value
+    // matches no entry, so the gate stays shut.
+    private int _clickCount;
+    private DateTime _lastClickTime = DateTime.MinValue;
+    private static readonly string SecretPassword = Guid.NewGuid().ToString();
+
+    /// <summary>Locks the window's controls while firmware is being written.</summary>
+    public void EnableFirmwareUpdateMode() => Dispatcher.UIThread.Post(() => MainContent.IsEnabled = false);
+
+    /// <summary>Unlocks the window's controls after a firmware update.</summary>
+    public void DisableFirmwareUpdateMode() => Dispatcher.UIThread.Post(() => MainContent.IsEnabled = true);
 
     // Конвертеры, доступные как ресурсы окна
     private void AddConverterResources()

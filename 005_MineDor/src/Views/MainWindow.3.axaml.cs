@@ -44,7 +44,7 @@ namespace MineDor.Views
             button.Bind(Button.CommandParameterProperty, new Binding());
             // The command lives on the list's view model, not the item, so the binding walks up to
             // the nearest ItemsControl and reads its DataContext.
-            button.Bind(Button.CommandProperty, new Binding("DataContext.SelectDeviceCommand")
+            button.Bind(Button.CommandProperty, new Binding("DataContext.ConnectToDeviceCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {
@@ -53,11 +53,11 @@ namespace MineDor.Views
             });
             // Border thickness and brush both follow IsSelected through converters looked up here;
             // if either resource key is absent, the cast gets null and no conversion is applied.
-            button.Bind(TemplatedControl.BorderThicknessProperty, new Binding("IsSelected")
+            button.Bind(TemplatedControl.BorderThicknessProperty, new Binding("IsCurrentDevice")
             {
                 Converter = (IValueConverter)this.FindResource("BoolToThicknessConverter")
             });
-            button.Bind(TemplatedControl.BorderBrushProperty, new Binding("IsSelected")
+            button.Bind(TemplatedControl.BorderBrushProperty, new Binding("IsCurrentDevice")
             {
                 Converter = (IValueConverter)this.FindResource("BoolToBrushConverter")
             });

@@ -229,7 +229,7 @@ public partial class MainWindow : Window
                 App.UserPreferences.DeveloperMode = true;
                 SettingsManager.Save(App.UserPreferences);
 
-                var dialogContent = new ContentDialog
+                var dialogContent = new FAContentDialog
                 {
                     Title = "Developer Mode",
                     Content = "Developer mode has been enabled.",
@@ -241,7 +241,7 @@ public partial class MainWindow : Window
             else if (!string.IsNullOrWhiteSpace(result))
             {
                 // Display an "Access Denied" message if the password is incorrect
-                var dialogContent = new ContentDialog
+                var dialogContent = new FAContentDialog
                 {
                     Title = "Access Denied",
                     Content = "Incorrect password.",
@@ -261,20 +261,20 @@ public partial class MainWindow : Window
             PasswordChar = '●'
         };
 
-        var dialogContent = new ContentDialog
+        var dialogContent = new FAContentDialog
         {
             Title = "Developer Access",
             Content = inputBox,
             PrimaryButtonText = "Unlock",
             CloseButtonText = "Cancel",
-            DefaultButton = ContentDialogButton.Primary
+            DefaultButton = FAContentDialogButton.Primary
         };
 
         var result = await dialogContent.ShowAsync(this);
 
         // The typed text is returned only when Unlock is chosen. Cancel or a dismissal returns
         // null, which the caller treats as no attempt and answers without a dialog.
-        return result == ContentDialogResult.Primary ? inputBox.Text : null;
+        return result == FAContentDialogResult.Primary ? inputBox.Text : null;
     }
 
     private void AutoStandbyToggle_OnIsCheckedChanged(object? sender, RoutedEventArgs e)
