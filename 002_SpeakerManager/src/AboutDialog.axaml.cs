@@ -37,7 +37,7 @@ namespace SpeakerManager
 
         private void AboutDialog_Loaded(object? sender, RoutedEventArgs e)
         {
-            versionText.Text = Resources.GetString("Version") + ":" + Resources.GetString("VersionString");
+            versionText.Text = Assets.Resources.GetString("Version") + ":" + Assets.Resources.GetString("VersionString");
         }
 
         private async void OnTextBlockPointerPressed(object? sender, PointerPressedEventArgs e)
@@ -64,10 +64,10 @@ namespace SpeakerManager
                 // quick clicks.
                 _clickCount = 0;
                 _lastClickTime = DateTime.MinValue;
-                ContentDialog dialog=new ContentDialog()
+                FAContentDialog dialog=new FAContentDialog()
                 {
-                    PrimaryButtonText=Resources.GetString("OK"),
-                    CloseButtonText = Resources.GetString("Cancel")
+                    PrimaryButtonText=Assets.Resources.GetString("OK"),
+                    CloseButtonText = Assets.Resources.GetString("Cancel")
                 };
                 dialog.BorderThickness=new Avalonia.Thickness(2);
                 var dialogContent = new EnterAdminPasswordDialog();
@@ -76,7 +76,7 @@ namespace SpeakerManager
                 dialog.Content = dialogContent;
                 dialog.Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#FF1C262F"), 1);
                 var result=await dialog.ShowAsync();
-                if(result == ContentDialogResult.Primary) 
+                if(result == FAContentDialogResult.Primary) 
                 {
                     var pwd= dialogContent.GetPassword();
                     if (pwd == "ADMIN_PASSWORD_PLACEHOLDER")
@@ -90,7 +90,7 @@ namespace SpeakerManager
                     }
                     else 
                     {
-                        await MessageContentDialog.ShowMessage(Resources.GetString("PasswordError"));
+                        await MessageContentDialog.ShowMessage(Assets.Resources.GetString("PasswordError"));
                         return;
                     }
                 }

@@ -31,17 +31,17 @@ public partial class AddGroupDialog : UserControl
             GroupViewModel? result = null;
             if (isInput)
             {
-                result = new InputGroupViewModel();
+                result = new InputGroupViewModel(mainVM.GroupViewModelCollection.Count);
             }
             else
             {
-                result = new OutputGroupViewModel();
+                result = new OutputGroupViewModel(mainVM.GroupViewModelCollection.Count);
             }
 
             //所有被选中了的通道都要加入分组
             foreach (var device in mainVM.DeviceViewModelCollection)
             {
-                var list = isInput ? device.InputViewModelCollection : device.OutputViewModelCollection;
+                var list = isInput ? (IEnumerable<ChannelViewModel>)device.InputViewModelCollection : device.OutputViewModelCollection;
 
                 foreach (var channel in list)
                 {

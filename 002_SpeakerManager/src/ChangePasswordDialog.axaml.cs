@@ -10,7 +10,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManager;
 

@@ -5,7 +5,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using SpeakerManager.Misc;
-using SpeakerManager.Models;
 
 namespace SpeakerManager;
 

@@ -6,7 +6,7 @@
  */
 using Avalonia.Controls;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.ViewModels;
 
 namespace SpeakerManager;

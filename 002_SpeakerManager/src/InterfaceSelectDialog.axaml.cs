@@ -65,8 +65,8 @@ public partial class InterfaceSelectDialog : UserControl
             ipTextBlock.Text = networkInterfaceViewModel.IpString;
             macTextBlock.Text = networkInterfaceViewModel.Mac;
             statusTextBlock.Text = networkInterfaceViewModel.NetworkInterface.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up
-                ? Resources.GetString("OperationUp")
-                : Resources.GetString("OperationDown");
+                ? Assets.Resources.GetString("OperationUp")
+                : Assets.Resources.GetString("OperationDown");
         }
     }
 }

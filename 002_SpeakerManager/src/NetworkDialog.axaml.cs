@@ -8,7 +8,6 @@ using Avalonia.Controls;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using SpeakerManager.Services;
-using SpeakerManager.Ultilities;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Views.Dialogs;
 

@@ -8,7 +8,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using SpeakerManager.Controls;
 using SpeakerManager.Services;
-using SpeakerManager.Ultilities;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Views.Dialogs;
 

@@ -18,7 +18,6 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using SpeakerManager.Converters;
 using SpeakerManager.Misc;
-using SpeakerManager.Models;
 using SpeakerManager.ViewModels;
 using System.Collections.Generic;
 
@@ -44,7 +43,7 @@ public partial class SettingGroupDialog : UserControl
             groupNameTextBox.Text = mainViewModel.CurrentGroupViewModel.GroupName;
             foreach (DeviceViewModel deviceViewModel in mainViewModel.DeviceViewModelCollection)
             {
-                var channelVMCollection = (type == ChannelViewModelType.INPUT) ? deviceViewModel.InputViewModelCollection : deviceViewModel.OutputViewModelCollection;
+                var channelVMCollection = (type == ChannelViewModelType.INPUT) ? (IEnumerable<ChannelViewModel>)deviceViewModel.InputViewModelCollection : deviceViewModel.OutputViewModelCollection;
                 foreach (ChannelViewModel channelViewModel in channelVMCollection)
                 {
                     bool isSelected = false;
@@ -105,7 +104,7 @@ public partial class SettingGroupDialog : UserControl
             willRomoveChannelViewModelList.Clear();
             foreach (DeviceViewModel deviceViewModel in mainViewModel.DeviceViewModelCollection)
             {
-                var channelVMCollection = (type == ChannelViewModelType.INPUT) ? deviceViewModel.InputViewModelCollection : deviceViewModel.OutputViewModelCollection;
+                var channelVMCollection = (type == ChannelViewModelType.INPUT) ? (IEnumerable<ChannelViewModel>)deviceViewModel.InputViewModelCollection : deviceViewModel.OutputViewModelCollection;
                 foreach (ChannelViewModel channelViewModel in channelVMCollection)
                 {
                     if (!channelViewModel.IsGroupSelected) continue;

@@ -42,7 +42,7 @@ namespace SpeakerManager.Controls
             }
             else
             {
-                result = modes != XYFocusNavigationModes.None;
+                result = modes != XYFocusNavigationModes.Disabled;
             }
 
             return result;

@@ -1,5 +1,5 @@
 using Avalonia.Threading;
-using SpeakerManager.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
 using SpeakerManager.ViewModels;

@@ -6,7 +6,7 @@
  * uses sequential layout with Pack = 1, so fields sit back to back with no padding, and the
  * marshalled size is exactly the sum of the field sizes.
  */
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System.Runtime.InteropServices;
 namespace SpeakerManager.Services
 {
@@ -117,6 +117,28 @@ namespace SpeakerManager.Services
         #region Input FIR Group Param Type
         GroupInputFirCode = 38,
         GroupInputFirFileDataCode = 39,
+        #endregion
+
+        #region Other names the view models use for the codes above
+        InputChannelParam = InputGain,
+        OutputChannelParam = OutputGain,
+        CHN_EXPANDER = InputExpander,
+        IN_ENCHANNEL_EXPANDER = InputExpander,
+        PS_DLY = OutputDelay,
+        PG_DLY = InputDelay,
+        PS_GEQ = GroupOutputDelayCode,
+        PG_GEQ = GroupInputDelayCode,
+        InEqualizer = InputGEQ,
+        OutEqualizer = InputGEQ, // no output GEQ block exists
+        INPUTCHANNEL_PEQ = InputPEQ,
+        OUTPUTCHANNEL_PEQ = OutputPEQ,
+        INPUTGROUP_PEQ = GroupInputPEQCode,
+        OUTPUTGROUP_PEQ = GroupOutputPEQCode,
+        DeqParam = InputDEQ,
+        OutputDynamicsProcessing = InputCompress,
+        LIMTER_PEAK = OutputPeakLimiter,
+        LIMTER_RMS = OutputRMSLimiter,
+        FirFile = OutputFirDataCode,
         #endregion
     }
 
@@ -363,6 +385,13 @@ namespace SpeakerManager.Services
         OutputXOverLowPassEnableItem,
         OutputXOverInputMeterItem,
         OutputXOverOutputMeterItem,
+        // Other names XOverModel uses for the items above.
+        xover_high_freq = OutputXOverHighPassFrequencyItem,
+        xover_high_type = OutputXOverHighPassTypeItem,
+        xover_enable2 = OutputXOverHighPassEnableItem,
+        xover_low_freq = OutputXOverLowPassFrequencyItem,
+        xover_low_type = OutputXOverLowPassTypeItem,
+        xover_enable5 = OutputXOverLowPassEnableItem,
     }
 
     /// <summary>

@@ -67,7 +67,7 @@ namespace SpeakerManager.ViewModels
         {
             // Nothing is reset unless the user confirms with the primary button.
             var result = await MessageContentDialog.ShowMessage(Resources.GetString("ResetTip"));
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 DSPParametersReset();
             }
@@ -103,7 +103,7 @@ namespace SpeakerManager.ViewModels
                 section.Index = i;
                 SectionCollection.Add(section);
             }
-            OnPropertyChanged(nameof(ChannelIndex));
+            OnPropertyChanged(nameof(ChannelViewModel.ChannelIndex));
 
             // Subscribing before IsNormal is set lets that assignment run UpdateBandwidth, so
             // Bandwidth starts at 1.41 and GeqType at 1 instead of Bandwidth staying 0.

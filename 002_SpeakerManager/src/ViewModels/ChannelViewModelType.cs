@@ -11,5 +11,8 @@ namespace SpeakerManager.ViewModels
         Input = 0,      //输入
         Output = 1,     //输出
         Other = 255,    //其他
+        // Other names the view models use for the kinds above.
+        INPUT = Input, InputChannel = Input,
+        Out = Output, OutputChannel = Output, Speaker = Output, FOUTCHANNEL = Output,
     }
 }

@@ -11,7 +11,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.Views.Dialogs;
 using Resources = SpeakerManager.Assets.Resources;
 
@@ -37,7 +37,7 @@ public partial class CompressViewModel : AudioModelBase, IDSPChannelModel, IClip
     private async void Reset()
     {
         var result = await MessageContentDialog.ShowMessage(Resources.GetString("ResetTip"));
-        if (result == ContentDialogResult.Primary)
+        if (result == FAContentDialogResult.Primary)
         {
             DSPParametersReset();
         }

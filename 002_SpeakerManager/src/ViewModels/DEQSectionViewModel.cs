@@ -6,7 +6,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System.ComponentModel;
 
 namespace SpeakerManager.ViewModels

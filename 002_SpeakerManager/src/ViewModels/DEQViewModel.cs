@@ -12,8 +12,7 @@ using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using SpeakerManager.Assets;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
-using SpeakerManager.Services.MediatorServices;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.Views.Dialogs;
 using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
@@ -51,7 +50,7 @@ namespace SpeakerManager.ViewModels
 
             SectionCollection = [];
 
-            var dspParamType = channelViewModel.ChannelViewModelType == ViewModelType.SpeakerChannelViewModel ? DspParamType.DeqParam : DspParamType.DeqParam;
+            var dspParamType = channelViewModel.ChannelViewModelType == ChannelViewModelType.Output ? DspParamType.DeqParam : DspParamType.DeqParam;
 
             DspParamType = dspParamType;
             Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, false, dspParamType, DSPParameterIndex.DEQAllEnable);
@@ -75,7 +74,7 @@ namespace SpeakerManager.ViewModels
             ResetValue.PropertyChanged += ResetValue_PropertyChanged;
 
             // 属性更新
-            OnPropertyChanged(nameof(ChannelIndex));
+            OnPropertyChanged(nameof(ChannelViewModel.ChannelIndex));
 
             // 注册DEQ参数
             RegisterDSPParameters(this, DSPParameterList, true);
@@ -105,7 +104,7 @@ namespace SpeakerManager.ViewModels
         private async void Reset()
         {
             var result = await MessageContentDialog.ShowMessage(Resources.GetString("ResetTip"));
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 DSPParametersReset();
             }

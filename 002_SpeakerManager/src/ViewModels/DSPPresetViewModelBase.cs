@@ -6,7 +6,7 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -61,7 +61,7 @@ namespace SpeakerManager.ViewModels
 
             DelayMeter= new DSPParameter<double>(ChannelViewModel.ChannelIndex, 12, -60, -60, paramType, (int)DSP_EQ_PARAM_ELEMENT.THRESHOLD, sizeof(byte), 1);
 
-            OnPropertyChanged(nameof(ChannelIndex));
+            OnPropertyChanged(nameof(ChannelViewModel.ChannelIndex));
 
             // Millisecond edits arrive through the parameter object's own event. Meter and Feet
             // are plain properties of this model, so they arrive through its PropertyChanged and

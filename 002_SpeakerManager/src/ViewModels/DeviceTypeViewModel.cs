@@ -8,7 +8,7 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 using System;
 using System.IO.Ports;

@@ -11,9 +11,8 @@ using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using SpeakerManager.Core;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.Views.Dialogs;
 
 namespace SpeakerManager.ViewModels;
@@ -33,7 +32,7 @@ public partial class ExpanderViewModel:AudioModelBase,IDSPChannelModel,IClipboar
     {
         // Only the primary button of the confirmation dialog leads to a reset; closing the dialog
         // any other way leaves every value unchanged.
-        if (await MessageContentDialog.ShowMessage(global::SpeakerManager.Assets.Resources.GetString("ResetTip")) == ContentDialogResult.Primary)
+        if (await MessageContentDialog.ShowMessage(global::SpeakerManager.Assets.Resources.GetString("ResetTip")) == FAContentDialogResult.Primary)
         {
             DSPParametersReset();
         }

@@ -3,7 +3,7 @@
  * and SetToViewModel applies a received one.
  */
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManager.ViewModels
 {

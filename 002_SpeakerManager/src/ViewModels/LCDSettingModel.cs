@@ -5,7 +5,7 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManager.ViewModels;
 

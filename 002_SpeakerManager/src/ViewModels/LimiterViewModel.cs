@@ -8,7 +8,6 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SpeakerManager.Models;
 using System.ComponentModel;
 
 namespace SpeakerManager.ViewModels

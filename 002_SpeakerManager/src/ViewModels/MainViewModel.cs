@@ -13,10 +13,9 @@ using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SpeakerManager.Assets;
-using SpeakerManager.Configuration;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -390,6 +389,8 @@ namespace SpeakerManager.ViewModels
             {
                 NewUSBDevices.Clear();
 
+                // WMI exists on Windows only; elsewhere no USB port is listed (wire-layer issue).
+                if (OperatingSystem.IsWindows())
                 using (var searcher = new ManagementObjectSearcher(WMI_QUERY))
                 {
                     // The query returns Plug and Play entities of one device class. Each DeviceID

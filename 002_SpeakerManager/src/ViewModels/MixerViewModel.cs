@@ -11,7 +11,7 @@ using System.Runtime.InteropServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SpeakerManager.Attributes;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManager.ViewModels;
 

@@ -13,7 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using FluentAvalonia.UI.Controls;
 using Newtonsoft.Json;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -51,8 +51,8 @@ namespace SpeakerManager.ViewModels
         [RelayCommand]
         private async void Reset()
         {
-            ContentDialogResult result = await SpeakerManager.Views.Dialogs.MessageContentDialog.ShowMessage(Assets.Resources.GetString("ResetTip")); ;
-            if ( result == ContentDialogResult.Primary )
+            FAContentDialogResult result = await SpeakerManager.Views.Dialogs.MessageContentDialog.ShowMessage(Assets.Resources.GetString("ResetTip")); ;
+            if ( result == FAContentDialogResult.Primary )
                 DSPParametersReset();
         }
 
@@ -91,7 +91,7 @@ namespace SpeakerManager.ViewModels
             }
 
             // Notifies bindings of ChannelIndex once the channel model has been assigned.
-            OnPropertyChanged(nameof(ChannelIndex));
+            OnPropertyChanged(nameof(ChannelViewModel.ChannelIndex));
 
             // Runs only after the master parameters and every section exist.
             RegisterDSPParameters(this, DSPParameterList, true);

@@ -7,7 +7,6 @@
  */
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SpeakerManager.Models;
 using SpeakerManager.Services;
 using System;
 using System.Runtime.InteropServices;

@@ -14,7 +14,7 @@ using CommunityToolkit.Mvvm.Input;
 
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManager.ViewModels
 {

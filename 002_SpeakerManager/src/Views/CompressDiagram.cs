@@ -13,8 +13,6 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using SpeakerManager.Controls.UI;
-using SpeakerManager.Control;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -308,6 +306,14 @@ namespace SpeakerManager.Views
 
             }
             
+        }
+
+        /// <summary>Hooks the pointer handlers that drag the curve's points.</summary>
+        private void RegistEvent()
+        {
+            PointerPressed += Diagram_PointerPressed;
+            PointerMoved += Diagram_PointerMoved;
+            PointerReleased += Diagram_PointerReleased;
         }
 
         /// <summary>

@@ -4,13 +4,14 @@ using Avalonia.Controls;
 
 namespace SpeakerManager.Views
 {
-    public class CompressView : UserControl
+    public partial class CompressView : UserControl
     {
         public CompressView()
         {
             InitializeComponent();
         }
 
+#if KEPT_OUT_OF_BUILD // the generated InitializeComponent of CompressView.axaml does the same
         /// <summary>
         /// When loadXaml is false, the markup is not loaded, so the control gets none of its XAML
         /// content.
@@ -20,5 +21,6 @@ namespace SpeakerManager.Views
             if (loadXaml)
                 AvaloniaXamlLoader.Load(this);
         }
+#endif
     }
 }

@@ -15,7 +15,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using System;
 using System.Linq;
-using Avalonia.Shapes;
 
 namespace SpeakerManager.Views;
 /// <summary>

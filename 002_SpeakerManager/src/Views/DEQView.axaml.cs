@@ -34,7 +34,7 @@ public partial class DEQView : UserControl
                 // Offset from this channel's index; for example, channel 5 accepts only results
                 // whose index is 325.
                 int ChannelIndex = e.AlgorithmTypeIndex - MasterIndex;
-                if (vm.ChannelViewModel.ChannelViewModelType == GroupMuteCheckMode.Output)
+                if (vm.ChannelViewModel.ChannelViewModelType == ChannelViewModelType.Output)
                 {
                     if (ChannelIndex == 320)
                     {

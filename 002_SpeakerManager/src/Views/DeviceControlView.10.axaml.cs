@@ -14,7 +14,6 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
-using Microsoft.Extensions.DependencyInjection;
 using SpeakerManager.Services;
 using SpeakerManager.ViewModels;
 
@@ -29,6 +28,15 @@ namespace SpeakerManager.Views
         public DeviceControlView()
         {
             InitializeComponent();
+            // Positions of the common pages among the input tabs that InitializeComponent adds.
+            MixerIndex = 7;
+            PresetIndex = 8;
+            LockIndex = 9;
+            SettingIndex = 10;
+            OtherIndexList = [MixerIndex, PresetIndex, LockIndex, SettingIndex];
+            flowCanvas = new FlowCanvas();
+            signalButtons = [];
+            Loaded += DeviceControlView_Loaded;
         }
         #endregion
 

@@ -109,7 +109,7 @@ namespace SpeakerManager.Views
 
             var enableCheckBox = new CheckBox
             {
-                Content = Resources.Enable,
+                Content = Assets.Resources.Enable,
                 VerticalContentAlignment = VerticalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Bottom,
                 HorizontalContentAlignment = HorizontalAlignment.Center,

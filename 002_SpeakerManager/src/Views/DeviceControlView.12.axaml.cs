@@ -23,10 +23,12 @@ namespace SpeakerManager.Views;
 
 public partial class DeviceControlView : UserControl
 {
+#if KEPT_OUT_OF_BUILD // DeviceControlView.4 builds the tree in code; its .axaml fragments are out of the build
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);
     }
+#endif
 
     /// <summary>
     /// Each call returns a new tree that is not yet attached. Nothing is cached, so every caller
@@ -98,7 +100,7 @@ public partial class DeviceControlView : UserControl
         {
             Margin = new Thickness(0, -8, 0, 0),
             TextAlignment = TextAlignment.Center,
-            Text = Resources.Delay,
+            Text = Assets.Resources.Delay,
             VerticalAlignment = VerticalAlignment.Top,
             HorizontalAlignment = HorizontalAlignment.Center
         });

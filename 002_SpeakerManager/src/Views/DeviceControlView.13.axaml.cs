@@ -18,7 +18,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using SpeakerManager.Classes;
 using SpeakerManager.Controls;
 using SpeakerManager.ViewModels;
 using System;
@@ -36,7 +35,7 @@ namespace SpeakerManager.Views
             };
             // The DataContext binding resolves against the inherited context, so the inner view's
             // own bindings see the channel object and not the parent item.
-            channelView.Bind(DataContextProperty, new Binding("Channel"));
+            channelView.Bind(DataContextProperty, new Binding("DelayViewModel"));
             return channelView;
         }
 

@@ -22,8 +22,6 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
 using SpeakerManager.Controls;
-using SpeakerManager.Models;
-using SpeakerManager.Service;
 
 namespace SpeakerManager.Views {
 	public partial class DeviceControlView : UserControl {

@@ -21,13 +21,9 @@ using Avalonia.Styling;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SpeakerManager.AudioDevices;
 using SpeakerManager.Controls;
 using SpeakerManager.Assets;
-using Microsoft.Extensions.DependencyInjection;
-using SpeakerManager.Models;
 using SpeakerManager.Services;
-using SpeakerManager.Shared.Models;
 
 namespace SpeakerManager.Views;
 

@@ -515,7 +515,7 @@ namespace SpeakerManager.Views
             // Does nothing unless the view's DataContext is a DeviceViewModel.
             if (this.DataContext is DeviceViewModel deviceViewModel)
             {
-                ContentDialog dialog = new ContentDialog
+                FAContentDialog dialog = new FAContentDialog
                 {
                     PrimaryButtonText = SpeakerManager.Assets.Resources.GetString("OK"),
                     CloseButtonText = SpeakerManager.Assets.Resources.GetString("Cancel"),

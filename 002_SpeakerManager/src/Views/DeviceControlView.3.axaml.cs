@@ -39,7 +39,7 @@ public partial class DeviceControlView : UserControl
         if (DataContext is DeviceViewModel dc)
         {
             //update current DSPName in the datacontext
-            var tabControl = dc.CurrentChannelViewModel.ChannelViewModelType == Model.ChannelType.Input ? inputTabControl! : outputTabControl!;
+            var tabControl = dc.CurrentChannelViewModel.ChannelViewModelType == ChannelViewModelType.Input ? inputTabControl! : outputTabControl!;
             var currentSelected = tabControl.SelectedIndex;
             // The tab's Tag string is the DSP view name; a tab without a string Tag leaves
             // CurrentDSPViewName unchanged.
@@ -91,7 +91,7 @@ public partial class DeviceControlView : UserControl
     {
         if (DataContext is DeviceViewModel dc)
         {
-            var tabControl = dc.CurrentChannelViewModel.ChannelViewModelType == Model.ChannelType.Input ? inputTabControl! : outputTabControl!;
+            var tabControl = dc.CurrentChannelViewModel.ChannelViewModelType == ChannelViewModelType.Input ? inputTabControl! : outputTabControl!;
             var currentSelected = tabControl.SelectedIndex;
             if (tabControl.Items[currentSelected] is TabItem ti)
             {
@@ -101,7 +101,7 @@ public partial class DeviceControlView : UserControl
                     var index = dc.CurrentChannelViewModel.ChannelIndex;
                     var lockname = tabControl.SelectedIndex;
                     var lockindex = DataProvider.GetLockIndex(name, dc.CurrentChannelViewModel.ChannelViewModelType);
-                    var lockcollection = dc.CurrentChannelViewModel.ChannelViewModelType == Model.ChannelType.Input ? dc.LockViewModel.InputLockView : dc.LockViewModel.OutputLockView;
+                    var lockcollection = dc.CurrentChannelViewModel.ChannelViewModelType == ChannelViewModelType.Input ? dc.LockViewModel.InputLockView : dc.LockViewModel.OutputLockView;
                     // Only lock indices above zero are looked up, in the channel's lock collection
                     // indexed first by channel and then by lock index.
                     if (lockindex > 0)
@@ -311,13 +311,13 @@ public partial class DeviceControlView : UserControl
                 if (xview.DataContext is DeviceViewModel dv)
                 {
                     var vm = dv.CurrentOutputViewModel.XOverViewModel;
-                    vm?.Copy();
+                    (vm as IClipboard)?.Copy();
                 }
             }
         }
         // The flyout is looked up by key in this control's resources and hidden after the action;
         // a missing entry is skipped.
-        var command = Resources[CommandBarFlyoutKey] as CommandBarFlyout;
+        var command = Resources[CommandBarFlyoutKey] as FACommandBarFlyout;
         command?.Hide();
     }
     private void PasteCommandBarButton_Click(object sender, RoutedEventArgs e)
@@ -344,13 +344,13 @@ public partial class DeviceControlView : UserControl
                     if (vm is not null)
                     {
                         dv.DataService.IsBatch = true;
-                        vm.Paste();
+                        ((IClipboard)vm).Paste();
                         dv.DataService.IsBatch = false;
                     }
                 }
             }
         }
-        var command = Resources[CommandBarFlyoutKey] as CommandBarFlyout;
+        var command = Resources[CommandBarFlyoutKey] as FACommandBarFlyout;
         command?.Hide();
     }
 

@@ -12,7 +12,6 @@ using FluentAvalonia.UI.Windowing;
 using HarfBuzzSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SpeakerManager.Models;
 using SpeakerManager.ViewModels;
 using System;
 using System.Net.Http.Json;
@@ -41,24 +40,24 @@ public partial class DeviceControlView : UserControl
         var nameScope = new NameScope();
 
         // Context menu with copy and paste commands
-        var commandBarFlyout = new CommandBarFlyout
+        var commandBarFlyout = new FACommandBarFlyout
         {
             Placement = PlacementMode.Pointer
         };
 
-        var copyButton = new CommandBarButton { Name = "CopyButton" };
+        var copyButton = new FACommandBarButton { Name = "CopyButton" };
         nameScope.Register("CopyButton", copyButton);
         copyButton.Click += CopyCommandBarButton_Click;
         SetResource(copyButton, TemplatedControl.BackgroundProperty, "AppMainColor");
-        copyButton.IconSource = new SymbolIconSource { Symbol = Symbol.Copy };
+        copyButton.IconSource = new FASymbolIconSource { Symbol = FASymbol.Copy };
         copyButton.Label = AppResources.Copy;
         commandBarFlyout.SecondaryCommands.Add(copyButton);
 
-        var pasteButton = new CommandBarButton { Name = "PasteButton" };
+        var pasteButton = new FACommandBarButton { Name = "PasteButton" };
         nameScope.Register("PasteButton", pasteButton);
         pasteButton.Click += PasteCommandBarButton_Click;
         SetResource(pasteButton, TemplatedControl.BackgroundProperty, "AppMainColor");
-        pasteButton.IconSource = new SymbolIconSource { Symbol = Symbol.Paste };
+        pasteButton.IconSource = new FASymbolIconSource { Symbol = FASymbol.Paste };
         pasteButton.Label = AppResources.Paste;
         commandBarFlyout.SecondaryCommands.Add(pasteButton);
 
@@ -106,8 +105,8 @@ public partial class DeviceControlView : UserControl
         var inputList = new ListBox { HorizontalAlignment = HorizontalAlignment.Left };
         inputList.Theme = FindStaticResource("ChannelViewListBoxTheme") as ControlTheme;
         inputList.Padding = new Thickness(0);
-        inputList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Inputs"));
-        inputList.ItemsPanel = new FuncTemplate<Panel>(CreateInputChannelItemsPanel);
+        inputList.Bind(ItemsControl.ItemsSourceProperty, new Binding("InputViewModelCollection"));
+        inputList.ItemsPanel = CreateInputChannelItemsPanel();
         inputList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateInputChannelItem());
         inputBorder.Child = inputList;
 
@@ -194,7 +193,7 @@ public partial class DeviceControlView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(4, 0, 0, 0)
         };
-        ipText.Bind(TextBlock.TextProperty, new Binding("IP"));
+        ipText.Bind(TextBlock.TextProperty, new Binding("IpAddress"));
         ipPanel.Children.Add(ipText);
 
         var statusPanel = new StackPanel
@@ -215,13 +214,13 @@ public partial class DeviceControlView : UserControl
         });
 
         var connectedText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-        connectedText.Bind(IsVisibleProperty, new Binding("Device.IsConnected"));
+        connectedText.Bind(IsVisibleProperty, new Binding("ConnectStatusViewModel.IsConnected"));
         connectedText.Margin = new Thickness(4, 0, 0, 0);
         connectedText.Text = AppResources.Connected;
         statusPanel.Children.Add(connectedText);
 
         var unconnectedText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-        unconnectedText.Bind(IsVisibleProperty, new Binding("Device.IsConnected")
+        unconnectedText.Bind(IsVisibleProperty, new Binding("ConnectStatusViewModel.IsConnected")
         {
             Converter = FindStaticResource("InverseBooleanValueConverter") as IValueConverter
         });
@@ -240,8 +239,8 @@ public partial class DeviceControlView : UserControl
         var outputList = new ListBox { HorizontalAlignment = HorizontalAlignment.Right };
         outputList.Theme = FindStaticResource("ChannelViewListBoxTheme") as ControlTheme;
         Grid.SetColumn(outputList, 2);
-        outputList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Outputs"));
-        outputList.ItemsPanel = new FuncTemplate<Panel>(CreateOutputChannelItemsPanel);
+        outputList.Bind(ItemsControl.ItemsSourceProperty, new Binding("OutputViewModelCollection"));
+        outputList.ItemsPanel = CreateOutputChannelItemsPanel();
         outputList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateOutputChannelItem());
         outputBorder.Child = outputList;
 
@@ -269,18 +268,18 @@ public partial class DeviceControlView : UserControl
 
         var expanderView = new ExpanderView();
         expanderView.PointerPressed += View_PointerPressed;
-        expanderView.Bind(DataContextProperty, new Binding("SelectedInput.Expander"));
+        expanderView.Bind(DataContextProperty, new Binding("CurrentInputViewModel.ExpanderViewModel"));
         var expanderTab = CreateTab("Expander",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateExpanderTabHeader()),
             CreateTabBorder(expanderView, true));
-        expanderTab.Bind(IsVisibleProperty, new Binding("Features.IsExpanderEnabled"));
+        expanderTab.Bind(IsVisibleProperty, new Binding("DeviceTypeViewModel.IsHaveInputExpander"));
         inputTabControl.Items.Add(expanderTab);
 
         inputTabControl.Items.Add(CreateTab("Gain",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateGainTabHeader()),
-            CreateTabBorder(new GainView(), true)));
+            CreateTabBorder(new GainView { [!DataContextProperty] = new Binding("MixerViewModel") }, true)));
 
-        var inputDelayPanel = CreateDelayPanel("Inputs",
+        var inputDelayPanel = CreateDelayPanel("InputViewModelCollection",
             new FuncDataTemplate<InputViewModel>((_, _) => CreateInputDelayItem()));
         inputTabControl.Items.Add(CreateTab("Delay",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateDelayTabHeader()),
@@ -288,36 +287,36 @@ public partial class DeviceControlView : UserControl
 
         var geqView = new GEQView();
         geqView.PointerPressed += View_PointerPressed;
-        geqView.Bind(DataContextProperty, new Binding("SelectedInput.GEQ"));
+        geqView.Bind(DataContextProperty, new Binding("CurrentInputViewModel.GeqViewModel"));
         inputTabControl.Items.Add(CreateTab("GEQ",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateGeqTabHeader()),
             CreateTabBorder(geqView, false)));
 
         var inputPeqView = new PEQView();
         inputPeqView.PointerPressed += View_PointerPressed;
-        inputPeqView.Bind(DataContextProperty, new Binding("SelectedInput.PEQ"));
+        inputPeqView.Bind(DataContextProperty, new Binding("CurrentInputViewModel.PeqViewModel"));
         var inputPeqTab = CreateTab("PEQ",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreatePeqTabHeader()),
             CreateTabBorder(inputPeqView, false));
-        inputPeqTab.Bind(IsVisibleProperty, new Binding("Features.IsPEQEnabled"));
+        inputPeqTab.Bind(IsVisibleProperty, new Binding("DeviceTypeViewModel.IsHaveInputPEQ"));
         inputTabControl.Items.Add(inputPeqTab);
 
         var deqView = new DEQView();
         deqView.PointerPressed += View_PointerPressed;
-        deqView.Bind(DataContextProperty, new Binding("SelectedInput.DEQ"));
+        deqView.Bind(DataContextProperty, new Binding("CurrentInputViewModel.DeqViewModel"));
         var deqTab = CreateTab("DEQ",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateDeqTabHeader()),
             CreateTabBorder(deqView, false));
-        deqTab.Bind(IsVisibleProperty, new Binding("Features.IsDEQEnabled"));
+        deqTab.Bind(IsVisibleProperty, new Binding("DeviceTypeViewModel.IsHaveInputDEQ"));
         inputTabControl.Items.Add(deqTab);
 
         var compressView = new CompressView();
         compressView.PointerPressed += View_PointerPressed;
-        compressView.Bind(DataContextProperty, new Binding("SelectedInput.Compress"));
+        compressView.Bind(DataContextProperty, new Binding("CurrentInputViewModel.CompressViewModel"));
         var compressTab = CreateTab("Compress",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateCompressTabHeader()),
             CreateTabBorder(compressView, true));
-        compressTab.Bind(IsVisibleProperty, new Binding("Features.IsCompressEnabled"));
+        compressTab.Bind(IsVisibleProperty, new Binding("DeviceTypeViewModel.IsHaveInputCompressor"));
         inputTabControl.Items.Add(compressTab);
 
         // Mixer
@@ -336,7 +335,7 @@ public partial class DeviceControlView : UserControl
             Margin = new Thickness(54, 0, 0, 0),
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        mixerLabelList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Mixer.SelectedOutput.Inputs"));
+        mixerLabelList.Bind(ItemsControl.ItemsSourceProperty, new Binding("MixerViewModel.CurrentInputMixerViewModel.MixerModelCollection"));
         mixerLabelList.ItemsPanel = new FuncTemplate<Panel>(CreateMixerLabelItemsPanel);
         mixerLabelList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateMixerLabelItem());
         mixerListsPanel.Children.Add(mixerLabelList);
@@ -345,8 +344,8 @@ public partial class DeviceControlView : UserControl
         nameScope.Register("mixerListBox", mixerListBox);
         mixerListBox.Theme = FindStaticResource("MixerListBoxTheme") as ControlTheme;
         mixerListBox.HorizontalAlignment = HorizontalAlignment.Center;
-        mixerListBox.Bind(ListBox.SelectedItemProperty, new Binding("Mixer.SelectedOutput"));
-        mixerListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("Mixer.Outputs"));
+        mixerListBox.Bind(ListBox.SelectedItemProperty, new Binding("MixerViewModel.CurrentInputMixerViewModel"));
+        mixerListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("MixerViewModel.InputMixerViewModelCollection"));
         mixerListBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateMixerOutputItem());
         mixerListsPanel.Children.Add(mixerListBox);
 
@@ -366,7 +365,7 @@ public partial class DeviceControlView : UserControl
         mixerPanel.Children.Add(mixerLevelPanel);
 
         var mixerOutputTitle = new TextBlock { Margin = new Thickness(2, 0, 0, 8) };
-        mixerOutputTitle.Bind(TextBlock.TextProperty, new Binding("Mixer.SelectedOutput.Index")
+        mixerOutputTitle.Bind(TextBlock.TextProperty, new Binding("MixerViewModel.CurrentInputMixerViewModel.Index")
         {
             Converter = FindStaticResource("IndexToStringConverter") as IValueConverter,
             ConverterParameter = "3"
@@ -374,7 +373,7 @@ public partial class DeviceControlView : UserControl
         mixerLevelPanel.Children.Add(mixerOutputTitle);
 
         var mixerLevelList = new ListBox { HorizontalAlignment = HorizontalAlignment.Center };
-        mixerLevelList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Mixer.SelectedOutput.Inputs"));
+        mixerLevelList.Bind(ItemsControl.ItemsSourceProperty, new Binding("MixerViewModel.CurrentInputMixerViewModel.MixerModelCollection"));
         mixerLevelList.ItemsPanel = new FuncTemplate<Panel>(CreateMixerLevelItemsPanel);
         mixerLevelList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateMixerLevelItem());
         mixerLevelPanel.Children.Add(mixerLevelList);
@@ -413,7 +412,7 @@ public partial class DeviceControlView : UserControl
         outputTabControl.Height = 824;
         detailPanel.Children.Add(outputTabControl);
 
-        var outputDelayPanel = CreateDelayPanel("Outputs",
+        var outputDelayPanel = CreateDelayPanel("OutputViewModelCollection",
             new FuncDataTemplate<OutputViewModel>((_, _) => CreateOutputDelayItem()));
         outputTabControl.Items.Add(CreateTab("Delay",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateOutputDelayTabHeader()),
@@ -427,7 +426,7 @@ public partial class DeviceControlView : UserControl
 
         var outputPeqView = new PEQView();
         outputPeqView.PointerPressed += View_PointerPressed;
-        outputPeqView.Bind(DataContextProperty, new Binding("SelectedOutput.PEQ"));
+        outputPeqView.Bind(DataContextProperty, new Binding("CurrentOutputViewModel.PeqViewModel"));
         outputTabControl.Items.Add(CreateTab("PEQ",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateOutputPeqTabHeader()),
             CreateTabBorder(outputPeqView, false)));
@@ -438,11 +437,11 @@ public partial class DeviceControlView : UserControl
 
         var limiterView = new LimiterView { Margin = new Thickness(0, 4, 0, 4) };
         limiterView.PointerPressed += View_PointerPressed;
-        limiterView.Bind(DataContextProperty, new Binding("SelectedOutput.Limiter"));
+        limiterView.Bind(DataContextProperty, new Binding("CurrentOutputViewModel.LimiterViewModel"));
         var limiterTab = CreateTab("Limiter",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateLimiterTabHeader()),
             CreateTabBorder(limiterView, true));
-        limiterTab.Bind(IsVisibleProperty, new Binding("Features.IsLimiterEnabled"));
+        limiterTab.Bind(IsVisibleProperty, new Binding("DeviceTypeViewModel.IsHaveOutputLimiter"));
         outputTabControl.Items.Add(limiterTab);
 
         // Navigation
@@ -575,6 +574,7 @@ public partial class DeviceControlView : UserControl
         target.SetValue(property, FindStaticResource(key));
     }
 
+#if KEPT_OUT_OF_BUILD // one FindStaticResource is built: the static one in RoomEqRoomGeqView, which static builders can call
     /// <summary>
     /// Returns null when neither this control nor the application defines the key, and callers then
     /// set or cast a null value.
@@ -587,4 +587,5 @@ public partial class DeviceControlView : UserControl
         }
         return Application.Current?.FindResource(key);
     }
+#endif
 }

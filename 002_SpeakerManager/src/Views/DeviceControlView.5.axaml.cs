@@ -12,14 +12,13 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using SpeakerManager.Models;
 
 
 namespace SpeakerManager.Views
 {
     public partial class DeviceControlView : UserControl
     {
-        private static ITemplate<Panel?> CreateChannelItemsPanel()
+        private static ITemplate<Panel?> CreateInputChannelItemsPanel()
         {
             // The factory runs per use, so each list gets its own panel.
             return new FuncTemplate<Panel?>(() => new StackPanel { Orientation = Orientation.Horizontal });

@@ -21,16 +21,14 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using Newtonsoft.Json;
-using SpeakerManager.Business;
 using SpeakerManager.Controls;
-using SpeakerManager.DataModels;
 using System;
 
 namespace SpeakerManager.Views
 {
     public partial class DeviceControlView : UserControl
     {        
-        private Control BuildPeqChannelPanel()
+        private Control BuildOutputPeqChannelPanel()
         {
             var root = new StackPanel();
 
@@ -116,6 +114,7 @@ namespace SpeakerManager.Views
             return root;
         }
 
+#if KEPT_OUT_OF_BUILD // one FindStaticResource is built: the static one in RoomEqRoomGeqView, which static builders can call
         /// <summary>
         /// Looks the key up through this control's resource tree first, then the application's. It
         /// returns null when neither holds the key, and the callers' as-casts also give null for a
@@ -129,5 +128,6 @@ namespace SpeakerManager.Views
                 return value;
             return null;
         }
+#endif
     }
 }

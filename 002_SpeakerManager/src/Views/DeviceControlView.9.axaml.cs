@@ -11,13 +11,10 @@ using SpeakerManager.ViewModels;
 using SD = System.Drawing;
 using DrawingPoint = System.Drawing.Point;
 
-using SpeakerManager.Models;
 using Avalonia.Media.Imaging;
 using SpeakerManager.Controls;
-using static SpeakerManager.ViewModels.DeviceControlViewModel;
 using Avalonia.Media;
 using SpeakerManager.Views.Dialogs;
-using SpeakerManager.Services.Controls;
 
 namespace SpeakerManager.Views;
 public partial class DeviceControlView : UserControl

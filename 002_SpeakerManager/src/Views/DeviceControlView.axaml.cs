@@ -12,9 +12,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 using FluentAvalonia.UI.Controls;
-using SpeakerManager.Models;
-using SpeakerManager.Total;
-using SpeakerManager.Total.Features;
 using SpeakerManager.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -63,10 +60,10 @@ public partial class DeviceControlView : UserControl
     private void ShowMenu(bool isTransient, Control control)
     {
         var myCommandBarFlyout =
-            Resources[CommandBarFlyoutKey] as CommandBarFlyout;
+            Resources[CommandBarFlyoutKey] as FACommandBarFlyout;
 
         myCommandBarFlyout!.ShowMode = isTransient
-            ? FlyoutShowMode.Auto
+            ? FlyoutShowMode.Transient
             : FlyoutShowMode.Standard;
 
         myCommandBarFlyout!.ShowAt(control);

@@ -101,7 +101,7 @@ namespace SpeakerManager.Views
                                 {
                                     Margin = new Thickness(0, -8, 0, 0),
                                     TextAlignment = TextAlignment.Center,
-                                    Text = Resources.Gain,
+                                    Text = Assets.Resources.Gain,
                                     VerticalAlignment = VerticalAlignment.Top,
                                     HorizontalAlignment = HorizontalAlignment.Center
                                 };

@@ -12,7 +12,7 @@
 using System;
 using System.Collections.Generic;
 using Avalonia.Media;
-using Filters;
+using static SpeakerManager.Views.Filters;
 using System.Globalization;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls;

@@ -20,7 +20,6 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
-using SpeakerManager.Helpers;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Services;
 

@@ -192,6 +192,14 @@ namespace SpeakerManager.Views
             }
         }
 
+        /// <summary>Hooks the pointer handlers that drag the curve's points.</summary>
+        private void RegistEvent()
+        {
+            PointerPressed += Diagram_PointerPressed;
+            PointerMoved += Diagram_PointerMoved;
+            PointerReleased += Diagram_PointerReleased;
+        }
+
         /// <summary>
         /// Holds the centre of a handle and the square around it used for hit testing.
         /// </summary>

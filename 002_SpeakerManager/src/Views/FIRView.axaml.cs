@@ -16,26 +16,24 @@ using FluentAvalonia.UI.Controls;
 using Newtonsoft.Json;
 using SpeakerManager.Assets;
 using SpeakerManager.Services;
-using SpeakerManager.Services.Net;
 using SpeakerManager.Views.Dialogs;
-using SpeakerManager.Services.Serial;
 using SpeakerManager.ViewModels;
 
 namespace SpeakerManager.Views
 {
     public partial class FIRView : UserControl
     {
-        private ContentDialog ContentDialog { get; }
+        private FAContentDialog FAContentDialog { get; }
 
         /// <summary>
         /// Runs for 5000 ms; Elapsed stops it, so each click gives one re-enable.
         /// </summary>
         private System.Timers.Timer _timer = new System.Timers.Timer(5000);
 
-        public FIRView(ContentDialog contentDialog)
+        public FIRView(FAContentDialog contentDialog)
         {
             InitializeComponent();
-            ContentDialog = contentDialog;
+            FAContentDialog = contentDialog;
             Loaded += FIRView_Loaded;
             _timer.Elapsed += Timer_Elapsed;
         }
@@ -72,7 +70,7 @@ namespace SpeakerManager.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            ContentDialog.Hide();
+            FAContentDialog.Hide();
         }
 
         private async void UploadButton_Click(object sender, RoutedEventArgs e)

@@ -11,7 +11,6 @@
 using System;
 using static System.Collections.Specialized.BitVector32;
 using System.Runtime.Intrinsics;
-using static SpeakerManager.Views.DirectivityControl;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using System.Reflection.PortableExecutable;
 using System.Numerics;

@@ -275,6 +275,15 @@ namespace SpeakerManager.Views
 
         #region 辅助类
 
+        /// <summary>Hooks the pointer handlers that drag the curve's points.</summary>
+        private void RegistEvent()
+        {
+            PointerPressed += LimiterDiagram_PointerPressed;
+            PointerMoved += LimiterDiagram_PointerMoved;
+            PointerReleased += LimiterDiagram_PointerReleased;
+            SizeChanged += DiagramBase_SizeChanged;
+        }
+
         /// <summary>
         /// 点参数类
         /// </summary>

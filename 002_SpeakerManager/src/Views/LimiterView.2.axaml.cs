@@ -162,16 +162,16 @@ namespace SpeakerManager.Views {
             // "F1" shows one decimal, so a Value of 3.25 displays as 3.3 (or 3.2, depending on the
             // number format's rounding). The knob and number box bind the same Value, Min and Max,
             // so both show the same setting.
-            NumberBox numberBox = new NumberBox {
+            FANumberBox numberBox = new FANumberBox {
                 SimpleNumberFormat = "F1",
                 Margin = new Thickness(0, 10, 0, 10),
                 Width = 120,
                 Height = 30,
-                SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact
+                SpinButtonPlacementMode = FANumberBoxSpinButtonPlacementMode.Compact
             };
-            numberBox.Bind(NumberBox.MaximumProperty, new Binding(path + ".Max"));
-            numberBox.Bind(NumberBox.MinimumProperty, new Binding(path + ".Min"));
-            numberBox.Bind(NumberBox.ValueProperty, new Binding(path + ".Value"));
+            numberBox.Bind(FANumberBox.MaximumProperty, new Binding(path + ".Max"));
+            numberBox.Bind(FANumberBox.MinimumProperty, new Binding(path + ".Min"));
+            numberBox.Bind(FANumberBox.ValueProperty, new Binding(path + ".Value"));
             column.Children.Add(numberBox);
 
             return column;

@@ -13,4 +13,7 @@ public partial class LimiterView : UserControl
         // Named controls in the markup are unavailable until this runs.
         InitializeComponent();
     }
+
+    /// <summary>The page has no markup: LimiterView.2 builds it.</summary>
+    private void InitializeComponent() => BuildLayout();
 }

@@ -20,7 +20,7 @@ using SkiaSharp;
 using SpeakerManager.Assets;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.ViewModels;
 using System;
 using System.Text;
@@ -287,7 +287,7 @@ public partial class LockView : UserControl
 
             // The OK button maps to ContentDialogResult.Primary. Cancel, or closing the dialog,
             // yields another result, and then nothing is sent.
-            ContentDialog dialog = new ContentDialog
+            FAContentDialog dialog = new FAContentDialog
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -295,7 +295,7 @@ public partial class LockView : UserControl
 
             dialog.BorderThickness = new Thickness(2);
 
-            var dialogContent = new Views.Dialogs.ChangePasswordDialog();
+            var dialogContent = new ChangePasswordDialog();
             dialogContent.Width = 300;
             dialogContent.Height = 280;
 
@@ -309,7 +309,7 @@ public partial class LockView : UserControl
 
 
             var result = await dialog.ShowAsync();
-            if (result == FluentAvalonia.UI.Controls.ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 // The payload is built and sent only when the two entries match. On a mismatch, a
                 // message is shown and no command goes to the device.
@@ -337,7 +337,7 @@ public partial class LockView : UserControl
         // password-required setting.
         if (DataContext is LockViewModel viewModel)
         {
-            ContentDialog dialog = new ContentDialog
+            FAContentDialog dialog = new FAContentDialog
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -345,7 +345,7 @@ public partial class LockView : UserControl
 
             dialog.BorderThickness = new Thickness(2);
 
-            var dialogContent = new Views.Dialogs.EnterPasswordDialog();
+            var dialogContent = new EnterPasswordDialog();
             dialogContent.Width = 300;
             dialogContent.Height = 120;
 
@@ -357,7 +357,7 @@ public partial class LockView : UserControl
 
 
             var result = await dialog.ShowAsync();
-            if (result == FluentAvalonia.UI.Controls.ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 // A fresh payload is built for each confirmation, so bytes left from an earlier
                 // attempt never carry over.

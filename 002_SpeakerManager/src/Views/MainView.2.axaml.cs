@@ -12,7 +12,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using FluentAvalonia.UI.Controls;
 using SpeakerManager.Assets;
-using SpeakerManager.Models;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Views.Dialogs;
 using System;
@@ -29,7 +28,7 @@ public partial class MainView : UserControl
     {
         if (DataContext is MainViewModel mainViewModel)
         {
-            ContentDialog contentDialog = new()
+            FAContentDialog contentDialog = new()
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -46,7 +45,7 @@ public partial class MainView : UserControl
             contentDialog.Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#FF1C262F"));
 
             var result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 var groupViewModel = addGroupDialog.GetGroup();
                 if (groupViewModel != null) 
@@ -127,7 +126,7 @@ public partial class MainView : UserControl
         {
             // 通信設定 ダイアログ
             mainViewModel.RefreshNetworkInterface();
-            ContentDialog contentDialog = new()
+            FAContentDialog contentDialog = new()
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -145,7 +144,7 @@ public partial class MainView : UserControl
 
             // OKボタンで設定値を反映
             var result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 // The selection is checked only after OK. If it is invalid, the current interface
                 // stays unchanged and the user gets the localized error message instead.
@@ -171,7 +170,7 @@ public partial class MainView : UserControl
         var mainViewModel = DataContext as MainViewModel;
         if (mainViewModel != null)
         {
-            ContentDialog contentDialog = new()
+            FAContentDialog contentDialog = new()
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -189,7 +188,7 @@ public partial class MainView : UserControl
 
             // OKボタンでグループ設定を更新
             var result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 // Group edits made in the dialog reach the view model only through ModifyGroup,
                 // which runs only on OK; Cancel discards them.
@@ -206,7 +205,7 @@ public partial class MainView : UserControl
     {
         if (DataContext is MainViewModel mainViewModel)
         {
-            ContentDialog contentDialog = new()
+            FAContentDialog contentDialog = new()
             {
                 PrimaryButtonText = Assets.Resources.GetString("OK"),
                 CloseButtonText = Assets.Resources.GetString("Cancel"),
@@ -227,7 +226,7 @@ public partial class MainView : UserControl
 
             // OKボタンで機能設定を更新
             var result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 // The current device is read again after the dialog closes, and its
                 // DeviceTypeViewModel receives the values entered.

@@ -32,9 +32,9 @@ namespace SpeakerManager.Views
         /// These fields are filled by the Create helpers during InitializeComponent and are null
         /// before it runs.
         /// </summary>
-        private CommandBarButton ResetButton;
-        private CommandBarButton CopyButton;
-        private CommandBarButton PasteButton;
+        private FACommandBarButton ResetButton;
+        private FACommandBarButton CopyButton;
+        private FACommandBarButton PasteButton;
         private MenuItem addMenuItem;
         private ListBox DeviceListBox;
         private GridSplitter deviceGridSplitter;
@@ -95,9 +95,9 @@ namespace SpeakerManager.Views
         /// beside a target control. Only the Reset button is kept in a field and registered by
         /// name; the load, save and delete buttons are reachable only through their Click handlers.
         /// </summary>
-        private CommandBarFlyout CreateDeviceCommandBarFlyout(INameScope nameScope)
+        private FACommandBarFlyout CreateDeviceCommandBarFlyout(INameScope nameScope)
         {
-            var flyout = new CommandBarFlyout { Placement = PlacementMode.Pointer };
+            var flyout = new FACommandBarFlyout { Placement = PlacementMode.Pointer };
 
             var loadPresetButton = CreateFlyoutButton(Strings.LoadPreset);
             loadPresetButton.Click += LoadPresetCommandBar_Click;
@@ -124,21 +124,21 @@ namespace SpeakerManager.Views
         /// Flyout for copy and paste. Unlike the buttons made by CreateFlyoutButton, these get
         /// symbol icons and keep the default theme. Both are kept in fields and registered by name.
         /// </summary>
-        private CommandBarFlyout CreateDefaultCommandBarFlyout(INameScope nameScope)
+        private FACommandBarFlyout CreateDefaultCommandBarFlyout(INameScope nameScope)
         {
-            var flyout = new CommandBarFlyout { Placement = PlacementMode.Pointer };
+            var flyout = new FACommandBarFlyout { Placement = PlacementMode.Pointer };
 
-            CopyButton = Named(new CommandBarButton(), "CopyButton", nameScope);
+            CopyButton = Named(new FACommandBarButton(), "CopyButton", nameScope);
             CopyButton.Click += CopyCommandBarButton_Click;
             SetStaticResource(CopyButton, TemplatedControl.BackgroundProperty, "AppMainColor");
-            CopyButton.IconSource = new SymbolIconSource { Symbol = Symbol.Copy };
+            CopyButton.IconSource = new FASymbolIconSource { Symbol = FASymbol.Copy };
             CopyButton.Label = Strings.Copy;
             flyout.SecondaryCommands.Add(CopyButton);
 
-            PasteButton = Named(new CommandBarButton(), "PasteButton", nameScope);
+            PasteButton = Named(new FACommandBarButton(), "PasteButton", nameScope);
             PasteButton.Click += PasteCommandBarButton_Click;
             SetStaticResource(PasteButton, TemplatedControl.BackgroundProperty, "AppMainColor");
-            PasteButton.IconSource = new SymbolIconSource { Symbol = Symbol.Paste };
+            PasteButton.IconSource = new FASymbolIconSource { Symbol = FASymbol.Paste };
             PasteButton.Label = Strings.Paste;
             flyout.SecondaryCommands.Add(PasteButton);
 
@@ -150,9 +150,9 @@ namespace SpeakerManager.Views
         /// CommandBarFlyoutButtonStyle resource. The background is a one-time lookup through
         /// SetStaticResource and stays fixed once set.
         /// </summary>
-        private CommandBarButton CreateFlyoutButton(string label)
+        private FACommandBarButton CreateFlyoutButton(string label)
         {
-            var button = new CommandBarButton();
+            var button = new FACommandBarButton();
             button.Bind(StyledElement.ThemeProperty, new DynamicResourceExtension("CommandBarFlyoutButtonStyle"));
             SetStaticResource(button, TemplatedControl.BackgroundProperty, "AppMainColor");
             button.Label = label;
@@ -179,7 +179,7 @@ namespace SpeakerManager.Views
             fileMenuItem.Items.Add(addMenuItem);
 
             var usbMenuItem = new MenuItem { IsVisible = false, Header = "USB" };
-            usbMenuItem.Bind(MenuItem.CommandProperty, new Binding("UsbCommand"));
+            usbMenuItem.Bind(MenuItem.CommandProperty, new Binding("USBConnectCommand"));
             fileMenuItem.Items.Add(usbMenuItem);
 
             var connectMenuItem = new MenuItem { Header = Strings.Connect };
@@ -187,7 +187,7 @@ namespace SpeakerManager.Views
             fileMenuItem.Items.Add(connectMenuItem);
 
             var disconnectMenuItem = new MenuItem { Header = Strings.Disconnect };
-            disconnectMenuItem.Bind(MenuItem.CommandProperty, new Binding("DisconnectCommand"));
+            disconnectMenuItem.Bind(MenuItem.CommandProperty, new Binding("UnConnectCommand"));
             fileMenuItem.Items.Add(disconnectMenuItem);
 
             // InputGesture only shows the shortcut text beside the header; the action comes from
@@ -204,7 +204,7 @@ namespace SpeakerManager.Views
             var copyMenuItem = new MenuItem { InputGesture = KeyGesture.Parse("Ctrl+C") };
             // The header text is read from the selected device, so the label changes whenever
             // SelectedDevice changes.
-            copyMenuItem.Bind(MenuItem.HeaderProperty, new Binding("SelectedDevice.CopyHeader"));
+            copyMenuItem.Header = Strings.Copy;
             copyMenuItem.Bind(MenuItem.CommandProperty, new Binding("CopyCommand"));
             editMenuItem.Items.Add(copyMenuItem);
 
@@ -241,7 +241,7 @@ namespace SpeakerManager.Views
             var upgradeMenuItem = new MenuItem();
             // The Upgrade item is enabled according to SelectedDevice.IsConnected, so it follows
             // the connection state of whichever device is selected.
-            upgradeMenuItem.Bind(InputElement.IsEnabledProperty, new Binding("SelectedDevice.IsConnected"));
+            upgradeMenuItem.Bind(InputElement.IsEnabledProperty, new Binding("CurrentDeviceViewModel.ConnectStatusViewModel.IsConnected"));
             upgradeMenuItem.Header = Strings.Upgrade;
             upgradeMenuItem.Click += UpgradeButton_Click;
             toolsMenuItem.Items.Add(upgradeMenuItem);
@@ -249,7 +249,7 @@ namespace SpeakerManager.Views
             var featureSettingsMenuItem = new MenuItem();
             // Visibility comes from IsFeatureSettingsVisible on the data context rather than being
             // fixed here.
-            featureSettingsMenuItem.Bind(Visual.IsVisibleProperty, new Binding("IsFeatureSettingsVisible"));
+            featureSettingsMenuItem.Bind(Visual.IsVisibleProperty, new Binding("IsFeatureSettingsVisiable"));
             featureSettingsMenuItem.Click += FeatureSettingsButton_Click;
             featureSettingsMenuItem.Header = Strings.FeatureSettings;
             toolsMenuItem.Items.Add(featureSettingsMenuItem);
@@ -279,13 +279,13 @@ namespace SpeakerManager.Views
             // the current UI language is.
             chineseMenuItem.Bind(MenuItem.IsCheckedProperty, new Binding("IsChinese"));
             chineseMenuItem.Header = "中文";
-            chineseMenuItem.Bind(MenuItem.CommandProperty, new Binding("ChineseCommand"));
+            chineseMenuItem.Bind(MenuItem.CommandProperty, new Binding("SetChineseCommand"));
             languageMenuItem.Items.Add(chineseMenuItem);
 
             var englishMenuItem = new MenuItem();
             englishMenuItem.Bind(MenuItem.IsCheckedProperty, new Binding("IsEnglish"));
             englishMenuItem.Header = "English";
-            englishMenuItem.Bind(MenuItem.CommandProperty, new Binding("EnglishCommand"));
+            englishMenuItem.Bind(MenuItem.CommandProperty, new Binding("SetEnglishCommand"));
             languageMenuItem.Items.Add(englishMenuItem);
 
             menu.Items.Add(languageMenuItem);
@@ -331,11 +331,11 @@ namespace SpeakerManager.Views
             ScrollViewer.SetVerticalScrollBarVisibility(DeviceListBox, ScrollBarVisibility.Auto);
             SetStaticResource(DeviceListBox, StyledElement.ThemeProperty, "DeviceListBoxTheme");
             Grid.SetRow(DeviceListBox, 1);
-            DeviceListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("Devices"));
+            DeviceListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("DeviceViewModelCollection"));
             // SelectedItem binds two-way by default, so clicking a device writes SelectedDevice.
             // The control view, the preset combo box, the toolbar lists and the link lists all
             // read that value.
-            DeviceListBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedDevice"));
+            DeviceListBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("CurrentDeviceViewModel"));
             // The template ignores the item argument and builds the same tree for every entry.
             // Each entry gets its item as its data context, and the content's bindings resolve
             // against it.
@@ -365,7 +365,7 @@ namespace SpeakerManager.Views
             groupListBox = new ListBox();
             groupListBox.SelectionChanged += ListBox_SelectionChanged;
             SetStaticResource(groupListBox, StyledElement.ThemeProperty, "DeviceListBoxTheme");
-            groupListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("Groups"));
+            groupListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("GroupViewModelCollection"));
             Grid.SetRow(groupListBox, 4);
             Named(groupListBox, "groupListBox", nameScope);
             groupListBox.IsVisible = false;
@@ -417,7 +417,7 @@ namespace SpeakerManager.Views
             // Binding DataContext to SelectedDevice makes every binding inside the control view
             // resolve against the selected device. The two group views get no such binding here
             // and inherit this view's data context.
-            deviceControlView.Bind(StyledElement.DataContextProperty, new Binding("SelectedDevice"));
+            deviceControlView.Bind(StyledElement.DataContextProperty, new Binding("CurrentDeviceViewModel"));
             areaGrid.Children.Add(deviceControlView);
 
             inputGroupView = new InputGroupView { IsVisible = false };
@@ -452,7 +452,7 @@ namespace SpeakerManager.Views
             // background, a transparent brush still receives pointer hits across the whole list
             // area.
             inputLinkListBox.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
-            inputLinkListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedDevice.Inputs"));
+            inputLinkListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.InputViewModelCollection"));
             inputLinkListBox.ItemsPanel = new FuncTemplate<Panel>(BuildInputLinkPanel);
             inputLinkListBox.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildInputLinkItem());
             linkPanel.Children.Add(inputLinkListBox);
@@ -469,7 +469,7 @@ namespace SpeakerManager.Views
             var outputLinkListBox = new ListBox { Width = 800 };
             SetStaticResource(outputLinkListBox, StyledElement.ThemeProperty, "ListBoxTheme");
             outputLinkListBox.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
-            outputLinkListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedDevice.Outputs"));
+            outputLinkListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.OutputViewModelCollection"));
             outputLinkListBox.ItemsPanel = new FuncTemplate<Panel>(BuildOutputLinkPanel);
             outputLinkListBox.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildOutputLinkItem());
             linkPanel.Children.Add(outputLinkListBox);
@@ -513,7 +513,7 @@ namespace SpeakerManager.Views
             Grid.SetColumn(inputsListBox, 1);
             SetStaticResource(inputsListBox, StyledElement.ThemeProperty, "ListBoxTheme");
             inputsListBox.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
-            inputsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedDevice.Inputs"));
+            inputsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.InputViewModelCollection"));
             inputsListBox.ItemsPanel = new FuncTemplate<Panel>(BuildInputsPanel);
             inputsListBox.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildInputItem());
             grid.Children.Add(inputsListBox);
@@ -541,7 +541,7 @@ namespace SpeakerManager.Views
             // come from SelectedDevice.Outputs with the output panel and template.
             var outputsListBox = new ListBox { HorizontalAlignment = HorizontalAlignment.Right };
             Grid.SetColumn(outputsListBox, 3);
-            outputsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedDevice.Outputs"));
+            outputsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.OutputViewModelCollection"));
             outputsListBox.ItemsPanel = new FuncTemplate<Panel>(BuildOutputsPanel);
             outputsListBox.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildOutputItem());
             grid.Children.Add(outputsListBox);
@@ -582,16 +582,16 @@ namespace SpeakerManager.Views
             // A DataContext binding resolves against the parent's data context, so SelectedDevice
             // is read from this view. The Preset paths below then resolve against the selected
             // device.
-            presetComboBox.Bind(StyledElement.DataContextProperty, new Binding("SelectedDevice"));
+            presetComboBox.Bind(StyledElement.DataContextProperty, new Binding("CurrentDeviceViewModel"));
             Named(presetComboBox, "presetComboBox", nameScope);
             presetComboBox.Margin = new Thickness(2, 0, 4, 0);
             // Selection is matched by comparing each preset's Id with Preset.SelectedPresetId. If
             // that value is 3, the preset whose Id is 3 is shown, and picking a preset sends its
             // Id back through the SelectedValue binding.
-            presetComboBox.Bind(SelectingItemsControl.SelectedValueProperty, new Binding("Preset.SelectedPresetId"));
-            presetComboBox.SelectedValueBinding = new Binding("Id");
+            presetComboBox.Bind(SelectingItemsControl.SelectedValueProperty, new Binding("CurrentDeviceViewModel.PresetViewModel.CurrentPresetIndex"));
+            presetComboBox.SelectedValueBinding = new Binding("PresetIndex");
             presetComboBox.DisplayMemberBinding = new Binding("Name");
-            presetComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("Preset.Presets"));
+            presetComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.PresetViewModel.ValidPresetCollection"));
             presetComboBox.VerticalAlignment = VerticalAlignment.Center;
             presetComboBox.Width = 160;
             presetPanel.Children.Add(presetComboBox);

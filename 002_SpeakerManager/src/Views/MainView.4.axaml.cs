@@ -16,17 +16,19 @@ namespace SpeakerManager.Views;
 
 public partial class MainView : UserControl
 {
+#if KEPT_OUT_OF_BUILD // MainView.3 builds the tree in code; there is no MainView.axaml
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);
     }
+#endif
 
-    private static async void ShowUpgradeProgress(DeviceViewModel viewModel, TaskDialog td)
+    private static async void ShowUpgradeProgress(DeviceViewModel viewModel, FATaskDialog td)
     {
         await Task.Run(async () =>
         {
             int progress = 0;
-            var state = TaskDialogProgressState.Normal;
+            var state = FATaskDialogProgressState.Normal;
             int delay = 200;
             while (progress < 100)
             {
@@ -39,7 +41,7 @@ public partial class MainView : UserControl
             }
 
             // Hide is posted to the UI thread because this loop runs on a pool thread.
-            Dispatcher.UIThread.Post(() => td.Hide(TaskDialogStandardResult.OK));
+            Dispatcher.UIThread.Post(() => td.Hide(FATaskDialogStandardResult.OK));
         });
     }
 }

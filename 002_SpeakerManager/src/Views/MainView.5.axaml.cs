@@ -18,10 +18,12 @@ namespace SpeakerManager.Views;
 
 public partial class MainView : UserControl
 {
+#if KEPT_OUT_OF_BUILD // the constructor in MainView.axaml.cs is built
     public MainView()
     {
         AvaloniaXamlLoader.Load(this);
     }
+#endif
 
     // Items panel that lays the channel meters out side by side.
     private static ITemplate<Panel?> CreateMeterItemsPanel() =>
@@ -44,7 +46,7 @@ public partial class MainView : UserControl
             panel.Children.Add(label);
             // The paths resolve against each item's data context, and the `as` cast gives a null
             // converter if the resource isn't found.
-            label.Bind(TextBlock.TextProperty, new Binding("Index")
+            label.Bind(TextBlock.TextProperty, new Binding("ChannelIndex")
             {
                 Converter = this.FindResource("IndexToStringConverter") as IValueConverter,
                 ConverterParameter = indexConverterParameter,
@@ -54,9 +56,9 @@ public partial class MainView : UserControl
             panel.Children.Add(meter);
             meter.Background = this.FindResource("LightMeterBackBrush") as IBrush;
             meter.Foreground = this.FindResource("MeterBrush") as IBrush;
-            meter.Bind(RangeBase.MaximumProperty, new Binding("Level.Maximum"));
-            meter.Bind(RangeBase.MinimumProperty, new Binding("Level.Minimum"));
-            meter.Bind(RangeBase.ValueProperty, new Binding("Level.Value"));
+            meter.Bind(RangeBase.MaximumProperty, new Binding("Meter.Maximum"));
+            meter.Bind(RangeBase.MinimumProperty, new Binding("Meter.Minimum"));
+            meter.Bind(RangeBase.ValueProperty, new Binding("Meter.Value"));
             // The fixed size keeps every meter narrow and equal, so many channels fit in one row.
             meter.Width = 3d;
             meter.Height = 36d;

@@ -16,7 +16,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Input;
 using Avalonia.Styling;
-using SpeakerManager.Interfaces;
 namespace SpeakerManager.Views;
 
 public partial class MainView : UserControl

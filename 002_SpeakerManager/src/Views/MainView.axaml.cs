@@ -233,7 +233,7 @@ public partial class MainView : UserControl
     /// </summary>
     private async void AboutButtonClick(object? sender, RoutedEventArgs e)
     {
-        ContentDialog contentDialog = new ContentDialog()
+        FAContentDialog contentDialog = new FAContentDialog()
         {
             Title = Assets.Resources.GetString("About"),
             PrimaryButtonText = Assets.Resources.GetString("OK")
@@ -292,7 +292,7 @@ public partial class MainView : UserControl
 
         if (mainViewModel is not null)
         {
-            CommandBarFlyout? flyout = this.Resources["DeviceCommandBarFlyout"] as CommandBarFlyout;
+            FACommandBarFlyout? flyout = this.Resources["DeviceCommandBarFlyout"] as FACommandBarFlyout;
             flyout.ShowMode = isTransient ? FlyoutShowMode.Transient : FlyoutShowMode.Standard;
 
             if (mainViewModel.CurrentDeviceViewModel is not null)
@@ -316,7 +316,7 @@ public partial class MainView : UserControl
     /// </summary>
     public void ShowDefaultMenu(bool isTransient, Control control)
     {
-        CommandBarFlyout? flyout = this.Resources["DefaultCommandBarFlyout"] as CommandBarFlyout;
+        FACommandBarFlyout? flyout = this.Resources["DefaultCommandBarFlyout"] as FACommandBarFlyout;
         flyout.ShowMode = isTransient ? FlyoutShowMode.Transient : FlyoutShowMode.Standard;
         CopyButton.Tag = control;
         flyout.ShowAt(control);
@@ -337,7 +337,7 @@ public partial class MainView : UserControl
             AppClipboard.SetData(textBox.SelectedText);
         }
 
-        CommandBarFlyout? defaultCommandBarFlyout = this.Resources["DefaultCommandBarFlyout"] as CommandBarFlyout;
+        FACommandBarFlyout? defaultCommandBarFlyout = this.Resources["DefaultCommandBarFlyout"] as FACommandBarFlyout;
         defaultCommandBarFlyout.Hide();
 
     }
@@ -346,7 +346,7 @@ public partial class MainView : UserControl
     {
         TextBox? textBox = CopyButton.Tag as TextBox;
 
-        CommandBarFlyout? defaultCommandBarFlyout = this.Resources["DefaultCommandBarFlyout"] as CommandBarFlyout;
+        FACommandBarFlyout? defaultCommandBarFlyout = this.Resources["DefaultCommandBarFlyout"] as FACommandBarFlyout;
         defaultCommandBarFlyout.Hide();
     }
 
@@ -598,12 +598,12 @@ public partial class MainView : UserControl
                             viewModel.DataService.SendFilePayload(viewModel.DataService.UpgradeTransmissionDataService, DataProvider.OnePacketSize, DspControlType.UpgradeCmd);
 
                             
-                            TaskDialog td = new()
+                            FATaskDialog td = new()
                             {
                                 ShowProgressBar = true,
-                                IconSource = new SymbolIconSource()
+                                IconSource = new FASymbolIconSource()
                                 {
-                                    Symbol = Symbol.Important
+                                    Symbol = FASymbol.Important
                                 },
                                 SubHeader = Assets.Resources.GetString("Upgrading"),
                                 Background = new SolidColorBrush(Color.Parse("#FF242D35"), 1),
@@ -611,7 +611,7 @@ public partial class MainView : UserControl
                                 Content = Assets.Resources.GetString("UpgradeProgress"),
                                 Buttons =
                             {
-                                TaskDialogButton.CancelButton,
+                                FATaskDialogButton.CancelButton,
                             }
                             };
 
@@ -624,7 +624,7 @@ public partial class MainView : UserControl
                             // user cannot close the dialog that way during the upload.
                             td.Opened += (s, e) =>
                             {
-                                s.SetButtonEnabled(TaskDialogStandardResult.Cancel, false);
+                                s.Buttons[0].IsEnabled = false;
                             };
 
                             // Setting XamlRoot places the TaskDialog on this view's visual root.
@@ -632,12 +632,12 @@ public partial class MainView : UserControl
 
                             var result = await td.ShowAsync(false);
 
-                            if (result is TaskDialogStandardResult)
+                            if (result is FATaskDialogStandardResult)
                             {
-                                TaskDialogStandardResult r = (TaskDialogStandardResult)result;
+                                FATaskDialogStandardResult r = (FATaskDialogStandardResult)result;
                                 // Only a Cancel or Close result clears the pending upload bytes.
                                 // Other results leave them as they are.
-                                if (r == TaskDialogStandardResult.Cancel || r == TaskDialogStandardResult.Close)
+                                if (r == FATaskDialogStandardResult.Cancel || r == FATaskDialogStandardResult.Close)
                                 {
                                     viewModel.DataService.UpgradeTransmissionDataService.ClearUploadBytes();
                                 }
@@ -801,10 +801,10 @@ public partial class MainView : UserControl
             DeviceViewModel? viewModel = mainViewModel.CurrentDeviceViewModel;
             if (viewModel is not null)
             {
-                ContentDialogResult result = await MessageContentDialog.ShowMessage(Assets.Resources.GetString("DSPRestTip"));
+                FAContentDialogResult result = await MessageContentDialog.ShowMessage(Assets.Resources.GetString("DSPRestTip"));
                 // Only the primary button sends the clear command. Any other result leaves the
                 // device unchanged.
-                if (result == ContentDialogResult.Primary)
+                if (result == FAContentDialogResult.Primary)
                 {
                     // 預設檔及元器件初始值到預設QD檔
                     ClearPresetsSceneParamPayload clearPresetsSceneParamPayload = new ClearPresetsSceneParamPayload()

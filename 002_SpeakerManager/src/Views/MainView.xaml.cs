@@ -7,13 +7,10 @@
  * ApplyIconButtonStyle gives the header buttons their shared look.
  */
 using Avalonia.Controls;
-using SpeakerManager.Utils;
-using SpeakerManager.Modules;
 using SpeakerManager.ViewModels;
 using System;
 using Avalonia.Threading;
 using System.Numerics;
-using SpeakerManager.Views.Components;
 using Avalonia.Interactivity;
 using Avalonia;
 using Avalonia.Data;
@@ -76,11 +73,11 @@ public partial class MainView : UserControl
         statusButton.AddHandler(Button.ClickEvent, Button_Click_1, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         // FindResource runs once at build time; if the key is missing, the as-cast yields null and
         // the binding passes State.IsOnline through unconverted.
-        statusButton.Bind(Button.ForegroundProperty, new Binding("State.IsOnline")
+        statusButton.Bind(Button.ForegroundProperty, new Binding("ConnectStatusViewModel.IsConnected")
         {
             Converter = this.FindResource("BooleanValueToForegroundConverter") as IValueConverter
         });
-        statusButton.Bind(ContentControl.ContentProperty, new Binding("StatusIcon"));
+        statusButton.Bind(ContentControl.ContentProperty, new Binding("ConnectedStatusButtonContent"));
         ApplyIconButtonStyle(statusButton, new Thickness(5, 0, 5, 0), 20);
 
         // This button shares column 0 with the status button and starts hidden, so nothing shows
@@ -101,7 +98,7 @@ public partial class MainView : UserControl
         };
         headerGrid.Children.Add(nameText);
         Grid.SetColumn(nameText, 1);
-        nameText.Bind(TextBlock.TextProperty, new Binding("DeviceName"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
 
         var toggleButton = new Button();
         headerGrid.Children.Add(toggleButton);
@@ -144,13 +141,13 @@ public partial class MainView : UserControl
 
         var modelCodeText = new TextBlock();
         modelPanel.Children.Add(modelCodeText);
-        modelCodeText.Bind(TextBlock.TextProperty, new Binding("Model.Code"));
+        modelCodeText.Bind(TextBlock.TextProperty, new Binding("DeviceTypeViewModel.PrefixModelName"));
         modelCodeText.Margin = new Thickness(4, 0, 0, 0);
         modelCodeText.FontSize = 30;
 
         var modelSuffixText = new TextBlock();
         modelPanel.Children.Add(modelSuffixText);
-        modelSuffixText.Bind(TextBlock.TextProperty, new Binding("Model.Suffix"));
+        modelSuffixText.Bind(TextBlock.TextProperty, new Binding("DeviceTypeViewModel.SuffixModelName"));
         // The top margin of 18 drops the smaller suffix down so it sits near the baseline of the
         // 30-point code beside it.
         modelSuffixText.Margin = new Thickness(0, 18, 0, 0);
@@ -168,7 +165,7 @@ public partial class MainView : UserControl
         inputMeterList.Bind(StyledElement.ThemeProperty, inputMeterList.GetResourceObservable("MeterListBoxTheme"));
         inputMeterList.Margin = new Thickness(2, 0, 0, 0);
         inputMeterList.Height = 52;
-        inputMeterList.Bind(ItemsControl.ItemsSourceProperty, new Binding("InputMeters"));
+        inputMeterList.Bind(ItemsControl.ItemsSourceProperty, new Binding("InputViewModelCollection"));
         inputMeterList.ItemsPanel = BuildMeterItemsPanel();
         inputMeterList.ItemTemplate = BuildMeterItemTemplate();
 
@@ -180,7 +177,7 @@ public partial class MainView : UserControl
             Height = 52
         };
         meterRow.Children.Add(outputMeterList);
-        outputMeterList.Bind(ItemsControl.ItemsSourceProperty, new Binding("OutputMeters"));
+        outputMeterList.Bind(ItemsControl.ItemsSourceProperty, new Binding("OutputViewModelCollection"));
         outputMeterList.ItemsPanel = BuildIndicatorItemsPanel();
         outputMeterList.ItemTemplate = BuildIndicatorItemTemplate();
 
@@ -192,7 +189,7 @@ public partial class MainView : UserControl
             VerticalAlignment = VerticalAlignment.Bottom
         };
         meterColumn.Children.Add(descriptionText);
-        descriptionText.Bind(TextBlock.TextProperty, new Binding("Description"));
+        descriptionText.Bind(TextBlock.TextProperty, new Binding("IpAddress"));
 
         return viewbox;
     }

@@ -5,20 +5,21 @@
 using System;
 using Avalonia;
 using Avalonia.Reactive;
-using Microsoft.Extensions.DependencyInjection;
 using SpeakerManager.ViewModels;
 using FluentAvalonia.UI.Windowing;
 
 namespace  SpeakerManager.Views;
 
-public partial class MainWindow : AppWindow
+public partial class MainWindow : FAAppWindow
 {
     public MainWindow()
     {
 
         InitializeComponent();
         TitleBar.ExtendsContentIntoTitleBar = true;
+#if KEPT_OUT_OF_BUILD // FluentAvalonia 3 has no hit-test type; the title bar passes input through itself
         TitleBar.TitleBarHitTestType = TitleBarHitTestType.Complex;
+#endif
         App.MainView = MainView;
 
         this.Closing += MainWindow_Closing;

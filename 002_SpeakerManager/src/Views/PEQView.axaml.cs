@@ -43,7 +43,7 @@ public partial class PEQView : UserControl
                 // 2, only AlgorithmTypeIndex 258 gives 256 and is drawn.
                 int algorithmTypeIndex = e.AlgorithmTypeIndex - channelIndex;
                 
-                if (vm.ChannelViewModel.ChannelViewModelType == ChannelViewModel.ViewModelType.Input)
+                if (vm.ChannelViewModel.ChannelViewModelType == ChannelViewModelType.Input)
                 {
                     if (algorithmTypeIndex == 256)
                     {

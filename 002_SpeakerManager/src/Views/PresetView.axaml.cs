@@ -17,7 +17,7 @@ using FluentAvalonia.UI.Media.Animation;
 using FluentAvalonia.UI.Media;
 using SpeakerManager.Assets;
 using SpeakerManager.Misc;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.Services;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Views.Dialogs;
@@ -29,6 +29,11 @@ namespace SpeakerManager.Views;
 
 public partial class PresetView : UserControl
 {
+    public PresetView()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// Pre-edit copy of the row being edited, holding its index, name and description. It is null
     /// until the first edit begins and is replaced at each new edit.
@@ -77,7 +82,7 @@ public partial class PresetView : UserControl
                             viewModel.DeviceViewModel.DataService.SendQueryCommand(DspControlType.PresetSceneFileActiveCmd);
                         }
 
-                        await MessageContentDialog.ShowMessage(Resources.GetString("InvalidPresetName"));
+                        await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidPresetName"));
                         return;
                     }
 
@@ -155,17 +160,17 @@ public partial class PresetView : UserControl
                 }
             }
 
-            var dialog = new ContentDialog()
+            var dialog = new FAContentDialog()
             {
-                PrimaryButtonText = Resources.GetString("OK"),
-                CloseButtonText = Resources.GetString("Cancel"),
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
                 BorderThickness = new Avalonia.Thickness(2),
             };
 
             var dialogContent = new MessageDialog() { Width = 400, Height = 50 };
 
             // Name and description edits share one dialog; only the tip text differs.
-            var tipMessage = displayIndex == (int)PresetDataColumns.PresetName ? Resources.GetString("SceneNameTip"): Resources.GetString("DescriptionTip");
+            var tipMessage = displayIndex == (int)PresetDataColumns.PresetName ? Assets.Resources.GetString("SceneNameTip"): Assets.Resources.GetString("DescriptionTip");
 
             dialogContent.SetTextMessage(tipMessage);
 
@@ -174,7 +179,7 @@ public partial class PresetView : UserControl
 
             var result = await dialog.ShowAsync();
 
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 if (DataContext is PresetViewModel viewModel)
                 {
@@ -271,15 +276,15 @@ public partial class PresetView : UserControl
         var selectItem = presetDataGrid.SelectedItem;
         if (selectItem is PresetModel presetModel)
         {
-            var dialog = new ContentDialog()
+            var dialog = new FAContentDialog()
             {
-                PrimaryButtonText = Resources.GetString("OK"),
-                CloseButtonText = Resources.GetString("Cancel"),
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
                 BorderThickness = new Avalonia.Thickness(2)
             };
 
             var dialogContent = new MessageDialog() { Width = 400, Height = 50 };
-            var tipMessage = Resources.GetString("DeleteTip");
+            var tipMessage = Assets.Resources.GetString("DeleteTip");
 
             dialogContent.SetTextMessage(tipMessage);
 
@@ -288,7 +293,7 @@ public partial class PresetView : UserControl
 
             var result = await dialog.ShowAsync();
 
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 if (DataContext is PresetViewModel viewModel)
                 {
@@ -368,11 +373,11 @@ public partial class PresetView : UserControl
         var selectItem = presetDataGrid.SelectedItem;
         if (selectItem is PresetModel presetModel)
         {
-            var dialog = new ContentDialog()
+            var dialog = new FAContentDialog()
             {
-                Title = Resources.GetString("Store"),
-                PrimaryButtonText = Resources.GetString("OK"),
-                CloseButtonText = Resources.GetString("Cancel"),
+                Title = Assets.Resources.GetString("Store"),
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
                 BorderThickness = new Avalonia.Thickness(2)
             };
 
@@ -386,7 +391,7 @@ public partial class PresetView : UserControl
 
             var result = await dialog.ShowAsync();
 
-            if (result == ContentDialogResult.Primary)
+            if (result == FAContentDialogResult.Primary)
             {
                 if (DataContext is PresetViewModel viewModel)
                 {
@@ -396,7 +401,7 @@ public partial class PresetView : UserControl
                     // reopened.
                     if (!VerificationHelper.IsValidName(presetViewModel.Name))
                     {
-                        await MessageContentDialog.ShowMessage(Resources.GetString("InvalidPresetName"));
+                        await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidPresetName"));
                         return;
                     }
 

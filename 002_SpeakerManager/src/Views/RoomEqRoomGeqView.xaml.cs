@@ -34,7 +34,7 @@ public partial class DeviceControlView : UserControl
         };
         // Narrows the DelayChannelView's DataContext to the host's Delay object, so the view's own
         // bindings resolve against that object.
-        delayView[!DataContextProperty] = new Binding("Delay");
+        delayView[!DataContextProperty] = new Binding("DelayViewModel");
         return delayView;
     }
 

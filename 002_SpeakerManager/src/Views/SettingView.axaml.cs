@@ -13,7 +13,7 @@ using FluentAvalonia.UI.Controls;
 using SpeakerManager.Assets;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
-using SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Services.DataProtocol;
 using SpeakerManager.ViewModels;
 using SpeakerManager.Views.Dialogs;
 using System;
@@ -33,11 +33,11 @@ public partial class SettingView : UserControl
     /// </summary>
     private async void Button_Click(object sender, RoutedEventArgs e)
     {
-        ContentDialog contentDialog = new ContentDialog
+        FAContentDialog contentDialog = new FAContentDialog
         {
-            Title = Resources.GetString("Rename"),
-            PrimaryButtonText = Resources.GetString("OK"),
-            CloseButtonText = Resources.GetString("Cancel"),
+            Title = Assets.Resources.GetString("Rename"),
+            PrimaryButtonText = Assets.Resources.GetString("OK"),
+            CloseButtonText = Assets.Resources.GetString("Cancel"),
             BorderThickness = new Avalonia.Thickness(2)
         };
         // The dialog gets the view's DataContext so it binds to the same SettingViewModel; its
@@ -45,8 +45,8 @@ public partial class SettingView : UserControl
         RenameDialog renameDialog = new RenameDialog{ DataContext = this.DataContext };
         contentDialog.Content = renameDialog;
         contentDialog.Background = new SolidColorBrush(Color.Parse("#FF1C262F"), 1);
-        ContentDialogResult result = await contentDialog.ShowAsync();
-        if (result == ContentDialogResult.Primary)
+        FAContentDialogResult result = await contentDialog.ShowAsync();
+        if (result == FAContentDialogResult.Primary)
         {
             SettingViewModel? vm = this.DataContext as SettingViewModel;
             if (vm != null)
@@ -56,7 +56,7 @@ public partial class SettingView : UserControl
                 // 21-character one shows InvalidName and nothing is sent.
                 if(!StringHelper.IsAllAscii(newDeviceName) || newDeviceName.Length >= 21)
                 {
-                    await MessageContentDialog.ShowMessage(Resources.GetString("InvalidName"));
+                    await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidName"));
                     return;
                 }
                 NetworkDeviceNamePayload  namePaylod = new NetworkDeviceNamePayload();
@@ -91,11 +91,11 @@ public partial class SettingView : UserControl
         SettingViewModel? setting = dataContx as SettingViewModel;
         if (setting != null)
         {
-            ContentDialog contentDialog = new ContentDialog
+            FAContentDialog contentDialog = new FAContentDialog
             {
-                Title = Resources.GetString("NetworkSetting"),
-                PrimaryButtonText = Resources.GetString("OK"),
-                CloseButtonText = Resources.GetString("Cancel"),
+                Title = Assets.Resources.GetString("NetworkSetting"),
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
                 BorderThickness = new Avalonia.Thickness(2)
             };
             NetworkDialog networkDialog = new NetworkDialog{};
@@ -106,8 +106,8 @@ public partial class SettingView : UserControl
             // opens with the current values.
             contentDialog.DataContext = setting.NetworkModel;
             contentDialog.Background = new SolidColorBrush(Color.Parse("#FF1C262F"), 1);
-            ContentDialogResult result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            FAContentDialogResult result = await contentDialog.ShowAsync();
+            if (result == FAContentDialogResult.Primary)
             {
                 // DataContext is read again after the await, so the payload goes to the view model
                 // that is current when the dialog closes.
@@ -127,7 +127,7 @@ public partial class SettingView : UserControl
                     {
                         if(networkDialog.DynamicRadioButton.IsChecked != true)
                         {
-                            await MessageContentDialog.ShowMessage(Resources.GetString("InvalidIP"));
+                            await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidIP"));
                             return;
                         }
                     }
@@ -140,7 +140,7 @@ public partial class SettingView : UserControl
                     // A new address on the link in use breaks the connection. IsConnected is
                     // cleared only when the connection runs over the network, after the user
                     // closes the DisconnectedTip message.
-                    await MessageContentDialog.ShowMessage(Resources.GetString("DisconnectedTip"));
+                    await MessageContentDialog.ShowMessage(Assets.Resources.GetString("DisconnectedTip"));
                     if(vm.DeviceViewModel.ConnectStatusViewModel.SendInfo.CommunicationDataType == CommunicationDataType.NetWork)
                     {
                         vm.DeviceViewModel.ConnectStatusViewModel.IsConnected = false;
@@ -162,10 +162,10 @@ public partial class SettingView : UserControl
         SettingViewModel? setting = dataContx as SettingViewModel;
         if (setting != null)
         {
-            ContentDialog contentDialog = new ContentDialog
+            FAContentDialog contentDialog = new FAContentDialog
             {
-                PrimaryButtonText = Resources.GetString("OK"),
-                CloseButtonText = Resources.GetString("Cancel"),
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
                 BorderThickness = new Avalonia.Thickness(2)
             };
             NetworkDialog networkDialog = new NetworkDialog { };
@@ -174,8 +174,8 @@ public partial class SettingView : UserControl
             networkDialog.DataContext = setting.DanteNetworkModel;
             contentDialog.Content = networkDialog;          
             contentDialog.Background = new SolidColorBrush(Color.Parse("#FF1C262F"), 1);
-            ContentDialogResult result = await contentDialog.ShowAsync();
-            if (result == ContentDialogResult.Primary)
+            FAContentDialogResult result = await contentDialog.ShowAsync();
+            if (result == FAContentDialogResult.Primary)
             {
                 dataContx = DataContext;
                 SettingViewModel? vm = dataContx as SettingViewModel;
@@ -189,7 +189,7 @@ public partial class SettingView : UserControl
                     {
                         if (networkDialog.DynamicRadioButton.IsChecked != true)
                         {
-                            await MessageContentDialog.ShowMessage(Resources.GetString("InvalidIP"));
+                            await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidIP"));
                             return;
                         }
                     }
@@ -199,7 +199,7 @@ public partial class SettingView : UserControl
                     NetHelper.StringCopyToIPBytes(netMask, networkPayload.Netmask);
                     networkPayload.DHCP = (byte)dhcp;
                     vm.SendPayLoad(DspControlType.DanteNetworkConfigCmd, networkPayload);
-                    await MessageContentDialog.ShowMessage(Resources.GetString("DisconnectedTip"));
+                    await MessageContentDialog.ShowMessage(Assets.Resources.GetString("DisconnectedTip"));
                     if (vm.DeviceViewModel.ConnectStatusViewModel.SendInfo.CommunicationDataType == CommunicationDataType.NetWork)
                     {
                         vm.DeviceViewModel.ConnectStatusViewModel.IsConnected = false;

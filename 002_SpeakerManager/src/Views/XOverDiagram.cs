@@ -294,9 +294,9 @@ public class XOverDiagram : DiagramBase
             ctx.LineTo(new Point(CoordinateRect.Right, CoordinateRect.Bottom), false);
             ctx.LineTo(new Point(CoordinateRect.Left, CoordinateRect.Bottom), false);
             var background = new SolidColorBrush(ColorScheme.DiagramPassCurveColor);
-            var point = new SolidColorBrush(ColorScheme.ConnectLineColor);
+            var pointBrush = new SolidColorBrush(ColorScheme.ConnectLineColor);
             if (XOverModel.LowPass.Enable.Value) background = new SolidColorBrush(ColorScheme.DiagramCurveColor);
-            g.DrawGeometry(background, new Pen(point, 1.5), fillGeometry);
+            g.DrawGeometry(background, new Pen(pointBrush, 1.5), fillGeometry);
         }
     }
 
@@ -487,9 +487,9 @@ public class XOverDiagram : DiagramBase
         _middle.Freq = (float)(GetF((GetX(XOverModel.HighPass.Frequency.Value) +
                                      GetX(XOverModel.LowPass.Frequency.Value)) / 2.0));
         _middle.Gain = (XOverModel.HighPass.Gain.Value + XOverModel.LowPass.Gain.Value) / 2.0;
-        _highGain.Freq = XOverModel.HighPass.Frequency.Value;
+        _highGain.Freq = (float)XOverModel.HighPass.Frequency.Value;
         _highGain.Gain = XOverModel.HighPass.Gain.Value;
-        _lowGain.Freq = XOverModel.LowPass.Frequency.Value;
+        _lowGain.Freq = (float)XOverModel.LowPass.Frequency.Value;
         _lowGain.Gain = XOverModel.LowPass.Gain.Value;
     }
 

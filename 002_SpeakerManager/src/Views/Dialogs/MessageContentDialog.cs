@@ -12,9 +12,9 @@ namespace SpeakerManager.Views.Dialogs;
 
 public class MessageContentDialog
 {
-    public static async Task<ContentDialogResult> ShowMessage(string message)
+    public static async Task<FAContentDialogResult> ShowMessage(string message)
     {
-        var d = new ContentDialog
+        var d = new FAContentDialog
         {
             PrimaryButtonText = Resources.GetString("OK"),
             CloseButtonText = Resources.GetString("Cancel"),
