@@ -82,10 +82,10 @@ namespace SpeakerManager.Misc
         public static FilePickerFileType OtaFile { get; } = new("Firmware File") { Patterns = new[] { "*.bin" } };
     }
 
-    /// <summary>Column order of the preset grid.</summary>
+    /// <summary>Column order of the preset grid (DisplayIndex), its hidden select column first.</summary>
     public enum PresetDataColumns
     {
-        ID, PresetName, Input, Mixer, Output, Description
+        Select, ID, PresetName, Input, Mixer, Output, Description
     }
 
     public static class ValueConverter

@@ -106,6 +106,7 @@ namespace SpeakerManager.Services
         private void USBDataProcess(object obj)
         {
             while (true)
+            try
             {
                 if (USBInfoViewModel == null)
                 {
@@ -167,6 +168,8 @@ namespace SpeakerManager.Services
                 Thread.Sleep(1);
 
             }
+            // A port that goes away (unplugged) throws here; the thread waits instead of ending the process.
+            catch (Exception) { Thread.Sleep(100); }
         }
         private void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -583,7 +586,7 @@ namespace SpeakerManager.Services
                     break;
                 case DspControlType.PresetSceneFileInfoUploadCmd:
                     var saveOrLoadPresetSceneFileParameterPayload = DataConverter.ToStruct<UploadPresetsSceneInfoPayload>(packet.Payload);
-                    OnPresetSceneSetupCmdRes(this, new AudioDataEventArgs(uid, saveOrLoadPresetSceneFileParameterPayload));
+                    OnPresetSceneSetupCmdRes?.Invoke(this, new AudioDataEventArgs(uid, saveOrLoadPresetSceneFileParameterPayload));
                     break;
                 case DspControlType.PresetSceneFileActiveCmd:
                     var selectPresetSceneFilePayload = DataConverter.ToStruct<ActivePresetParamPayload>(packet.Payload);

@@ -35,6 +35,9 @@ namespace SpeakerManager.Services
 
     public enum DSPParamGetResult { Start, Continue, End, Error }
 
+    /// <summary>DeviceLoginAckPayload.AckState and FileTransferAckParamPayload.AckFlag.</summary>
+    public enum AckState : byte { Refused, Accepted }
+
     /// <summary>Compressor items, numbered as InputCompressorItem.</summary>
     public enum DspControlItem
     {

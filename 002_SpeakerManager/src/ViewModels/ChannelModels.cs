@@ -320,22 +320,23 @@ namespace SpeakerManager.ViewModels
         {
             if (sender is IDSPParameter parameter)
             {
-                // Collects each device once, so a device with several channels in the group gets
-                // the parameter only once. With no ControlChannels nothing is sent.
-                List<DeviceViewModel> devices = new List<DeviceViewModel>();
+                // Each member channel takes the value into its own parameter at the same place,
+                // which its device then sends. With no ControlChannels nothing is sent.
+                int index = Parameters(ChannelViewModel).IndexOf(parameter);
                 foreach (var item in ControlChannels)
                 {
-                    if (!devices.Contains(item.DeviceViewModel))
+                    if (Parameters(item.ChannelViewModel).ElementAtOrDefault(index) is { } member)
                     {
-                        devices.Add(item.DeviceViewModel);
+                        member.DSPValue = parameter.DSPValue;
                     }
-                }
-                foreach (var device in devices)
-                {
-                    device.DataService.ProcessDSPParameter(parameter);
                 }
             }
         }
+
+        /// <summary>A channel's parameters in the order the group registers them.</summary>
+        private static List<IDSPParameter> Parameters(ChannelViewModel channel) =>
+            channel.DSPParameterList.Select(d => d.DSPParameter)
+                .Concat(channel.DSPViews.Values.OfType<AudioModelBase>().SelectMany(m => m.DSPParameterList).Select(d => d.DSPParameter)).ToList();
 
         private void RegisterGroupViewModel(GroupViewModel group)
         {

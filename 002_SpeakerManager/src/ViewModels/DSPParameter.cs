@@ -79,9 +79,10 @@ namespace SpeakerManager.ViewModels
                     Maximum = (TValue)value;
             }
         }
+        /// <summary>The device's raw integer: the value times 10^Offset (bool as 0/1), as the setter takes it.</summary>
         public object DSPValue
         {
-            get => Value;
+            get => Value is bool b ? (b ? 1 : 0) : (int)Math.Round(Convert.ToDouble(Value) * Math.Pow(10, Offset));
             set
             {
                 // Only boxed int input is used. For bool, 0 gives false and any other number gives

@@ -1,9 +1,11 @@
 /*
  * One listed device: its model, channels with their DSP blocks, mixer, presets, locks, settings and
- * connection. This issue builds what the views need to open a device page; sending, replies, login
- * and presets on the wire are filled in by the wire-layer issue (10).
+ * connection. Each edited DSP parameter goes to the device through DataService; the device's
+ * parameter replies and meters are applied back without being sent again. Connecting logs in.
  */
 using System.Collections.ObjectModel;
+using System.ComponentModel;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
@@ -30,6 +32,12 @@ namespace SpeakerManager.ViewModels
         [ObservableProperty] private ChannelViewModel _currentChannelViewModel;
         [ObservableProperty] private InputViewModel _currentInputViewModel;
         [ObservableProperty] private OutputViewModel _currentOutputViewModel;
+        /// <summary>The password sent at login (the device's login permission decides whether it is needed).</summary>
+        [ObservableProperty] private string _password = string.Empty;
+        [ObservableProperty] private bool _isLoginRefused;
+
+        /// <summary>The device's parameters by their wire key (AudioDataService.ParameterKey).</summary>
+        private readonly Dictionary<string, List<IDSPParameter>> _parameters = new Dictionary<string, List<IDSPParameter>>();
 
         public DeviceTypeViewModel DeviceTypeViewModel { get; }
         public ConnectStatusViewModel ConnectStatusViewModel { get; }
@@ -66,6 +74,97 @@ namespace SpeakerManager.ViewModels
             PresetViewModel = new PresetViewModel(this, 16);
             LockViewModel = new LockViewModel(this, deviceTypeViewModel.InputNumber, deviceTypeViewModel.OutputNumber);
             SettingViewModel = new SettingViewModel(this);
+            RegisterParameters();
+            DataService.OnDeviceLoginRes += DataService_OnDeviceLoginRes;
+            DataService.OnDSPParameterGetRes += (s, e) => Dispatcher.UIThread.Post(() => e.DspParamPackets.ForEach(p => Apply(AudioDataService.ParameterKey(p), AudioDataService.ParameterValue(p))));
+            DataService.OnInputModuleMeterCmdRes += DataService_OnModuleMeterCmdRes;
+            DataService.OnOutputModuleMeterCmdRes += DataService_OnModuleMeterCmdRes;
+            DataService.OnPresetSceneClearRes += DataService_OnPresetSceneClearRes;
+            DataService.OnUploadFirFileRes += (s, e) => ContinueUpload(e, DataService.FirFileTransmissionDataService, DataProvider.OnePacketLength, DspControlType.FirFileDataUploadCmd);
+            DataService.OnPcUploadPresetSceneFileRes += (s, e) => ContinueUpload(e, DataService.PresetFileTransmissionDataService, 500, DspControlType.PcUploadPresetSceneFilePayloadCmd);
+            DataService.OnUpgradeRes += (s, e) => ContinueUpload(e, DataService.UpgradeTransmissionDataService, DataProvider.OnePacketSize, DspControlType.UpgradeCmd);
+            RegisterSettingReplies();
+        }
+
+        /// <summary>Every DSP parameter of the channels, their blocks and the mixer.</summary>
+        public IEnumerable<IDSPParameter> DSPParameters =>
+            InputViewModelCollection.Cast<ChannelViewModel>().Concat(OutputViewModelCollection)
+                .SelectMany(c => c.DSPParameterList.Concat(c.DSPViews.Values.OfType<AudioModelBase>().SelectMany(v => v.DSPParameterList)))
+                .Concat(MixerViewModel.InputMixerViewModelCollection.SelectMany(m => m.MixerModelCollection).SelectMany(m => m.DSPParameterList))
+                .Select(t => t.DSPParameter).Distinct();
+
+        /// <summary>Keys each parameter by its wire form and sends each edit that is not a meter.</summary>
+        private void RegisterParameters()
+        {
+            foreach (var parameter in DSPParameters)
+            {
+                var key = AudioDataService.ParameterKey(AudioDataService.Instance.ToDspParamPacket(parameter, 0));
+                if (!_parameters.TryGetValue(key, out var list))
+                    _parameters[key] = list = new List<IDSPParameter>();
+                list.Add(parameter);
+                if (!DataProvider.IsMeterItem(parameter.DspParamType, (byte)parameter.DspControlItem))
+                    parameter.DSPPropertyChanged += Parameter_DSPPropertyChanged;
+            }
+        }
+
+        private void Parameter_DSPPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(DSPParameter<int>.Value) && sender is IDSPParameter parameter)
+                DataService.ProcessDSPParameter(parameter);
+        }
+
+        /// <summary>Sets the parameters of that key to a device value without sending it back.</summary>
+        private void Apply(string key, int value)
+        {
+            if (!_parameters.TryGetValue(key, out var list))
+                return;
+            foreach (var parameter in list)
+            {
+                parameter.IsNotSend = true;
+                parameter.DSPValue = value;
+                parameter.IsNotSend = false;
+            }
+        }
+
+        private void DataService_OnModuleMeterCmdRes(object sender, DSPMeterEventArgs e) => Dispatcher.UIThread.Post(() =>
+        {
+            foreach (var payload in e.Payloads)
+            {
+                if (payload is InputModuleMeterSyncParamPayload input)
+                    Apply($"{input.AlgorithmTypeIndex}.{input.PropertyItem}", input.Value);
+                else if (payload is OutputModuleMeterSyncParamPayload output)
+                    Apply($"{output.AlgorithmTypeIndex}.{output.PropertyItem}", output.Value);
+            }
+        });
+
+        /// <summary>An accepted login connects and reads the device's parameters; a refused one leaves it disconnected.</summary>
+        private void DataService_OnDeviceLoginRes(object sender, AudioDataEventArgs e) => Dispatcher.UIThread.Post(() =>
+        {
+            bool accepted = e.Payload is DeviceLoginAckPayload { AckState: (byte)AckState.Accepted };
+            IsLoginRefused = !accepted;
+            ConnectStatusViewModel.IsConnected = accepted;
+            if (accepted)
+            {
+                DataService.SendQueryCommand(DspControlType.DSPAudioModuleParamCmd);
+                QuerySettings();
+            }
+        });
+
+        /// <summary>After a factory reset (scene 255) every parameter takes its default and the device is read again.</summary>
+        private void DataService_OnPresetSceneClearRes(object sender, AudioDataEventArgs e) => Dispatcher.UIThread.Post(() =>
+        {
+            if (e.Payload is not ClearPresetsSceneParamPayload { SceneID: 255 })
+                return;
+            foreach (var parameter in DSPParameters)
+                parameter.Reset();
+            DataService.SendQueryCommand(DspControlType.DSPAudioModuleParamCmd);
+        });
+
+        /// <summary>Each accepted chunk of a file upload sends the next one.</summary>
+        private void ContinueUpload(AudioDataEventArgs e, TransmissionDataService service, uint size, DspControlType command)
+        {
+            if (e.Payload is FileTransferAckParamPayload { AckFlag: (byte)AckState.Accepted } && service.UploadBytes != null)
+                DataService.SendFilePayload(service, size, command);
         }
 
         partial void OnNameChanged(string value) => OnPropertyChanged(nameof(NameAndIpAddress));
@@ -106,9 +205,16 @@ namespace SpeakerManager.ViewModels
             return name is "Gain" or "Polarity" ? channel : null;
         }
 
-        public void SetConnectStatus(bool isConnected) => ConnectStatusViewModel.IsConnected = isConnected;
+        /// <summary>Connecting sends the login (the reply connects); disconnecting stops sending.</summary>
+        public void SetConnectStatus(bool isConnected)
+        {
+            IsLoginRefused = false;
+            if (isConnected)
+                DataService.ConnectDevice("user", Password ?? string.Empty);
+            else
+                ConnectStatusViewModel.IsConnected = false;
+        }
 
-        /// <summary>Sends a command to the device (wire-layer issue).</summary>
         public void SendPayLoad(DspControlType dspControlType, IPayload payload) => DataService.SendPayloadCommand(dspControlType, payload);
 
         public void Copy() => (CurrentChannelViewModel as IClipboard)?.Copy();
@@ -119,12 +225,5 @@ namespace SpeakerManager.ViewModels
 
         public void Upgrade() { }
 
-        public PresetSceneFilePayload DeviceViewModelToPresetSceneFilePayload() => throw new NotImplementedException("wire-layer issue");
-
-        public void SetPresetSceneFilePayloadToDeviceViewModel(PresetSceneFilePayload payload) => throw new NotImplementedException("wire-layer issue");
-
-        public void ExportPreset(int sceneId) => throw new NotImplementedException("wire-layer issue");
-
-        public void ImportPreset(int sceneId, PresetSceneFilePayload payload) => throw new NotImplementedException("wire-layer issue");
     }
 }

@@ -45,10 +45,10 @@ namespace SpeakerManager.ViewModels
             set
             {
                 // Every assignment also recreates the UDP clients, even when the same interface is
-                // set again.
+                // set again. The field is set first (the clients read it), so the change is raised here.
                 _currentNetworkInterface = value;
                 UDPClientReCreate();
-                SetProperty(ref _currentNetworkInterface , value);
+                OnPropertyChanged();
             }
         }
 
@@ -389,8 +389,13 @@ namespace SpeakerManager.ViewModels
             {
                 NewUSBDevices.Clear();
 
-                // WMI exists on Windows only; elsewhere no USB port is listed (wire-layer issue).
-                if (OperatingSystem.IsWindows())
+                // WMI exists on Windows only; elsewhere the system lists the ports.
+                if (!OperatingSystem.IsWindows())
+                {
+                    foreach (var usbDevice in UsbDevice.SystemDevices().Where(d => d.PID == "4010" && d.VID == "045B"))
+                        NewUSBDevices.Add(new USBInfoViewModel(usbDevice));
+                }
+                else
                 using (var searcher = new ManagementObjectSearcher(WMI_QUERY))
                 {
                     // The query returns Plug and Play entities of one device class. Each DeviceID
@@ -600,8 +605,9 @@ namespace SpeakerManager.ViewModels
         /// Removes real network devices whose counter has reached zero. Virtual and USB devices are
         /// never removed here, and USB devices leave only when their port disappears.
         /// </summary>
-        private void OnTimedEvent(Object? source, ElapsedEventArgs e)
+        private void OnTimedEvent(Object? source, ElapsedEventArgs e) => Dispatcher.UIThread.Post(() =>
         {
+            // The list is bound by the view, so it is changed on the UI thread.
             List<DeviceViewModel> removeDevices = new List<DeviceViewModel>();
             foreach (var dvm in DeviceViewModelCollection)
             {
@@ -615,7 +621,7 @@ namespace SpeakerManager.ViewModels
             {
                 DeviceViewModelCollection.Remove(device);
             }
-        }
+        });
 
         /// <summary>
         /// The discovery event comes from the shared AudioDataService singleton. The property hook

@@ -40,7 +40,7 @@ namespace SpeakerManager.ViewModels
             Services.DspParamType type = (channelViewModel.ChannelViewModelType == ChannelViewModelType.OutputChannel) ? Services.DspParamType.LIMTER_PEAK : Services.DspParamType.LIMTER_PEAK;
             DspParamType = type;
 
-            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, type, 0x6, 1, 0);
+            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, type, (int)Services.OutputPeakLimiterItem.OutputPeakLimiterEnableItem, 1, 0);
             Threshold = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 22, -60, 22, type, 0x1, 1, 1);
             Release = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 500, 10, 250, type, 0x0, 1, 1);
             Meter = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 0, -60, 0, type, 0x3, 1, 1);

@@ -52,7 +52,7 @@ namespace SpeakerManager.ViewModels
             // The numbers after the type differ from the peak limiter's, for example Threshold is
             // 0x3 here but 0x1 there, so constructor arguments cannot be copied from one limiter
             // to the other.
-            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, type, 0x6, 1, 0);
+            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, type, (int)Services.OutputRmsLimiterItem.OutputRmsLimiterEnableItem, 1, 0);
             Threshold = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 22, -60, 22, type, 0x3, 1, 1);
             Attack = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 500, 1, 10, type, 0x0, 1, 1);
             Release = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 500, 10, 250, type, 0x2, 1, 1);

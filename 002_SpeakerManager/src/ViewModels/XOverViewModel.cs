@@ -66,7 +66,8 @@ namespace SpeakerManager.ViewModels
             // The FIR model sets its own FIR parameter type in its constructor, so its payloads
             // use a separate index block.
             FirViewModel = new FIRViewModel(ChannelViewModel.ChannelIndex, channelViewModel);
-            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, dspParamType, 0, 1);
+            // Item 0 is the high-pass frequency; the block's enable takes the first item after the meters.
+            Enable = new DSPParameter<bool>(ChannelViewModel.ChannelIndex, true, dspParamType, (int)OutputXOverItem.OutputXOverOutputMeterItem + 1, 1);
             Meter = new DSPParameter<double>(ChannelViewModel.ChannelIndex, 12, -60, -60, dspParamType, 7, 1, 1);
             // Registration comes after every section is constructed, so none of them is null when
             // passed here.

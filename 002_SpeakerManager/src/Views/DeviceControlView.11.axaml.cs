@@ -2,7 +2,7 @@
  * Builds a channel strip in code from a three-row grid. The top row holds a panel with a channel
  * label and a vertical fader. A numeric entry box shares the fader's range and value, and an
  * enable check box sits in the bottom row. Every displayed value comes from bindings on the
- * DataContext (Index, Volume.*, Enable.Value), so the strip shows whatever channel object it is
+ * DataContext (InIndex, Gain.*, Enable.Value), so the strip shows whatever channel object it is
  * given. Brushes, converters and themes are looked up from this view at build time, and a missing
  * key leaves that property null.
  */
@@ -49,8 +49,8 @@ namespace SpeakerManager.Views
                 HorizontalAlignment = HorizontalAlignment.Center,
                 Foreground = Brush.Parse("#FFE7E8E8")
             };
-            // The label's text is Index passed through the converter with parameter "2".
-            indexText.Bind(TextBlock.TextProperty, new Binding("Index")
+            // The label's text is InIndex passed through the converter with parameter "2".
+            indexText.Bind(TextBlock.TextProperty, new Binding("InIndex")
             {
                 Converter = this.FindResource("IndexToStringConverter") as IValueConverter,
                 ConverterParameter = "2"
@@ -74,9 +74,9 @@ namespace SpeakerManager.Views
             };
             // Maximum and Minimum are bound before Value, so the incoming value is not clamped to
             // the slider's default 0 to 100 range and written back.
-            volumeSlider.Bind(Slider.MaximumProperty, new Binding("Volume.Maximum"));
-            volumeSlider.Bind(Slider.MinimumProperty, new Binding("Volume.Minimum"));
-            volumeSlider.Bind(Slider.ValueProperty, new Binding("Volume.Value"));
+            volumeSlider.Bind(Slider.MaximumProperty, new Binding("Gain.Maximum"));
+            volumeSlider.Bind(Slider.MinimumProperty, new Binding("Gain.Minimum"));
+            volumeSlider.Bind(Slider.ValueProperty, new Binding("Gain.Value"));
             Grid.SetRow(volumeSlider, 1);
             meterPanel.Children.Add(volumeSlider);
 
@@ -91,12 +91,12 @@ namespace SpeakerManager.Views
                 Theme = this.FindResource("FlatTextBox") as ControlTheme
             };
             // The box takes the same limits as the fader, so both controls accept the same range.
-            volumeTextBox.Bind(DSPTextBox.MaximumProperty, new Binding("Volume.Maximum"));
-            volumeTextBox.Bind(DSPTextBox.MinimumProperty, new Binding("Volume.Minimum"));
-            // Typed text reaches Volume.Value only when the box loses focus. Because the fader is
+            volumeTextBox.Bind(DSPTextBox.MaximumProperty, new Binding("Gain.Maximum"));
+            volumeTextBox.Bind(DSPTextBox.MinimumProperty, new Binding("Gain.Minimum"));
+            // Typed text reaches Gain.Value only when the box loses focus. Because the fader is
             // bound to the same source property, it moves after that commit, not on each
             // keystroke.
-            volumeTextBox.Bind(TextBox.TextProperty, new Binding("Volume.Value")
+            volumeTextBox.Bind(TextBox.TextProperty, new Binding("Gain.Value")
             {
                 StringFormat = "F1",
                 Converter = this.FindResource("DoubleToStringConverter") as IValueConverter,

@@ -2,7 +2,7 @@
  * Builds the two-stage limiter page in code, with no markup. BuildLayout places an RMS stage, a
  * divider and a peak stage side by side. CreateStage binds each stage to its own sub-object, then
  * fills it with CreateMeterColumn and CreateSettingColumn. Those two helpers bind relative paths
- * such as "Threshold.Value", ".Min" and ".Max" against that stage's data context. Converters and
+ * such as "Threshold.Value", ".Minimum" and ".Maximum" against that stage's data context. Converters and
  * brushes are looked up by resource key, first on this control and then on the application.
  */
 using Avalonia;
@@ -20,9 +20,9 @@ namespace SpeakerManager.Views {
     public partial class LimiterView : UserControl {
 
         private void BuildLayout() {
-            // IsLocked here resolves against the page's own data context, and the inverting
+            // IsLock here resolves against the page's own data context, and the inverting
             // converter turns true into a disabled page.
-            this.Bind(IsEnabledProperty, new Binding("IsLocked") { Converter = InverseBooleanConverter });
+            this.Bind(IsEnabledProperty, new Binding("IsLock") { Converter = InverseBooleanConverter });
 
             StackPanel root = new StackPanel {
                 Background = AsBrush(FindStaticResource("AppMainBackColor")),
@@ -32,7 +32,7 @@ namespace SpeakerManager.Views {
 
             // The RMS stage is bound to the "RmsLimiter" object and is the only stage passed true,
             // so only it gets an Attack setting.
-            root.Children.Add(CreateStage("RmsLimiter", SpeakerManager.Assets.Resources.RMSStage, true));
+            root.Children.Add(CreateStage("RmsLimiterViewModel", SpeakerManager.Assets.Resources.RMSStage, true));
 
             // The divider is drawn as a fixed 4-pixel black bar and is disabled, so it takes no
             // pointer input.
@@ -44,7 +44,7 @@ namespace SpeakerManager.Views {
             };
             root.Children.Add(splitter);
 
-            root.Children.Add(CreateStage("PeakLimiter", SpeakerManager.Assets.Resources.PeakStage, false));
+            root.Children.Add(CreateStage("PeakLimiterViewModel", SpeakerManager.Assets.Resources.PeakStage, false));
         }
 
         private StackPanel CreateStage(string dataContextPath, string title, bool hasAttack) {
@@ -63,16 +63,16 @@ namespace SpeakerManager.Views {
                 Height = 350,
                 HorizontalAlignment = HorizontalAlignment.Center
             };
-            meters.Children.Add(CreateMeterColumn(SpeakerManager.Assets.Resources.Input, "Input", false));
+            meters.Children.Add(CreateMeterColumn(SpeakerManager.Assets.Resources.Input, "InMeter", false));
 
             LimiterDiagram diagram = new LimiterDiagram {
                 Margin = new Thickness(4),
                 Width = 350,
                 Height = 350
             };
-            // This IsLocked resolves against the stage object, not the page, so the stage model
-            // must expose its own IsLocked.
-            diagram.Bind(IsEnabledProperty, new Binding("IsLocked") { Converter = InverseBooleanConverter });
+            // This IsLock resolves against the stage object, not the page, so the stage model
+            // must expose its own IsLock.
+            diagram.Bind(IsEnabledProperty, new Binding("IsLock") { Converter = InverseBooleanConverter });
             // TwoWay lets a threshold set on the diagram flow back into Threshold.Value, where the
             // knob and number box also read it.
             diagram.Bind(LimiterDiagram.ThresholdProperty, new Binding("Threshold.Value") { Mode = BindingMode.TwoWay });
@@ -81,8 +81,8 @@ namespace SpeakerManager.Views {
             meters.Children.Add(diagram);
 
             // Only the gain-reduction meter passes true, which makes it the only inverted meter.
-            meters.Children.Add(CreateMeterColumn("G.R", "GainReduction", true));
-            meters.Children.Add(CreateMeterColumn(SpeakerManager.Assets.Resources.Output, "Output", false));
+            meters.Children.Add(CreateMeterColumn("G.R", "Meter", true));
+            meters.Children.Add(CreateMeterColumn(SpeakerManager.Assets.Resources.Output, "OutMeter", false));
             stage.Children.Add(meters);
 
             StackPanel settings = new StackPanel {
@@ -122,8 +122,8 @@ namespace SpeakerManager.Views {
             if (isInvert) {
                 meter.IsInvert = true;
             }
-            meter.Bind(RangeBase.MaximumProperty, new Binding(path + ".Max"));
-            meter.Bind(RangeBase.MinimumProperty, new Binding(path + ".Min"));
+            meter.Bind(RangeBase.MaximumProperty, new Binding(path + ".Maximum"));
+            meter.Bind(RangeBase.MinimumProperty, new Binding(path + ".Minimum"));
             meter.Bind(RangeBase.ValueProperty, new Binding(path + ".Value"));
             // These resources may hold either a brush or a Color, and AsBrush accepts both; any
             // other value leaves the property null.
@@ -148,11 +148,11 @@ namespace SpeakerManager.Views {
             });
 
             SpeakerManager.Controls.Knob knob = new SpeakerManager.Controls.Knob();
-            // Like the diagram, the knob's IsLocked is read from the stage object rather than the
+            // Like the diagram, the knob's IsLock is read from the stage object rather than the
             // page.
-            knob.Bind(IsEnabledProperty, new Binding("IsLocked") { Converter = InverseBooleanConverter });
-            knob.Bind(RangeBase.MaximumProperty, new Binding(path + ".Max"));
-            knob.Bind(RangeBase.MinimumProperty, new Binding(path + ".Min"));
+            knob.Bind(IsEnabledProperty, new Binding("IsLock") { Converter = InverseBooleanConverter });
+            knob.Bind(RangeBase.MaximumProperty, new Binding(path + ".Maximum"));
+            knob.Bind(RangeBase.MinimumProperty, new Binding(path + ".Minimum"));
             knob.Bind(RangeBase.ValueProperty, new Binding(path + ".Value"));
             knob.Margin = new Thickness(0, 10, 0, 10);
             knob.Width = 120;
@@ -169,8 +169,8 @@ namespace SpeakerManager.Views {
                 Height = 30,
                 SpinButtonPlacementMode = FANumberBoxSpinButtonPlacementMode.Compact
             };
-            numberBox.Bind(FANumberBox.MaximumProperty, new Binding(path + ".Max"));
-            numberBox.Bind(FANumberBox.MinimumProperty, new Binding(path + ".Min"));
+            numberBox.Bind(FANumberBox.MaximumProperty, new Binding(path + ".Maximum"));
+            numberBox.Bind(FANumberBox.MinimumProperty, new Binding(path + ".Minimum"));
             numberBox.Bind(FANumberBox.ValueProperty, new Binding(path + ".Value"));
             column.Children.Add(numberBox);
 

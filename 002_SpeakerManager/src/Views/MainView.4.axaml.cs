@@ -37,7 +37,9 @@ public partial class MainView : UserControl
                 // Truncated percentage: 512 of 2048 bytes gives 25, and the loop ends only once
                 // the position reaches the total.
                 progress = (int)((float)upgrade.UploadPosition / upgrade.UploadTotalSize * 100f);
-                td.SetProgressBarState(progress, state);
+                // The dialog is the UI thread's; the percentage is posted there.
+                int shown = progress;
+                Dispatcher.UIThread.Post(() => td.SetProgressBarState(shown, state));
             }
 
             // Hide is posted to the UI thread because this loop runs on a pool thread.

@@ -159,6 +159,7 @@ public partial class MainView : UserControl
 
             if (mainViewModel is not null && mainViewModel.CurrentDeviceViewModel is not null)
             {
+                RegisterCurrentDeviceViewModelEvent(mainViewModel.CurrentDeviceViewModel);
                 // When CurrentViewModel is set but CurrentChannelViewModel is null, neither branch
                 // runs and the displayed page stays as it was.
                 if (mainViewModel.CurrentDeviceViewModel.CurrentViewModel == null)
@@ -186,11 +187,28 @@ public partial class MainView : UserControl
 
     private void RegisterCurrentDeviceViewModelEvent(DeviceViewModel deviceViewModel)
     {
+        deviceViewModel.PropertyChanged -= DeviceViewModel_PropertyChanged;
         deviceViewModel.PropertyChanged += DeviceViewModel_PropertyChanged;
     }
 
-    private void DeviceViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    private async void DeviceViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
+        // A refused login asks for the device's password and logs in again with it.
+        if (e.PropertyName == nameof(DeviceViewModel.IsLoginRefused) && sender is DeviceViewModel { IsLoginRefused: true } device)
+        {
+            var dialogContent = new EnterPasswordDialog { Width = 300, Height = 120 };
+            var dialog = new FAContentDialog
+            {
+                PrimaryButtonText = Assets.Resources.GetString("OK"),
+                CloseButtonText = Assets.Resources.GetString("Cancel"),
+                Content = dialogContent,
+            };
+            if (await dialog.ShowAsync() == FAContentDialogResult.Primary)
+            {
+                device.Password = dialogContent.GetPassword();
+                device.SetConnectStatus(true);
+            }
+        }
 
         if (e.PropertyName == "CurrentChannelViewModel")
         {
@@ -625,10 +643,12 @@ public partial class MainView : UserControl
                             td.Opened += (s, e) =>
                             {
                                 s.Buttons[0].IsEnabled = false;
+                                ShowUpgradeProgress(viewModel, s);
                             };
 
-                            // Setting XamlRoot places the TaskDialog on this view's visual root.
-                            td.XamlRoot = (Visual)this.VisualRoot;
+                            // Setting XamlRoot places the TaskDialog on this view's window (Avalonia 12's
+                            // VisualRoot is the window's host, which the dialog cannot own).
+                            td.XamlRoot = TopLevel.GetTopLevel(this);
 
                             var result = await td.ShowAsync(false);
 
@@ -761,7 +781,7 @@ public partial class MainView : UserControl
 
 
     /// <summary>
-    /// When a DeviceViewModel is the view's DataContext, fills the combo box with that device's
+    /// When the combo box's DataContext is a DeviceViewModel, fills the combo box with that device's
     /// valid presets and binds the selection to PresetViewModel.CurrentSelectedPresetIndex.
     /// </summary>
     private void ComboBox_DataContextChanged(object? sender, EventArgs e)
@@ -770,7 +790,8 @@ public partial class MainView : UserControl
 
         if (comboBox is not null)
         {
-            DeviceViewModel? deviceViewModel = DataContext as DeviceViewModel;
+            // The combo box's own DataContext is the current device (the view's is MainViewModel).
+            DeviceViewModel? deviceViewModel = comboBox.DataContext as DeviceViewModel;
 
             if (deviceViewModel is not null)
             {

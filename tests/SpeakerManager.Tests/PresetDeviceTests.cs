@@ -1,0 +1,112 @@
+using System.Diagnostics;
+using System.Text;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using SpeakerManager.Services;
+using SpeakerManager.ViewModels;
+using SpeakerManagerDevice;
+using static SpeakerManager.Services.DataProtocol;
+
+namespace SpeakerManager.Tests;
+
+/// <summary>The presets tab and the scene files, from the app's start against the stand-in device on 127.0.0.1.</summary>
+public class PresetDeviceTests
+{
+    static PresetDeviceTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
+
+    internal static void Until(Func<bool> condition, int ms = 6000)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
+            Thread.Sleep(20);
+        }
+    }
+
+    /// <summary>Starts the app on lo, waits for the stand-in to be listed and connects to it.</summary>
+    internal static DeviceViewModel Connected()
+    {
+        TestApp.Start();
+        var main = App.MainViewModel;
+        main.RefreshNetworkInterface();
+        main.CurrentNetworkInterface = main.NetworkInterfaceViewModels.Single(n => n.Name == "lo");
+        DeviceViewModel dvm = null;
+        Until(() => (dvm = main.DeviceViewModelCollection.FirstOrDefault(d => d.IpAddress == "127.0.0.1")) != null);
+        main.CurrentDeviceViewModel = dvm;
+        main.ConnectCommand.Execute(null);
+        Until(() => dvm.ConnectStatusViewModel.IsConnected);
+        return dvm;
+    }
+
+    private static T Bytes<T>(string text, T payload, byte[] field)
+    {
+        var bytes = Encoding.ASCII.GetBytes(text);
+        Array.Copy(bytes, field, bytes.Length);
+        return payload;
+    }
+
+    [AvaloniaFact]
+    public void APresetIsStoredRenamedRecalledAndDeletedOnTheDevice()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected();
+        var presets = dvm.PresetViewModel;
+
+        // Store (as the Store button sends it): the reply names the row, the active list is read again.
+        var store = new StorePresetsSceneParamPayload { SceneID = 2 };
+        dvm.SendPayLoad(DspControlType.PresetSceneSetupCmd, Bytes("Hall", store, store.Filename));
+        Until(() => presets.ValidPresetCollection.Contains(presets.PresetModelCollection[2]));
+        Assert.Equal("Hall", presets.PresetModelCollection[2].Name);
+
+        var name = new PresetsSceneFilenameParamPayload { SceneID = 2 };
+        dvm.SendPayLoad(DspControlType.PresetSceneFileNameCmd, Bytes("Stage", name, name.Filename));
+        var description = new PresetsSceneFileDescriptionParamPayload { SceneID = 2 };
+        dvm.SendPayLoad(DspControlType.PresetSceneFileDescriptionCmd, Bytes("evening", description, description.FileDescription));
+        Until(() => presets.PresetModelCollection[2].Description == "evening");
+        Assert.Equal("Stage", presets.PresetModelCollection[2].Name);
+
+        // Choosing it in the preset combo recalls it; the device's reply makes it the current one.
+        presets.SetCurrentPreset(0);
+        presets.CurrentSelectedPresetIndex = 2;
+        Until(() => presets.CurrentPresetIndex == 2);
+
+        dvm.SendPayLoad(DspControlType.PresetSceneFileClearCmd, new ClearPresetsSceneParamPayload { SceneID = 2 });
+        Until(() => !presets.ValidPresetCollection.Contains(presets.PresetModelCollection[2]));
+        Assert.Equal("------", presets.PresetModelCollection[2].Name);
+    }
+
+    [AvaloniaFact]
+    public void APresetFileImportedIntoASceneComesBackOnExport()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected();
+        dvm.InputViewModelCollection[1].Gain.Value = -7.5;
+        var file = dvm.DeviceViewModelToPresetSceneFilePayload();
+        byte[] bytes = DataConverter.ToBytes(file);
+        Assert.True(bytes.Length > 2000);
+
+        // Import: every 500-byte chunk goes on the device's ack of the one before.
+        dvm.ImportPreset(3, file);
+        Until(() => { lock (device.Sync) return device.Files.ContainsKey(DspControlType.PcUploadPresetSceneFilePayloadCmd); });
+        byte[] held;
+        lock (device.Sync)
+            held = device.Files[DspControlType.PcUploadPresetSceneFilePayloadCmd];
+        Assert.Equal(3, held[0]);
+        Assert.Equal(bytes[1..], held[1..]);
+
+        // Export: the device's chunks are put together and written to the chosen file.
+        var written = new MemoryStream();
+        dvm.ExportFileOpener = () => Task.FromResult<Stream>(written);
+        dvm.PresetViewModel.IsExporting = true;
+        dvm.ExportPreset(3);
+        Until(() => !dvm.PresetViewModel.IsExporting && written.ToArray().Length > 0);
+        var exported = DataConverter.ToStruct<PresetSceneFilePayload>(written.ToArray());
+        var offline = new DeviceViewModel(dvm.DeviceTypeViewModel);
+        offline.SetPresetSceneFilePayloadToDeviceViewModel(exported);
+        Assert.Equal(-7.5, offline.InputViewModelCollection[1].Gain.Value);
+    }
+}
