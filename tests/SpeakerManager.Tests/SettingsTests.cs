@@ -176,9 +176,8 @@ public class SettingsTests
         Dispatcher.UIThread.RunJobs();
         var diagram = MainWindow.GetVisualDescendants().OfType<ParamEqualizerDiagram>().Single();
 
-        Until(() => diagram.SpectrumParams?.Count > 0, 8000);
-        var peak = diagram.SpectrumParams.MaxBy(r => r.Amplitude)!;
-        Assert.InRange(peak.Frequency, 990, 1010);
+        // The stand-in's 1 kHz tone is the peak of a drawn spectrum (the first ones may still hold the previous test's stream).
+        Until(() => diagram.SpectrumParams?.Count > 0 && diagram.SpectrumParams.MaxBy(r => r.Amplitude)!.Frequency is > 990 and < 1010, 8000);
         Assert.True(diagram.IsDrawSpectrum);
     }
 

@@ -2,8 +2,8 @@
  * Keeps timestamped samples in a fixed ring and returns them in order from a read index. Each
  * sample goes to the slot given by its timestamp minus a start timestamp. Write and Read share the
  * array and counters under one lock. Write raises a notice when unread samples pass a margin. A
- * new algorithm type index, or a timestamp a whole buffer ahead, clears the buffer, so the write
- * sets the timing again.
+ * new algorithm type index, or a timestamp a whole buffer away from the start, clears the buffer,
+ * so the write sets the timing again.
  */
 using System;
 
@@ -81,10 +81,10 @@ public class CircularBuffer<T>
         // Lock the entire operation
         lock (_lockObject) 
         {
-            // A new algorithm type, or a packet a whole buffer or more ahead (packets lost), clears
-            // the data and counts. Because WriteIndex becomes 0, the block below then stores the
-            // type and start timestamp.
-            if (algorithmTypeIndex != AlgorithmTypeIndex || (long)timeStamp - StartTimeStamp >= Capacity)
+            // A new algorithm type, or a packet a whole buffer or more away from the start (packets
+            // lost, or a stream that began again), clears the data and counts. Because WriteIndex
+            // becomes 0, the block below then stores the type and start timestamp.
+            if (algorithmTypeIndex != AlgorithmTypeIndex || Math.Abs((long)timeStamp - StartTimeStamp) >= Capacity)
             {
                 ResetBuffer();
             }

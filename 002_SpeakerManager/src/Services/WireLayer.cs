@@ -332,8 +332,9 @@ namespace SpeakerManager.Services
             catch (ObjectDisposedException) { return; }
             try { client.BeginReceive(Receive, client); }
             catch (ObjectDisposedException) { return; }
-            if (data != null)
-                AudioDataService.Instance.ProcessDiscoveryReply(data);
+            // A reply that lands while the UI dispatcher shuts down is dropped.
+            try { if (data != null) AudioDataService.Instance.ProcessDiscoveryReply(data); }
+            catch (OperationCanceledException) { }
         }
     }
 
