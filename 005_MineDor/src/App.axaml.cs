@@ -33,9 +33,14 @@ public partial class App : Application
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
+            // "--uninstall" (the uninstaller's hook) asks whether to remove the app's data.
+            if (desktop.Args?.Contains("--uninstall") == true)
+            {
+                desktop.MainWindow = new UninstallDialogView();
+            }
             // The first start (no saved settings yet) asks the first-run questions; its Continue
             // saves the settings and opens the main window.
-            if (!SettingsManager.Exists)
+            else if (!SettingsManager.Exists)
             {
                 desktop.MainWindow = new FirstRunDialogView();
             }
@@ -61,6 +66,15 @@ public partial class App : Application
         }
         return Task.CompletedTask;
     }
+
+    private void TrayIcon_Open(object? sender, EventArgs e)
+    {
+        GetMainWindow()?.Show();
+        GetMainWindow()?.Activate();
+    }
+
+    private void TrayIcon_Exit(object? sender, EventArgs e) =>
+        (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown();
 
     public static Window? GetMainWindow() =>
         (Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;

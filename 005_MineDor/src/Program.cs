@@ -9,7 +9,9 @@ internal static class Program
     public static void Main(string[] args)
     {
         // Velopack's install/update hooks run first and may exit the process.
-        VelopackApp.Build().Run();
+        VelopackApp.Build()
+            .OnBeforeUninstallFastCallback(_ => BuildAvaloniaApp().StartWithClassicDesktopLifetime(["--uninstall"]))
+            .Run();
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
     }
 

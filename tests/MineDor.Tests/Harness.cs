@@ -19,6 +19,9 @@ public static class TestApp
     public static AppBuilder BuildAvaloniaApp()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("minedor-config").FullName);
+        // The local data (LocalApplicationData) and the desktop (shortcuts) in fresh folders too.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("minedor-data").FullName);
+        Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Directory.CreateTempSubdirectory("minedor-desktop").FullName);
         return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 
@@ -26,12 +29,12 @@ public static class TestApp
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MineDor", "settings.json");
 
     /// <summary>Runs App's start with a desktop lifetime, as Program does, and shows its first window.</summary>
-    public static Window Start()
+    public static Window Start(params string[] args)
     {
         // The desktop lifetime that Program's StartWithClassicDesktopLifetime installs; the headless
         // setup leaves none, and the setter refuses once set up.
         typeof(Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime());
+            .SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { Args = args });
         Application.Current!.OnFrameworkInitializationCompleted();
         var window = ((IClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime!).MainWindow!;
         window.Show();
@@ -57,5 +60,8 @@ public sealed class NoHidDevice : IHidDevice
     public bool WriteReport(HidReport report, int timeout) => false;
     public bool Write(byte[] data) => false;
     public bool Write(byte[] data, int timeout) => false;
+    public bool GetInputReport(byte[] buffer) => false;
+    public bool SetFeature(byte[] buffer) => false;
+    public bool GetFeature(byte[] buffer) => false;
     public void Dispose() { }
 }

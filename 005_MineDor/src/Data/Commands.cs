@@ -22,21 +22,18 @@ public static class Commands
     public static readonly HidCommand EQPreset = new() { CommandId = 0x09 };
     /// <summary>
     /// Carries 48 data bytes, which is 6 bands at 8 bytes each. LengthByte1 is 7 more than
-    /// DataLength, and CustomRGB (6 to 13), AutoStandbyTimeout (2 to 10) and CustomLightingMode (36
-    /// to 43) set the pair to match each other the same way, so DataLength and LengthByte1 must
-    /// change together.
+    /// DataLength (the frame's whole length), and CustomRGB (6 to 13), LedLevel and
+    /// AutoStandbyTimeout (2 to 9) and CustomLightingMode (36 to 43) set the pair to match each other
+    /// the same way, so DataLength and LengthByte1 must change together.
     /// </summary>
     public static readonly HidCommand ParametricEq = new() { CommandId = 0x0A, DataLength = 48, LengthByte1 = 55 };
-    /// <summary>
-    /// Only DataLength is set here, so LengthByte1 keeps whatever default HidCommand gives it.
-    /// </summary>
-    public static readonly HidCommand LedLevel = new() { CommandId = 0x0F, DataLength = 2 };
+    public static readonly HidCommand LedLevel = new() { CommandId = 0x0F, DataLength = 2, LengthByte1 = 9 };
     public static readonly HidCommand UiTones = new() { CommandId = 0x10, DataLength = 1 };
     public static readonly HidCommand AutoStandby = new() { CommandId = 0x14 };
     public static readonly HidCommand PowerState = new() { CommandId = 0x16 };
     public static readonly HidCommand FactoryReset = new() { CommandId = 0x19 };
     public static readonly HidCommand CustomRGB = new() { CommandId = 0x1A, DataLength = 6, LengthByte1 = 13 };
-    public static readonly HidCommand AutoStandbyTimeout = new() { CommandId = 0x18, DataLength = 2, LengthByte1 = 10 };
+    public static readonly HidCommand AutoStandbyTimeout = new() { CommandId = 0x18, DataLength = 2, LengthByte1 = 9 };
     public static readonly HidCommand CustomLightingMode = new() { CommandId = 0x11, DataLength = 36, LengthByte1 = 43};
 
     /// <summary>

@@ -150,7 +150,7 @@ namespace MineDor.Services
             try
             {
                 // Get all serial port names
-                string[] portNames = SerialPort.GetPortNames();
+                string[] portNames = GetPortNames();
                 
                 if (portNames.Length == 0)
                 {
@@ -739,8 +739,8 @@ namespace MineDor.Services
                         // the probe.
                         port = new SerialPort(portName, 512000, Parity.None, 8, StopBits.One)
                         {
-                            DtrEnable = true,
-                            RtsEnable = true,
+                            DtrEnable = HasModemLines(portName),
+                            RtsEnable = HasModemLines(portName),
                             ReadTimeout = 2000,
                             WriteTimeout = 2000
                         };
@@ -893,10 +893,7 @@ namespace MineDor.Services
                     if (FirmwareHelpers.IsPayloadMatch(inData, FlashBootCommands.Cmd_Read))
                     {
                         _loggingService?.LogInfo("[CdcService] Received cmd_read → Starting firmware data transfer");
-                        // The raw inBuffer is passed on indirectly, because
-                        // ProcessFirmwareDataTransfer allocates its own buffer and reads again.
-                        // The cmd_read just received is therefore not the one it serves first.
-                        return ProcessFirmwareDataTransfer(port, fileBytes);
+                        return ProcessFirmwareDataTransfer(port, fileBytes, inData);
                     }
                     else
                     {
@@ -908,7 +905,7 @@ namespace MineDor.Services
                 else if (FirmwareHelpers.IsPayloadMatch(inData, FlashBootCommands.Cmd_Read))
                 {
                     _loggingService?.LogInfo("[CdcService] Received cmd_read directly → Starting firmware data transfer");
-                    return ProcessFirmwareDataTransfer(port, fileBytes);
+                    return ProcessFirmwareDataTransfer(port, fileBytes, inData);
                 }
                 else
                 {
@@ -923,19 +920,18 @@ namespace MineDor.Services
             }
         }
 
-        // Serves the bootloader's data requests until it reports the flash result
-        private bool ProcessFirmwareDataTransfer(SerialPort port, byte[] fileBytes)
+        // Serves the bootloader's data requests, starting with the cmd_read already received,
+        // until it reports the flash result
+        private bool ProcessFirmwareDataTransfer(SerialPort port, byte[] fileBytes, byte[] firstPacket)
         {
             // Starts at -1 so the first request is always served, whatever offset the bootloader
             // asks for first, including offset 0.
             int lastOffset = -1;
             byte[] inBuffer = new byte[32];
+            Array.Copy(firstPacket, inBuffer, firstPacket.Length);
 
             while (true)
             {
-                // The loop checks the buffer before reading, so the first pass sees an all-zero
-                // 32-byte buffer, matches nothing, logs the unexpected-packet line once and then
-                // falls through to the first read.
                 if (FirmwareHelpers.IsCommandMatch(inBuffer, FlashBootCommands.Cmd_Read))
                 {
                     var (offset, length) = FirmwareHelpers.ParseCmdRead(inBuffer);

@@ -19,6 +19,9 @@ namespace MineDor.Services
             "encrypted_settings.json");
         
         private static UserPreferences? _cached;
+
+        /// <summary>True once the settings were migrated to the encrypted file.</summary>
+        public static bool IsMigrated => File.Exists(EncryptedSettingsPath);
         private static readonly object _lock = new();
 
         public static UserPreferences Load(bool useEncryption = true)

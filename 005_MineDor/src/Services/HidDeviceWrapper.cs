@@ -171,8 +171,9 @@ namespace MineDor.Services
             var token = _readCts.Token;
             _ = Task.Run(() =>
             {
-                using var fs = new System.IO.FileStream(Device.DevicePath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
-                SafeFileHandle safeHandle = fs.SafeFileHandle;
+                // Off Windows there is no hid.dll: the device reads its own input reports.
+                using var fs = OperatingSystem.IsWindows() ? new System.IO.FileStream(Device.DevicePath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite) : null;
+                SafeFileHandle safeHandle = fs?.SafeFileHandle;
 
                 byte[] buffer = new byte[Device.Capabilities.InputReportByteLength];
                 
@@ -184,7 +185,7 @@ namespace MineDor.Services
                     // The buffer is cleared before each read so a failed or short read cannot
                     // leave bytes from the previous report in place.
                     Array.Clear(buffer, 0, buffer.Length);
-                    if (HidD_GetInputReport(safeHandle, buffer, buffer.Length))
+                    if (OperatingSystem.IsWindows() ? HidD_GetInputReport(safeHandle, buffer, buffer.Length) : Device.GetInputReport(buffer))
                     {
                         ParseStateBuffer(buffer);
                     }
@@ -206,11 +207,11 @@ namespace MineDor.Services
         {
             try
             {
-                using var fs = new System.IO.FileStream(Device.DevicePath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
-                SafeFileHandle safeHandle = fs.SafeFileHandle;
+                using var fs = OperatingSystem.IsWindows() ? new System.IO.FileStream(Device.DevicePath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite) : null;
+                SafeFileHandle safeHandle = fs?.SafeFileHandle;
                 byte[] buffer = new byte[Device.Capabilities.InputReportByteLength];
                 
-                if (HidD_GetInputReport(safeHandle, buffer, buffer.Length))
+                if (OperatingSystem.IsWindows() ? HidD_GetInputReport(safeHandle, buffer, buffer.Length) : Device.GetInputReport(buffer))
                 {
                     App.LoggingService.LogInfo($"RefreshState: Initial buffer[9] = {buffer[9]} (before parsing)");
                     ParseStateBuffer(buffer);
@@ -287,7 +288,6 @@ namespace MineDor.Services
                 this.Device.Write(bytes);
                 DynamicLightingActive = true;             
                 IsDynamicLightingEnabled = true;
-                RefreshState();
                 App.LoggingService.LogInfo("0s detected, attempting wakeup");
                 // Sleep for 5 seconds before next
                 Thread.Sleep(5000);
@@ -582,13 +582,13 @@ namespace MineDor.Services
 
                     // 4. Send it directly with SetFeature
                     bool okSet;
-                    using (var fs = new System.IO.FileStream(
+                    using (var fs = OperatingSystem.IsWindows() ? new System.IO.FileStream(
                         Device.DevicePath, System.IO.FileMode.Open,
-                        System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                        System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite) : null)
                     {
                         // A separate handle is opened only for the feature write and is closed
                         // before the read-back.
-                        okSet = HidD_SetFeature(fs.SafeFileHandle, firstReport, firstReport.Length);
+                        okSet = OperatingSystem.IsWindows() ? HidD_SetFeature(fs.SafeFileHandle, firstReport, firstReport.Length) : Device.SetFeature(firstReport);
                     }
 
                     Console.WriteLine(okSet
@@ -622,16 +622,16 @@ namespace MineDor.Services
 
                     try
                     {
-                        using (var fs = new System.IO.FileStream(
+                        using (var fs = OperatingSystem.IsWindows() ? new System.IO.FileStream(
                             Device.DevicePath, System.IO.FileMode.Open,
-                            System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                            System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite) : null)
                         {
-                            SafeFileHandle safeHandle = fs.SafeFileHandle;
+                            SafeFileHandle safeHandle = fs?.SafeFileHandle;
                             // Up to 5 reads, 500 ms apart. A disconnect error is accepted as
                             // success, because the device may leave HID mode before it answers.
                             for (int i = 0; i < 5; i++)
                             {
-                                okGet = HidD_GetFeature(safeHandle, checkReport, checkReport.Length);
+                                okGet = OperatingSystem.IsWindows() ? HidD_GetFeature(safeHandle, checkReport, checkReport.Length) : Device.GetFeature(checkReport);
                                 if (okGet)
                                 {
                                     Console.WriteLine($"[GetReport Attempt {i + 1}] Success: {BitConverter.ToString(checkReport)}");
@@ -680,7 +680,7 @@ namespace MineDor.Services
                     Device.Dispose();
 
                     // 7. Snapshot existing COM ports before reboot
-                    string[] existingPorts = SerialPort.GetPortNames();
+                    string[] existingPorts = CdcService.GetPortNames();
                     Console.WriteLine("Existing COM Ports: " + string.Join(", ", existingPorts));
 
                     // 8. Wait for new COM port to appear
@@ -694,7 +694,7 @@ namespace MineDor.Services
                     while (DateTime.Now - startTime < cdcTimeout)
                     {
                         Thread.Sleep(500);
-                        var currentPorts = SerialPort.GetPortNames();
+                        var currentPorts = CdcService.GetPortNames();
                         var newPorts = currentPorts.Except(existingPorts).ToArray();
                         if (newPorts.Length > 0)
                         {
@@ -723,8 +723,8 @@ namespace MineDor.Services
                     // ------------------------------------------------------------
                     SerialPort port = new SerialPort(cdcPortFound, 512000, Parity.None, 8, StopBits.One)
                     {
-                        DtrEnable = true,
-                        RtsEnable = true,
+                        DtrEnable = CdcService.HasModemLines(cdcPortFound),
+                        RtsEnable = CdcService.HasModemLines(cdcPortFound),
                         ReadTimeout = 2000,
                         WriteTimeout = 2000
                     };

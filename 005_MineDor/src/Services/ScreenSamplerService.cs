@@ -320,15 +320,43 @@ namespace MineDor.Services
         /// Captures one full zone bitmap using BitBlt or legacy method.
         /// Used for quality and performance modes that process sub-zones.
         /// </summary>
-        private Bitmap? CaptureFullZoneBitmap(int x, int y)
+        private ZoneCapture? CaptureFullZoneBitmap(int x, int y)
         {
             try
             {
-                return _useBitBltCapture ? CaptureFullZoneBitmapBitBlt(x, y) : CaptureFullZoneBitmapLegacy(x, y);
+                if (!OperatingSystem.IsWindows()) return CaptureZoneStandIn(x, y);
+                return ZoneCapture.Of(_useBitBltCapture ? CaptureFullZoneBitmapBitBlt(x, y) : CaptureFullZoneBitmapLegacy(x, y));
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"[ScreenSampler] Error capturing full zone bitmap: {ex.Message}");
+                return null;
+            }
+        }
+
+        /// <summary>One captured zone: a GDI bitmap on Windows, the stand-in screen's B,G,R rows elsewhere.</summary>
+        private sealed record ZoneCapture(Bitmap? Gdi, byte[]? Bgr, int Width) : IDisposable
+        {
+            public static ZoneCapture? Of(Bitmap? bitmap) => bitmap == null ? null : new(bitmap, null, bitmap.Width);
+            public void Dispose() => Gdi?.Dispose();
+        }
+
+        /// <summary>
+        /// Off Windows the zone comes from the stand-in screen (stubs/MineDorDesktop), counted as the
+        /// GDI captures count theirs.
+        /// </summary>
+        private ZoneCapture? CaptureZoneStandIn(int x, int y)
+        {
+            try
+            {
+                var zone = new ZoneCapture(null, MineDor.Desktop.ImageScreen.CaptureBgr24(x, y, _sampleWidth, _sampleHeight), _sampleWidth);
+                Interlocked.Increment(ref _successCount);
+                return zone;
+            }
+            catch (Exception ex)
+            {
+                Interlocked.Increment(ref _errorCount);
+                Console.WriteLine($"[ScreenSampler] Stand-in capture error: {ex.Message}");
                 return null;
             }
         }
@@ -442,23 +470,25 @@ namespace MineDor.Services
         /// <summary>
         /// Extract color from a sub-zone within a larger bitmap
         /// </summary>
-        private unsafe ColorResult ExtractSubZoneColor(Bitmap bitmap, int x, int y, int width, int height)
+        private unsafe ColorResult ExtractSubZoneColor(ZoneCapture zone, int x, int y, int width, int height)
         {
-            var bitmapData = bitmap.LockBits(
+            var bitmapData = zone.Gdi?.LockBits(
                 new Rectangle(x, y, width, height),
                 ImageLockMode.ReadOnly,
                 PixelFormat.Format24bppRgb);
+            // The stand-in's rows are read in place, as LockBits hands the bitmap's.
+            var pinned = zone.Bgr != null ? GCHandle.Alloc(zone.Bgr, GCHandleType.Pinned) : default;
 
             long totalR = 0, totalG = 0, totalB = 0;
             int pixelCount = 0;
 
             try
             {
-                byte* ptr = (byte*)bitmapData.Scan0;
-                int stride = bitmapData.Stride;
+                byte* ptr = bitmapData != null ? (byte*)bitmapData.Scan0 : (byte*)pinned.AddrOfPinnedObject() + (y * zone.Width + x) * 3;
+                int stride = bitmapData?.Stride ?? zone.Width * 3;
 
-                // Validate bitmap data
-                if (stride <= 0 || stride > width * 4)
+                // Validate bitmap data: the stride is the whole zone's row, not the sub-zone's
+                if (stride <= 0 || stride > zone.Width * 4)
                 {
                     return new ColorResult(0, 0, 0);
                 }
@@ -485,7 +515,8 @@ namespace MineDor.Services
             }
             finally
             {
-                bitmap.UnlockBits(bitmapData);
+                if (bitmapData != null) zone.Gdi!.UnlockBits(bitmapData);
+                if (pinned.IsAllocated) pinned.Free();
             }
 
             if (pixelCount == 0)
@@ -505,6 +536,12 @@ namespace MineDor.Services
         {
             try
             {
+                if (!OperatingSystem.IsWindows())
+                {
+                    using var zone = CaptureZoneStandIn(x, y);
+                    return zone == null ? new ColorResult(0, 0, 0) : ExtractSubZoneColor(zone, 0, 0, _sampleWidth, _sampleHeight);
+                }
+
                 // Try BitBlt API first
                 if (_useBitBltCapture)
                 {

@@ -11,6 +11,7 @@ public static class SecureAppSettings
     private const string SolraliaApiKeyKey = "Solralia_ApiKey";
     private const string SentryDsnKey = "Sentry_Dsn";
     private const string SolraliaApiUrlKey = "Solralia_ApiUrl";
+    private const string AppUpdateUrlKey = "App_UpdateUrl";
 
     #region Constants & Static Properties
 
@@ -56,6 +57,8 @@ public static class SecureAppSettings
             // GetSecureValue returns an empty string for a missing key, and SetEnvironmentDefaults
             // treats that as unset, so the built-in fallback is used.
             SetEnvironmentDefaults(apiKey, sentryDsn, apiUrl);
+            // Secure storage may name another update feed (a local one, to try an update).
+            if (SecureConfigService.GetSecureValue(AppUpdateUrlKey) is { Length: > 0 } updateUrl) AppUpdateUrl = updateUrl;
         }
         catch (Exception ex)
         {
@@ -75,7 +78,7 @@ public static class SecureAppSettings
             ? apiUrl 
             : "https://device-api.example/api/";
 
-        // This URL is always the built-in value and is never read from storage.
+        // The built-in update feed; LoadSecureConfiguration takes another from storage (App_UpdateUrl).
         AppUpdateUrl = "https://app-updates.example/Applications/MineDor/prod/";
 
         // Load API key from SecureConfigService with fallback
@@ -88,7 +91,9 @@ public static class SecureAppSettings
             ? sentryDsn 
             : "YOUR_SENTRY_DSN";
 
-        SentryEnabled = !string.IsNullOrEmpty(SentryDsn);
+        // Only a real DSN (an absolute URL) turns Sentry on; the placeholder above is none, nor is
+        // the placeholder once the encryption screen has stored it back.
+        SentryEnabled = Uri.TryCreate(SentryDsn, UriKind.Absolute, out _);
     }
 
     #endregion

@@ -18,7 +18,7 @@ namespace MineDor.Services
         private static Models.UserPreferences? _cached;
 
         /// <summary>False until the settings were saved once (the first run).</summary>
-        public static bool Exists => File.Exists(SettingsPath);
+        public static bool Exists => File.Exists(SettingsPath) || EncryptedSettingsManager.IsMigrated;
 
         public static Models.UserPreferences Load()
         {
@@ -26,6 +26,9 @@ namespace MineDor.Services
 
             try
             {
+                // Once migrated, the encrypted file is the one store.
+                if (EncryptedSettingsManager.IsMigrated)
+                    return _cached = EncryptedSettingsManager.Load();
                 if (!File.Exists(SettingsPath))
                     return _cached = new Models.UserPreferences();
 
@@ -45,6 +48,12 @@ namespace MineDor.Services
         /// </summary>
         public static void Save(Models.UserPreferences prefs)
         {
+            if (EncryptedSettingsManager.IsMigrated)
+            {
+                EncryptedSettingsManager.Save(prefs);
+                _cached = prefs;
+                return;
+            }
             var directory = Path.GetDirectoryName(SettingsPath);
             if (!Directory.Exists(directory))
                 Directory.CreateDirectory(directory!);

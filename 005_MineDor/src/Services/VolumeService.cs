@@ -19,7 +19,23 @@ public class VolumeService : IDisposable
     public event Action<int> VolumeChanged;
     public event Action<bool> MuteChanged;
 
-    public bool IsInitialized => _endpointVolume != null;
+    public bool IsInitialized => _endpointVolume != null || _standIn != null;
+
+    // Off Windows the named device is the stand-in endpoint (stubs/MineDorDesktop).
+    private MineDor.Desktop.AudioEndpoint? _standIn;
+
+    // The endpoint's volume (0..1) and mute: CoreAudio's on Windows, the stand-in's elsewhere.
+    private float Level
+    {
+        get => _standIn?.MasterVolumeLevelScalar ?? _endpointVolume!.MasterVolumeLevelScalar;
+        set { if (_standIn != null) _standIn.MasterVolumeLevelScalar = value; else _endpointVolume!.MasterVolumeLevelScalar = value; }
+    }
+
+    private bool Mute
+    {
+        get => _standIn?.Mute ?? _endpointVolume!.Mute;
+        set { if (_standIn != null) _standIn.Mute = value; else _endpointVolume!.Mute = value; }
+    }
 
     private readonly MMDeviceEnumerator? _deviceEnumerator = OperatingSystem.IsWindows() ? new() : null;
 
@@ -31,7 +47,12 @@ public class VolumeService : IDisposable
 
     private void TryInitializeDevice()
     {
-        if (_deviceEnumerator == null) return; // CoreAudio is Windows-only.
+        if (_deviceEnumerator == null) // CoreAudio is Windows-only.
+        {
+            _standIn = MineDor.Desktop.AudioEndpoint.Find(_deviceName);
+            _standIn.OnVolumeNotification += (level, muted) => OnVolumeNotification(new AudioVolumeNotificationData(Guid.Empty, muted, level, [level], Guid.Empty));
+            return;
+        }
         try
         {
             // Matches a case-insensitive substring of the friendly name. The first match in
@@ -86,35 +107,35 @@ public class VolumeService : IDisposable
     public void SetDeviceVolume(float volumePercent)
     {
         EnsureInitialized();
-        if (_endpointVolume == null) return;
+        if (!IsInitialized) return;
 
         volumePercent = Math.Clamp(volumePercent, 0, 100);
-        _endpointVolume.MasterVolumeLevelScalar = volumePercent / 100f;
+        Level = volumePercent / 100f;
     }
 
     public int GetCurrentVolume()
     {
         EnsureInitialized();
         // -1 means no device is available.
-        return _endpointVolume == null ? -1 : (int)(_endpointVolume.MasterVolumeLevelScalar * 100);
+        return !IsInitialized ? -1 : (int)(Level * 100);
     }
 
     public bool GetIsMuted()
     {
         EnsureInitialized();
-        return _endpointVolume?.Mute ?? false;
+        return IsInitialized && Mute;
     }
 
     public void IncreaseDeviceVolume(float amountPercent)
     {
         EnsureInitialized();
-        if (_endpointVolume == null) return;
+        if (!IsInitialized) return;
 
-        float current = _endpointVolume.MasterVolumeLevelScalar;
+        float current = Level;
         // Works in scalar space and clamps, e.g. 0.95 plus 10% gives 1.0, and 0.03 minus 5% gives
         // 0.
         float next = Math.Clamp(current + (amountPercent / 100f), 0f, 1f);
-        _endpointVolume.MasterVolumeLevelScalar = next;
+        Level = next;
     }
 
     public void DecreaseDeviceVolume(float amountPercent)
@@ -125,9 +146,9 @@ public class VolumeService : IDisposable
     public void ToggleMute()
     {
         EnsureInitialized();
-        if (_endpointVolume == null) return;
+        if (!IsInitialized) return;
 
-        _endpointVolume.Mute = !_endpointVolume.Mute;
+        Mute = !Mute;
     }
 
     public void Dispose()

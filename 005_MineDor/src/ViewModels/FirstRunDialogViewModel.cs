@@ -115,13 +115,19 @@ namespace MineDor.ViewModels
         {
             try
             {
+                var exePath = Environment.ProcessPath ?? System.Reflection.Assembly.GetExecutingAssembly().Location;
+                if (!OperatingSystem.IsWindows()) // the Run key's stand-in (stubs/MineDorDesktop)
+                {
+                    if (enabled) MineDor.Desktop.RunKey.SetValue("MineDor", $"\"{exePath}\"");
+                    else MineDor.Desktop.RunKey.DeleteValue("MineDor");
+                    return;
+                }
                 // The Run key is opened writable and created if absent, so enabling works even on
                 // a profile that has no Run key yet.
                 using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true)
                              ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (enabled)
                 {
-                    var exePath = Environment.ProcessPath ?? System.Reflection.Assembly.GetExecutingAssembly().Location;
                     // The path is wrapped in quotes so a path containing spaces is read as one
                     // executable when the sign-in entry runs.
                     key?.SetValue("MineDor", $"\"{exePath}\"");
@@ -148,6 +154,13 @@ namespace MineDor.ViewModels
                 // and the failure stays silent.
                 if (string.IsNullOrEmpty(exePath)) return;
 
+                // Off Windows the shortcut is a desktop entry (stubs/MineDorDesktop).
+                if (!OperatingSystem.IsWindows())
+                {
+                    MineDor.Desktop.DesktopEntry.Write(Path.ChangeExtension(shortcutPath, ".desktop"), "MineDor", $"\"{exePath}\"");
+                    return;
+                }
+
                 // Use the WScript.Shell COM object to create the shortcut.
                 dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 var shortcut = shell.CreateShortcut(shortcutPath);
@@ -164,7 +177,7 @@ namespace MineDor.ViewModels
             try
             {
                 var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                var shortcutPath = Path.Combine(desktopPath, "MineDor.lnk");
+                var shortcutPath = Path.Combine(desktopPath, OperatingSystem.IsWindows() ? "MineDor.lnk" : "MineDor.desktop");
                 if (File.Exists(shortcutPath))
                 {
                     File.Delete(shortcutPath);

@@ -17,10 +17,15 @@ public partial class LogViewerViewModel : ViewModelBase
     private ObservableCollection<string> _logFiles = new();
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasSelectedFile), nameof(SelectedFileText))]
     private string _selectedLogFile = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasDecryptedContent), nameof(ContentLengthText), nameof(LineCountText))]
     private string _decryptedContent = string.Empty;
+
+    [ObservableProperty]
+    private string _searchText = string.Empty;
 
     [ObservableProperty]
     private string _statusMessage = "Ready";
@@ -117,6 +122,7 @@ public partial class LogViewerViewModel : ViewModelBase
             {
                 LogFiles.Add(file);
             }
+            OnPropertyChanged(nameof(LogCountText));
             
             StatusMessage = $"Found {encryptedFiles.Length} log files";
             
@@ -472,6 +478,22 @@ public partial class LogViewerViewModel : ViewModelBase
         {
             StatusMessage = $"Failed to decrypt log file: {ex.Message}";
             DecryptedContent = $"ERROR: Failed to decrypt log file\n\nException: {ex.Message}";
+        }
+    }
+
+    /// <summary>Shows every line of the decrypted logs that holds the search text, with its file and line number.</summary>
+    [RelayCommand]
+    private async Task Search()
+    {
+        try
+        {
+            var matches = await _encryptedLoggingService.SearchEncryptedLogsAsync(SearchText);
+            DecryptedContent = string.Join(Environment.NewLine, matches.Select(m => $"{m.FileName}:{m.LineNumber}: {m.Content}"));
+            StatusMessage = $"Found {matches.Count} matching lines";
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Search failed: {ex.Message}";
         }
     }
 

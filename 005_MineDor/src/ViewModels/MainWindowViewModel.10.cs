@@ -459,9 +459,14 @@ public partial class MainWindowViewModel
     /// <summary>Keeps the Windows sign-in entry (HKCU Run) in step with the StartWithWindows preference.</summary>
     private void SyncStartWithWindowsRegistry()
     {
-        if (!OperatingSystem.IsWindows()) return;
         try
         {
+            if (!OperatingSystem.IsWindows()) // the Run key's stand-in (stubs/MineDorDesktop)
+            {
+                if (UserPreferences.StartWithWindows) MineDor.Desktop.RunKey.SetValue("MineDor", $"\"{Environment.ProcessPath}\"");
+                else MineDor.Desktop.RunKey.DeleteValue("MineDor");
+                return;
+            }
             using var key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
             if (UserPreferences.StartWithWindows) key.SetValue("MineDor", $"\"{Environment.ProcessPath}\"");
             else key.DeleteValue("MineDor", false);
@@ -529,6 +534,9 @@ public partial class MainWindowViewModel
     {
         App.LoggingService.LogInfo($"SetPrimaryColor called with color: #{color.R:X2}{color.G:X2}{color.B:X2}");
         SendDeviceColors(color, CurrentDevice?.CustomRGB?.Secondary ?? Colors.Black);
+        UserPreferences.UserPreferedColor = Avalonia.Controls.Converters.ColorToHexConverter.ToHexString(color, Avalonia.Controls.AlphaComponentPosition.Leading, true, false);
+        SettingsManager.Save(UserPreferences);
+        SaveDeviceColor(prefs => prefs.PrimaryColor = color);
         return Task.CompletedTask;
     }
 
@@ -537,7 +545,17 @@ public partial class MainWindowViewModel
     {
         App.LoggingService.LogInfo($"SetSecondaryColor called with color: #{color.R:X2}{color.G:X2}{color.B:X2}");
         SendDeviceColors(CurrentDevice?.CustomRGB?.Primary ?? Colors.Black, color);
+        SaveDeviceColor(prefs => prefs.SecondaryColor = color);
         return Task.CompletedTask;
+    }
+
+    /// <summary>Keeps a picked colour in the current device's preferences (device_preferences.db), which SetLightMode sends again.</summary>
+    private void SaveDeviceColor(Action<DevicePreferences> set)
+    {
+        if (CurrentDevice?.DevicePreferences is not { } prefs) return;
+        set(prefs);
+        prefs.LastUpdated = DateTime.Now;
+        DevicePreferenceService.SavePreferences(prefs);
     }
 
     /// <summary>Sends the preset's two colours; the Default preset's zeros restore the device's own colours.</summary>

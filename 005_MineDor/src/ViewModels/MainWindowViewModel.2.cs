@@ -412,24 +412,24 @@ public partial class MainWindowViewModel : ViewModelBase
 			
 			// Always send color to device
 			SendDeviceColors(cachedColor ?? Colors.Red, Colors.Black);
-			
-			// Existing preferences are loaded without being written back. New ones are saved once,
-			// so the first connection creates the record.
-			if (DevicePreferenceService.HasPreferences(CurrentDevice.BTMacAddress))
+		}
+		
+		// Existing preferences are loaded without being written back. New ones are saved once,
+		// so the first connection creates the record. This holds in every light mode.
+		if (DevicePreferenceService.HasPreferences(CurrentDevice.BTMacAddress))
+		{
+			CurrentDevice.DevicePreferences = DevicePreferenceService.GetPreferences(CurrentDevice.BTMacAddress) ?? new DevicePreferences();
+			// Don't save the preferences back if they were just loaded
+		}
+		else
+		{
+			// Only create and save new preferences if they don't exist
+			CurrentDevice.DevicePreferences = new DevicePreferences
 			{
-				CurrentDevice.DevicePreferences = DevicePreferenceService.GetPreferences(CurrentDevice.BTMacAddress) ?? new DevicePreferences();
-				// Don't save the preferences back if they were just loaded
-			}
-			else
-			{
-				// Only create and save new preferences if they don't exist
-				CurrentDevice.DevicePreferences = new DevicePreferences
-				{
-					LastUpdated = DateTime.Now,
-					MacAddress = CurrentDevice.BTMacAddress
-				};
-				DevicePreferenceService.SavePreferences(CurrentDevice.DevicePreferences);
-			}
+				LastUpdated = DateTime.Now,
+				MacAddress = CurrentDevice.BTMacAddress
+			};
+			DevicePreferenceService.SavePreferences(CurrentDevice.DevicePreferences);
 		}
 		
 		FirstLaunch = false;
@@ -748,6 +748,8 @@ public partial class MainWindowViewModel : ViewModelBase
 			CurrentDevice = device;
 			CurrentDevice.IsCurrentDevice = true;
 			CurrentDevice.Device.MonitorDeviceEvents = true;
+			// Subscribed before the tab change below, whose refresh may read the first report.
+			CurrentDevice.ValueChanged += CurrentDeviceOnValueChanged;
                 
 			ActiveTab = "DeviceControl";
 			
@@ -755,7 +757,6 @@ public partial class MainWindowViewModel : ViewModelBase
 			Task.Run(() =>
 			{
 				App.LoggingService.LogInfo($"ConnectToDevice: Starting device operations, initial SubwooferLevel = {SubwooferLevel}");
-				CurrentDevice.ValueChanged += CurrentDeviceOnValueChanged;
 				CurrentDevice.RefreshState();
 				CurrentDevice.StartPolling();
 			});

@@ -247,11 +247,11 @@ using System.Threading.Tasks;
                  if (AutoStandby)
                  {
                      // If AutoStandby is enabled, update the dropdown based on current timer value
-                     int currentTimer = CurrentDevice.AutoStandbyTimer;
+                     int currentTimer = CurrentDevice.AutoStandbyTimeout;
                      UpdateSelectedAutoStandbyIndex(currentTimer);
                  }
                  break;
-             case "AutoStandbyTimer":
+             case "AutoStandbyTimeout":
                  int time = Convert.ToInt32(e.NewValue);
                  UpdateSelectedAutoStandbyIndex(time);
                  
@@ -417,7 +417,7 @@ using System.Threading.Tasks;
      /// <summary>
      /// This handler is async void and is raised by the sampler, so every exception must be caught
      /// here or it would escape onto the sampler's thread. The first matching branch wins: Quality
-     /// needs all twelve keys and Default needs four, otherwise the Left/Right pair is used. If
+     /// needs all twelve keys and Performance needs four, otherwise the Left/Right pair is used. If
      /// none of these key sets is present, the frame is dropped.
      /// </summary>
      private async void HandleScreenSamplerColorsUpdated(Dictionary<string, string> colors)
@@ -448,10 +448,10 @@ using System.Threading.Tasks;
                  var device = await GetOrCreateDevice();
                  await WriteCustomColorsWithQualitySubZones(device, left1, left2, left3, left4, left5, left6, right1, right2, right3, right4, right5, right6);
              }
-             else if (SelectedPerformanceMode == PerformanceMode.Default && 
+             else if (SelectedPerformanceMode == PerformanceMode.Performance && 
                       colors.ContainsKey("Left1") && colors.ContainsKey("Left2") && colors.ContainsKey("Right1") && colors.ContainsKey("Right2"))
              {
-                 // Default mode: Send 4 zones to device (2 subzones per side)
+                 // Performance mode: Send 4 zones to device (top and bottom per side)
                  var left1 = colors["Left1"];
                  var left2 = colors["Left2"];
                  var right1 = colors["Right1"];
@@ -462,7 +462,7 @@ using System.Threading.Tasks;
              }
             else if( colors.ContainsKey("Left") && colors.ContainsKey("Right"))
             {
-                // Performance mode: Send 2 colors to device
+                // Default mode: Send 2 colors to device
                 var left = colors["Left"];
                 var right = colors["Right"];
                 

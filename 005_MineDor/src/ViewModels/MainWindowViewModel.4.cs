@@ -79,7 +79,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     SecondaryColorVisible = false;
                     MusicReactColorSelectionVisible = true;
                     BrightnessEnabled = true;
-                    ScreenSamplerService.Stop();
+                    ScreenSamplerService?.Stop();
                     ScreenSamplerServiceRunning = false;
                     // Apply the selected music react color when switching to music react mode
                     if (SelectedMusicReactColor != null)
@@ -95,7 +95,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     SecondaryColorVisible = false;
                     MusicReactColorSelectionVisible = false;
                     BrightnessEnabled = true;
-                    ScreenSamplerService.Stop();
+                    ScreenSamplerService?.Stop();
                     ScreenSamplerServiceRunning = false;
                     break;
                 case Enums.LightMode.Aurora:
@@ -103,7 +103,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     SecondaryColorVisible = false;
                     MusicReactColorSelectionVisible = false;
                     BrightnessEnabled = true;
-                    ScreenSamplerService.Stop();
+                    ScreenSamplerService?.Stop();
                     ScreenSamplerServiceRunning = false;
                     // Sync the aurora state with the device
                     await SyncAuroraStateWithDevice();
@@ -120,7 +120,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     SecondaryColorVisible = false;
                     MusicReactColorSelectionVisible = false;
                     BrightnessEnabled = true;
-                    ScreenSamplerService.Stop();
+                    ScreenSamplerService?.Stop();
                     ScreenSamplerServiceRunning = false;
                     break;
             }
@@ -138,18 +138,17 @@ public partial class MainWindowViewModel : ViewModelBase
             // Auto-apply colors after UI has been updated
             // This ensures the ViewModel's color properties are synchronized
             if (PrimaryColorVisible && 
-                CurrentDevice.DevicePreferences?.PrimaryColor != Avalonia.Media.Colors.Black)
+                CurrentDevice.DevicePreferences?.PrimaryColor is { A: > 0 } savedPrimary && savedPrimary != Avalonia.Media.Colors.Black)
             {
-                // Black is treated as "no saved colour" and is never re-sent; a null
-                // DevicePreferences also yields a non-Black comparison, so this line depends on
-                // preferences being set whenever PrimaryColorVisible is true.
+                // Black, an unset (transparent) colour and missing preferences count as "no saved
+                // colour" and are never re-sent.
                 await SetPrimaryColorCommand.ExecuteAsync(CurrentDevice.DevicePreferences.PrimaryColor);
             }
             
             // No case in the switch sets SecondaryColorVisible to true, so this branch only runs
             // if that flag is set elsewhere.
             if (SecondaryColorVisible && 
-                CurrentDevice.DevicePreferences?.SecondaryColor != Avalonia.Media.Colors.Black)
+                CurrentDevice.DevicePreferences?.SecondaryColor is { A: > 0 } savedSecondary && savedSecondary != Avalonia.Media.Colors.Black)
             {
                 await SetSecondaryColorCommand.ExecuteAsync(CurrentDevice.DevicePreferences.SecondaryColor);
             }
@@ -511,7 +510,7 @@ public partial class MainWindowViewModel : ViewModelBase
             
             // Convert percentage to device value (0-100 range)
             var deviceValue = (byte)Math.Clamp(BrightnessLevel, 0, 100);
-            CurrentDevice.WriteReport(Commands.LedLevel, [deviceValue]);
+            CurrentDevice.WriteReport(Commands.LedLevel, [0x02, deviceValue]);
         }
 
         /// <summary>
@@ -523,8 +522,7 @@ public partial class MainWindowViewModel : ViewModelBase
             // Ensure level is between 0-100
             LedLevel = Math.Clamp(LedLevel, 0, 100);
 
-            // Same command as SetBrightness, but with a leading 0x02 before the level, so the two
-            // payloads differ in length.
+            // Same command and payload as SetBrightness: 0x02, then the level.
             byte[] ledArray = { 0x02, (byte)LedLevel };
             CurrentDevice.WriteReport(Commands.LedLevel, ledArray);
         }

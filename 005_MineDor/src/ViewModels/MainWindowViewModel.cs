@@ -389,6 +389,9 @@ public partial class MainWindowViewModel : ViewModelBase
             var currentUIMode = SelectedLightModeIndex;
             
             App.LoggingService.LogInfo($"RefreshDeviceState - Device LightMode: {deviceLightMode}, UI LightMode: {currentUIMode}");
+            // The first report raises no event for a zero byte (Rainbow), so on load the light
+            // mode is handed to the handler as a device change.
+            if (isAppLoad) CurrentDeviceOnValueChanged(CurrentDevice, new ValueChangedArgs("LightMode", (byte)deviceLightMode));
             
             // Map device LightMode to UI index
             int deviceUIMode = deviceLightMode switch

@@ -27,9 +27,17 @@ public partial class AppSettingsView : UserControl
         // A three-state ToggleSwitch can report null; it is treated as no choice and leaves the
         // Run entry untouched.
         if (!StartWindowsSwitch.IsChecked.HasValue) return;
-        if (!OperatingSystem.IsWindows()) return; // the Run key is Windows-only
 
         bool shouldStart = StartWindowsSwitch.IsChecked.Value;
+        // The preference is what the app syncs the Run entry with at its next start.
+        App.UserPreferences.StartWithWindows = shouldStart;
+        SettingsManager.Save(App.UserPreferences);
+        if (!OperatingSystem.IsWindows()) // the Run key's stand-in (stubs/MineDorDesktop)
+        {
+            if (shouldStart) MineDor.Desktop.RunKey.SetValue("MineDor", $"\"{Environment.ProcessPath}\"");
+            else MineDor.Desktop.RunKey.DeleteValue("MineDor");
+            return;
+        }
 
         using RegistryKey? key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
 

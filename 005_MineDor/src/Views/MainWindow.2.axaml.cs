@@ -16,6 +16,13 @@ public partial class MainWindow : Window
         AddConverterResources();
         InitializeComponent();
         DeviceTiles.ItemTemplate = new FuncDataTemplate<HidDeviceWrapper>((_, _) => BuildDeviceTile());
+        // Close to tray: closing the window hides it, and the app keeps running (ScreenSync goes on).
+        Closing += (_, e) =>
+        {
+            if (e.CloseReason != WindowCloseReason.WindowClosing || !App.UserPreferences.CloseToTray) return;
+            e.Cancel = true;
+            Hide();
+        };
         DataContextChanged += (_, _) => AppSettingsHost.Content = DataContext is MainWindowViewModel vm ? new AppSettingsView(vm) : null;
     }
 
@@ -24,6 +31,10 @@ public partial class MainWindow : Window
     private int _clickCount;
     private DateTime _lastClickTime = DateTime.MinValue;
     private static readonly string SecretPassword = Guid.NewGuid().ToString();
+
+    /// <summary>Sets the PC's volume when the user lets go of the volume slider.</summary>
+    private void PcVolume_DragCompleted(object? sender, MineDor.Controls.UserDragCompletedEventArgs e) =>
+        (DataContext as MainWindowViewModel)?.SetMasterVolumeCommand.Execute(null);
 
     /// <summary>Locks the window's controls while firmware is being written.</summary>
     public void EnableFirmwareUpdateMode() => Dispatcher.UIThread.Post(() => MainContent.IsEnabled = false);

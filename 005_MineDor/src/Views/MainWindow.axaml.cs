@@ -505,9 +505,7 @@ public partial class MainWindow : Window
 
         try
         {
-            // AbsolutePath is the URI path. It can hold escaped characters such as %20, so it may
-            // differ from the file's local path.
-            string filePath = selectedFile.Path.AbsolutePath;
+            string filePath = selectedFile.Path.LocalPath;
 
             // Call the update command (which will execute the update logic in the view model)
             await viewModel.ManualFirmwareUpdateCommand.ExecuteAsync(filePath);
