@@ -329,6 +329,10 @@ public class SettingsTests
         Answer(window, FAContentDialogResult.Primary, "Access Denied");
 
         SevenClicks();
+        Answer(window, FAContentDialogResult.Primary, "Developer Access");
+        Answer(window, FAContentDialogResult.Primary, "Access Denied");
+
+        SevenClicks();
         Answer(window, FAContentDialogResult.None, "Developer Access");
         Thread.Sleep(200);
         Assert.Empty(OpenDialogs(window));

@@ -238,7 +238,7 @@ public partial class MainWindow : Window
 
                 await dialogContent.ShowAsync(this);
             }
-            else if (!string.IsNullOrWhiteSpace(result))
+            else if (result != null)
             {
                 // Display an "Access Denied" message if the password is incorrect
                 var dialogContent = new FAContentDialog
@@ -272,9 +272,9 @@ public partial class MainWindow : Window
 
         var result = await dialogContent.ShowAsync(this);
 
-        // The typed text is returned only when Unlock is chosen. Cancel or a dismissal returns
-        // null, which the caller treats as no attempt and answers without a dialog.
-        return result == FAContentDialogResult.Primary ? inputBox.Text : null;
+        // The typed text (empty when none) is returned only when Unlock is chosen. Cancel or a
+        // dismissal returns null, which the caller treats as no attempt and answers without a dialog.
+        return result == FAContentDialogResult.Primary ? inputBox.Text ?? string.Empty : null;
     }
 
     private void AutoStandbyToggle_OnIsCheckedChanged(object? sender, RoutedEventArgs e)
