@@ -6,6 +6,7 @@ using SpeakerManager.Services;
 using SpeakerManager.ViewModels;
 using SpeakerManagerDevice;
 using static SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Tests.PresetDeviceTests;
 
 namespace SpeakerManager.Tests;
 
@@ -13,17 +14,6 @@ namespace SpeakerManager.Tests;
 public class DeviceTests
 {
     static DeviceTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
-
-    private static void Until(Func<bool> condition, int ms = 6000)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition())
-        {
-            Dispatcher.UIThread.RunJobs();
-            Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
-            Thread.Sleep(20);
-        }
-    }
 
     /// <summary>Starts the app, picks lo and waits for the device to be listed.</summary>
     private static (MainViewModel, DeviceViewModel) Discover()
