@@ -43,9 +43,8 @@ using var s3 = new AmazonS3Client(creds, region);
 const string bucket = "solralia-example";
 await s3.PutBucketAsync(bucket);
 await AmazonS3Utility.UploadStreamToS3(creds, region, path, "user-products.xlsx", bucket, "reports");
-Console.WriteLine($"S3 put reports/user-products.xlsx: exists {await AmazonS3Utility.DoesFileExist(creds, region, bucket, "reports/user-products.xlsx", "reports")}");
+Console.WriteLine($"S3 put reports/user-products.xlsx: exists {await AmazonS3Utility.DoesFileExist(creds, region, bucket, "user-products.xlsx", "reports")}");
 using (var got = await s3.GetObjectAsync(bucket, "reports/user-products.xlsx"))
     Console.WriteLine($"S3 get: {got.ContentLength} bytes");
 await s3.DeleteObjectAsync(bucket, "reports/user-products.xlsx");
-try { await AmazonS3Utility.DoesFileExist(creds, region, bucket, "reports/user-products.xlsx", "reports"); }
-catch (AmazonS3Exception e) { Console.WriteLine($"S3 delete: lookup now answers {e.StatusCode}"); }
+Console.WriteLine($"S3 delete: exists {await AmazonS3Utility.DoesFileExist(creds, region, bucket, "user-products.xlsx", "reports")}");

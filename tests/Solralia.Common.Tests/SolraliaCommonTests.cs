@@ -97,7 +97,7 @@ public class SolraliaCommonTests
         Assert.True(await AmazonS3Utility.UploadStreamToS3(creds, region, bucket, "fw.bin", "firmware", new MemoryStream("image"u8.ToArray())));
         using (var read = await s3.GetObjectAsync(bucket, "firmware/fw.bin"))
             Assert.Equal("image", await new StreamReader(read.ResponseStream).ReadToEndAsync());
-        Assert.True(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "firmware/fw.bin", "ignored"));
+        Assert.True(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "fw.bin", "firmware"));
 
         var local = Path.GetTempFileName();
         await File.WriteAllTextAsync(local, "local");
@@ -105,6 +105,6 @@ public class SolraliaCommonTests
         Assert.True(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "notes.txt", ""));
 
         await s3.DeleteObjectAsync(bucket, "notes.txt");
-        await Assert.ThrowsAsync<AmazonS3Exception>(() => AmazonS3Utility.DoesFileExist(creds, region, bucket, "notes.txt", ""));
+        Assert.False(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "notes.txt", ""));
     }
 }

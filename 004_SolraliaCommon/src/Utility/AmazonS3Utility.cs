@@ -70,17 +70,23 @@ namespace Solralia.Common.Utility
         }
 
         /// <summary>
-        /// The sub directory argument is not used, so the lookup checks the key at the bucket root.
+        /// Looks up the key the upload stored: the file name under the sub directory, if one is given.
         /// </summary>
         public static async Task<bool> DoesFileExist(AWSCredentials creds, RegionEndpoint region, string bucketName, string fileNameInS3, string subDirectoryInBucket)
         {
             IAmazonS3 s3Client = new AmazonS3Client(creds, region);
 
-            // The S3 SDK throws when the object does not exist, so a missing file reaches the
-            // caller as an exception rather than a false result.
-            var doesExist = await s3Client.GetObjectMetadataAsync(bucketName, fileNameInS3);
+            // The S3 SDK throws when the object does not exist, so a missing file answers false.
+            try
+            {
+                var doesExist = await s3Client.GetObjectMetadataAsync(bucketName, string.IsNullOrEmpty(subDirectoryInBucket) ? fileNameInS3 : subDirectoryInBucket + "/" + fileNameInS3);
 
-            return doesExist != null;
+                return doesExist != null;
+            }
+            catch (AmazonS3Exception e) when (e.StatusCode == System.Net.HttpStatusCode.NotFound)
+            {
+                return false;
+            }
         }
     }
 }
