@@ -142,6 +142,7 @@ public sealed partial class HomePageViewModel : ObservableObject
             _state = "";
             (StatusText, StatusTone, StatusHeadline, StatusDetail) = ("Engine unavailable", StatusTone.Danger, "The routing engine does not answer", ex.Message);
             (ShowConnect, ShowDisconnect, ShowCancel, IsBootstrapping, CanToggleSystemProxy) = (true, false, false, false, false);
+            (State.CurrentIp, IpLocation, IpDetails) = (null, "", "");
         }
         finally
         {

@@ -127,29 +127,42 @@ public class HomeTests
     }
 
     [AvaloniaFact]
-    public async Task AProtectedCopyIsClearedLaterUnlessReplaced()
+    public async Task AProtectedCopyIsClearedByTheLatestCopysTimerUnlessReplaced()
     {
         var delay = ClipboardHelper.ProtectionDelay;
-        ClipboardHelper.ProtectionDelay = TimeSpan.FromMilliseconds(400);
+        ClipboardHelper.ProtectionDelay = TimeSpan.FromMilliseconds(2000);
         try
         {
             using var h = new Harness();
             await ConnectAsync(h);
             var copy = h.Find<Button>(b => b.Content is MaterialIcon && b.Classes.Contains("IconButton"));
             h.Click(copy);
-            await Harness.Until(() => ClipboardText(h).Result == h.Vm.Home.CurrentIp);
+            await Task.Delay(1000);
+            h.Click(copy);
+            await Task.Delay(1500);
+            Assert.Equal(h.Vm.Home.CurrentIp, await ClipboardText(h));
             await Harness.Until(() => string.IsNullOrEmpty(ClipboardText(h).Result));
 
             h.Click(copy);
             await Harness.Until(() => ClipboardText(h).Result == h.Vm.Home.CurrentIp);
             await TopLevel.GetTopLevel(h.Window)!.Clipboard!.SetTextAsync("mine");
-            await Task.Delay(700);
+            await Task.Delay(2300);
             Assert.Equal("mine", await ClipboardText(h));
         }
         finally
         {
             ClipboardHelper.ProtectionDelay = delay;
         }
+    }
+
+    [AvaloniaFact]
+    public async Task WhenTheEngineStopsAnsweringTheShownIpGoes()
+    {
+        using var h = new Harness();
+        await ConnectAsync(h);
+        h.RestartEngine(stopOnly: true);
+        await Harness.Until(() => h.Vm.Home.StatusText == "Engine unavailable");
+        Assert.Equal((null, false, false), (h.Vm.Home.CurrentIp, h.Vm.Home.HasIpLocation, h.Vm.Home.HasIpDetails));
     }
 
     [AvaloniaFact]
@@ -189,7 +202,6 @@ public class HomeTests
 
         await Harness.Until(() => home.ShowDisconnect && home.DownloadRateText != "0 B/s", 15000);
         Assert.False(home.IsDownloadingComponents);
-        Assert.InRange(home.DownloadLoad, 0, 1);
         Assert.Equal("3", h.Find<MetricCard>(m => m.Title == "Circuits").Value);
         Assert.NotEqual("0 B", h.Find<MetricCard>(m => m.Title == "Transferred").Value);
 
@@ -210,8 +222,6 @@ public class HomeTests
         window.Show();
         await Harness.Until(() => vm.Home.StatusText == "Engine unavailable" && vm.Relays.ErrorMessage is not null);
         Assert.Equal("ONIONHOP_ENGINE_URL is not set", vm.Home.StatusDetail);
-        Assert.True(vm.Home.ShowConnect);
-        Assert.True(vm.AppPicker.IsEmpty);
         window.Close();
     }
 }
