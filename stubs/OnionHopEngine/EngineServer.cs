@@ -3,7 +3,8 @@
 // the prefix it is given (127.0.0.1): it downloads a transport component and bootstraps with
 // progress, connects, cancels and disconnects, reports an exit IP and traffic, changes identity,
 // updates bridges, flips a system-proxy flag, lists relays by country and the apps it finds as
-// .desktop files in a folder, each with a route. Settings and routes are kept in its data folder.
+// .desktop files in a folder, each with a route. Settings, routes and pinned relays are kept in its
+// data folder.
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -36,7 +37,6 @@ public sealed class EngineServer : IDisposable
     Relay? _exit;
     DateTime _since;
     double _componentProgress = -1;
-    string[] _pinned = [];
 
     EngineServer(string prefix, string appsDir, string dataDir, int tickMs)
     {
@@ -256,7 +256,8 @@ public sealed class EngineServer : IDisposable
                     diskUsageBytes = used, freeBytes = new DriveInfo(Path.GetFullPath(_dataDir)).AvailableFreeSpace
                 });
             case "PUT /relays/pinned":
-                _pinned = JsonSerializer.Deserialize<string[]>(body, Json) ?? [];
+                _config["pinnedRelays"] = JsonSerializer.SerializeToNode(JsonSerializer.Deserialize<string[]>(body, Json) ?? []);
+                Save();
                 return (204, null);
             case "GET /apps":
                 var routes = _config["appRoutes"]!.AsObject();

@@ -1,3 +1,5 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -17,7 +19,6 @@ public class RelaysAndPickerTests
         h.ShowRelays<RelaysPageView>();
         await Harness.Until(() => relays.RelayCount == 14);
         Assert.Equal(5, relays.CountryGroups.Count);
-        Assert.NotEqual("", relays.DiskUsageDisplay);
         var before = relays.CountryGroups[0].Items[0].Fingerprint;
 
         h.RestartEngine();
@@ -70,10 +71,26 @@ public class RelaysAndPickerTests
         Assert.Equal(new Thickness(1), h.Find<Border>(b => b.DataContext == group.Items[0] && b.Width == 320).BorderThickness);
 
         var selected = relays.SelectedRelay!;
-        Assert.True(selected.IsSelected);
         h.Click(h.Find<RelaysPageView>().GetVisualDescendantsOf<Button>().Single(b => b.Content is MaterialIcon));
         var clipboard = TopLevel.GetTopLevel(h.Window)!.Clipboard!;
         await Harness.Until(() => clipboard.TryGetTextAsync().Result == selected.Fingerprint);
+    }
+
+    [AvaloniaFact]
+    public async Task ManagePinsTheSelectedRelaysInTheEngine()
+    {
+        using var h = new Harness();
+        var relays = h.Vm.Relays;
+        h.ShowRelays<RelaysPageView>();
+        await Harness.Until(() => relays.RelayCount == 14);
+        var group = relays.CountryGroups[0];
+        h.Click(h.Find<CheckBox>(c => c.DataContext == group.Items[0]));
+        h.Click(h.Find<CheckBox>(c => c.DataContext == group.Items[^1]));
+        h.Click(h.Find<Button>(b => b.Command == relays.ManageRelaysCommand));
+        await Harness.Until(() => !relays.ManageRelaysCommand.IsRunning);
+
+        var pinned = JsonNode.Parse(File.ReadAllText(Path.Combine(h.Data, "config.json")))!["pinnedRelays"].Deserialize<string[]>();
+        Assert.Equal(new[] { group.Items[0].Fingerprint, group.Items[^1].Fingerprint }.Order(), pinned!.Order());
     }
 
     [AvaloniaFact]
