@@ -28,11 +28,14 @@ public class ResourceDictionaryBuilderTests
         return dictionary;
     }
 
-    [Fact]
+    /// <summary>The parent an app hands in: its FluentAvalonia resources, below the dictionary's own.</summary>
+    private static IServiceProvider AppParent => XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null!);
+
+    [AvaloniaFact]
     public void BackButtonThemeIsBasedOnTheHandedInStyleWithAMargin()
     {
         var normal = new ControlTheme(typeof(Button));
-        var dictionary = Populated(new ResourceDictionary { ["NavigationBackButtonNormalStyle"] = normal });
+        var dictionary = Populated(new ResourceDictionary { ["NavigationBackButtonNormalStyle"] = normal }, AppParent);
         var theme = Assert.IsType<ControlTheme>(dictionary["NavigationBackButtonTheme"]);
         Assert.Equal(typeof(Button), theme.TargetType);
         Assert.Same(normal, theme.BasedOn);
@@ -41,18 +44,17 @@ public class ResourceDictionaryBuilderTests
         Assert.Same(theme, dictionary["NavigationBackButtonTheme"]);
     }
 
-    [Fact]
-    public void ExpanderToggleThemeIsBasedOnTheToggleThemeAndShowsTheChevronGlyph()
+    [AvaloniaFact]
+    public void ExpanderToggleThemeIsBasedOnTheAppsToggleThemeAndShowsItsChevronGlyph()
     {
-        var toggle = new ControlTheme(typeof(ToggleButton));
-        var dictionary = Populated(new ResourceDictionary { ["ExpanderToggleButtonTheme"] = toggle, ["ExpanderChevronRightGlyph"] = ">" });
-        var theme = Assert.IsType<ControlTheme>(dictionary["ExpanderToggleTheme"]);
+        object? App(string key) => Application.Current!.TryGetResource(key, null, out var value) ? value : null;
+        var theme = Assert.IsType<ControlTheme>(Populated(new ResourceDictionary(), AppParent)["ExpanderToggleTheme"]);
         Assert.Equal(typeof(ToggleButton), theme.TargetType);
-        Assert.Same(toggle, theme.BasedOn);
+        Assert.Same(Assert.IsType<ControlTheme>(App("ExpanderToggleButtonTheme")), theme.BasedOn);
         var chevron = Assert.IsType<Style>(Assert.Single(theme.Children));
         Assert.Equal("^ /template/ TextBlock#ExpandCollapseChevron", chevron.Selector!.ToString());
         var text = Assert.IsType<Setter>(Assert.Single(chevron.Setters));
-        Assert.Equal((TextBlock.TextProperty, (object?)">"), (text.Property, text.Value));
+        Assert.Equal((TextBlock.TextProperty, App("ExpanderChevronRightGlyph")), (text.Property, text.Value));
     }
 
     [Fact]
@@ -70,19 +72,6 @@ public class ResourceDictionaryBuilderTests
         var template = Assert.IsType<ItemsPanelTemplate>(Populated(new ResourceDictionary())["VirtualizingStackPanel"]);
         var panel = Assert.IsType<VirtualizingStackPanel>(template.Build());
         Assert.NotSame(panel, template.Build());
-    }
-
-    [AvaloniaFact]
-    public void ThemesResolveFluentAvaloniaResourcesThroughTheParentStackInnermostFirst()
-    {
-        object? App(string key) => Application.Current!.TryGetResource(key, null, out var value) ? value : null;
-        var own = new ControlTheme(typeof(Button));
-        var dictionary = Populated(new ResourceDictionary { ["NavigationBackButtonNormalStyle"] = own }, XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null!));
-        Assert.Same(own, ((ControlTheme)dictionary["NavigationBackButtonTheme"]!).BasedOn);
-        var theme = (ControlTheme)dictionary["ExpanderToggleTheme"]!;
-        Assert.Same(Assert.IsType<ControlTheme>(App("ExpanderToggleButtonTheme")), theme.BasedOn);
-        var glyph = ((Setter)((Style)theme.Children[0]).Setters[0]).Value;
-        Assert.Equal(Assert.IsType<string>(App("ExpanderChevronRightGlyph")), glyph);
     }
 
     [Fact]
