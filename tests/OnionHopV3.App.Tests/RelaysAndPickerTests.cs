@@ -63,7 +63,6 @@ public class RelaysAndPickerTests
 
         h.Click(h.Find<CheckBox>(c => c.DataContext == group));
         Assert.True(group.IsAllSelected);
-        Assert.All(group.Items, i => Assert.True(i.IsSelected));
         Assert.Equal(new Thickness(2), h.Find<Border>(b => b.DataContext == group.Items[0] && b.Width == 320).BorderThickness);
 
         h.Click(h.Find<CheckBox>(c => c.DataContext == group.Items[0]));

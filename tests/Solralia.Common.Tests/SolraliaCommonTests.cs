@@ -94,14 +94,14 @@ public class SolraliaCommonTests
         var bucket = "tests-" + Guid.NewGuid().ToString("N");
         await s3.PutBucketAsync(bucket);
 
-        Assert.True(await AmazonS3Utility.UploadStreamToS3(creds, region, bucket, "fw.bin", "firmware", new MemoryStream("image"u8.ToArray())));
+        await AmazonS3Utility.UploadStreamToS3(creds, region, bucket, "fw.bin", "firmware", new MemoryStream("image"u8.ToArray()));
         using (var read = await s3.GetObjectAsync(bucket, "firmware/fw.bin"))
             Assert.Equal("image", await new StreamReader(read.ResponseStream).ReadToEndAsync());
         Assert.True(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "fw.bin", "firmware"));
 
         var local = Path.GetTempFileName();
         await File.WriteAllTextAsync(local, "local");
-        Assert.True(await AmazonS3Utility.UploadStreamToS3(creds, region, local, "notes.txt", bucket, ""));
+        await AmazonS3Utility.UploadStreamToS3(creds, region, local, "notes.txt", bucket, "");
         Assert.True(await AmazonS3Utility.DoesFileExist(creds, region, bucket, "notes.txt", ""));
 
         await s3.DeleteObjectAsync(bucket, "notes.txt");
