@@ -130,23 +130,23 @@ public class HomeTests
     public async Task AProtectedCopyIsClearedByTheLatestCopysTimerUnlessReplaced()
     {
         var delay = ClipboardHelper.ProtectionDelay;
-        ClipboardHelper.ProtectionDelay = TimeSpan.FromMilliseconds(2000);
+        ClipboardHelper.ProtectionDelay = TimeSpan.FromMilliseconds(4000);
         try
         {
             using var h = new Harness();
             await ConnectAsync(h);
             var copy = h.Find<Button>(b => b.Content is MaterialIcon && b.Classes.Contains("IconButton"));
             h.Click(copy);
-            await Task.Delay(1000);
+            await Task.Delay(2000);
             h.Click(copy);
-            await Task.Delay(1500);
+            await Task.Delay(3000);
             Assert.Equal(h.Vm.Home.CurrentIp, await ClipboardText(h));
             await Harness.Until(() => string.IsNullOrEmpty(ClipboardText(h).Result));
 
             h.Click(copy);
             await Harness.Until(() => ClipboardText(h).Result == h.Vm.Home.CurrentIp);
             await TopLevel.GetTopLevel(h.Window)!.Clipboard!.SetTextAsync("mine");
-            await Task.Delay(2300);
+            await Task.Delay(4500);
             Assert.Equal("mine", await ClipboardText(h));
         }
         finally
