@@ -329,10 +329,6 @@ public class SettingsTests
         Answer(window, FAContentDialogResult.Primary, "Access Denied");
 
         SevenClicks();
-        Answer(window, FAContentDialogResult.Primary, "Developer Access");
-        Answer(window, FAContentDialogResult.Primary, "Access Denied");
-
-        SevenClicks();
         Answer(window, FAContentDialogResult.None, "Developer Access");
         Thread.Sleep(200);
         Assert.Empty(OpenDialogs(window));

@@ -238,7 +238,7 @@ public partial class MainWindow : Window
 
                 await dialogContent.ShowAsync(this);
             }
-            else if (result != null)
+            else if (!string.IsNullOrWhiteSpace(result))
             {
                 // Display an "Access Denied" message if the password is incorrect
                 var dialogContent = new FAContentDialog
@@ -272,9 +272,9 @@ public partial class MainWindow : Window
 
         var result = await dialogContent.ShowAsync(this);
 
-        // The typed text (empty when none) is returned only when Unlock is chosen. Cancel or a
-        // dismissal returns null, which the caller treats as no attempt and answers without a dialog.
-        return result == FAContentDialogResult.Primary ? inputBox.Text ?? string.Empty : null;
+        // The typed text is returned only when Unlock is chosen. Cancel or a dismissal returns
+        // null, which the caller treats as no attempt and answers without a dialog.
+        return result == FAContentDialogResult.Primary ? inputBox.Text : null;
     }
 
     private void AutoStandbyToggle_OnIsCheckedChanged(object? sender, RoutedEventArgs e)
