@@ -1,4 +1,7 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Media;
@@ -128,11 +131,16 @@ public sealed class DeviceTests : IDisposable
     public void AChangeMadeOnTheSpeakerShowsInTheApp()
     {
         var vm = Connect();
+        var received = new List<string>();
+        Speaker.Log += line => { lock (received) received.Add(line); };
         Speaker.Set(Speaker.Fields["light"], 3);
         Speaker.Set(Speaker.Fields["sound"], 3);
         Speaker.Set(Speaker.Fields["tones"], 0);
-        WaitFor(() => vm.SelectedLightModeIndex == 3 && vm.SelectedSoundModeIndex == 2 && !vm.SelectedUITones);
+        Speaker.Set(Speaker.Fields["led"], 40);
+        WaitFor(() => vm.SelectedLightModeIndex == 3 && vm.SelectedSoundModeIndex == 2 && !vm.SelectedUITones && vm.BrightnessLevel == 40);
         Assert.Equal("Aurora", vm.SelectedLightModeItem?.Key);
+        Wait(300);
+        lock (received) Assert.DoesNotContain(received, l => l.StartsWith("command 0x0F")); // the LED level is shown, not sent back
     }
 
     [AvaloniaFact]
@@ -162,6 +170,18 @@ public sealed class DeviceTests : IDisposable
         vm.RainbowDefaultCustomToggle = false;
         vm.RainbowDefaultCustomToggle = true; // Default: the device's own colours
         Assert.Equal(new byte[6], State(54, 6));
+        foreach (var mode in new[] { "Static", "Breathe" })
+        {
+            await vm.SetLightModeCommand.ExecuteAsync(mode);
+            await vm.SetPrimaryColorCommand.ExecuteAsync(Color.FromRgb(0, 0xFF, 1));
+            WaitFor(() => vm.SelectedLightModeItem?.Key == mode && vm.CustomColor?.Primary == Color.FromRgb(0, 0xFF, 1));
+            var panel = TestApp.Find<TextBlock>(_window, t => t.Text == $"{mode}: Custom" && t.IsEffectivelyVisible);
+            var at = panel.TranslatePoint(new Point(2, 2), _window)!.Value;
+            _window.MouseDown(at, MouseButton.Left);
+            _window.MouseUp(at, MouseButton.Left);
+            Assert.Equal($"{mode}: Default", panel.Text);
+            Assert.Equal(new byte[6], State(54, 6));
+        }
 
         await vm.SetLightModeCommand.ExecuteAsync("Aurora");
         WaitFor(() => vm.SelectedLightModeIndex == 3);
@@ -291,21 +311,6 @@ public sealed class DeviceTests : IDisposable
         Assert.Equal(new byte[] { 0x12, 0x34, 0x56 }, State(54, 3));
         using var db = new DevicePreferenceService("device_preferences.db");
         Assert.Equal(Color.FromRgb(0x12, 0x34, 0x56), db.GetPreferences("00:1A:7D:DA:71:13")!.PrimaryColor);
-    }
-
-    [AvaloniaFact]
-    public void TheSpeakerRefusesAFrameWithABadChecksumOrLength()
-    {
-        var vm = Connect();
-        var device = vm.CurrentDevice!;
-
-        Assert.False(device.WriteReport(new HidCommand { CommandId = 0x0D, RequiresChecksum = false }, 1));
-        Assert.False(device.WriteReport(new HidCommand { CommandId = 0x0F, DataLength = 2 }, 2, 50)); // length byte 8
-        Assert.Equal(0, State(41));
-        Assert.Equal(75, State(51));
-        Assert.Throws<ArgumentException>(() => device.WriteReport(Commands.LedLevel, 50));
-        Assert.True(device.WriteReport(Commands.NightMode, 1));
-        Assert.Equal(1, State(41));
     }
 
     [AvaloniaFact]

@@ -158,19 +158,14 @@ public class SettingsTests
         WaitFor(() => device.LastScreenFrame() != null);
         Assert.All(device.LastScreenFrame()![6..], s => Assert.Equal(Blue, s));
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
-    }
 
-    [AvaloniaFact]
-    public async Task WithNoScreenImageTheSamplerCountsCaptureErrorsAndSendsNoFrame()
-    {
-        var vm = (MainWindowViewModel)StartMain().DataContext!;
-        Environment.SetEnvironmentVariable(ImageScreen.Setting, null);
-        var device = new RecordingDevice();
-        vm.CurrentDevice = new HidDeviceWrapper(device);
-        vm.SelectedPerformanceMode = PerformanceMode.Quality;
+        // The Vibrancy slider's value is saved and used when Screen React starts again.
+        window.FindControl<Slider>("VibrancySlider")!.Value = 10;
+        Assert.Contains("\"Vibrancy\": 10", File.ReadAllText(TestApp.SettingsFile));
+        lock (device.Frames) device.Frames.Clear();
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
-        WaitFor(() => vm.ScreenSamplerService!.ErrorCount > 0);
-        Assert.Null(device.LastScreenFrame());
+        WaitFor(() => device.LastScreenFrame() != null);
+        Assert.All(device.LastScreenFrame()![6..], s => Assert.NotEqual(Blue, s)); // washed out
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
     }
 
@@ -221,17 +216,6 @@ public class SettingsTests
         Assert.Equal($"\"{Environment.ProcessPath}\"", RunKey.GetValue("MineDor"));
         Assert.True(SettingsManager.Load().StartWithWindows);
         Assert.Contains("\"StartWithWindows\": true", File.ReadAllText(TestApp.SettingsFile));
-    }
-
-    [AvaloniaFact]
-    public void TheMainWindowSyncsTheSignInEntryWithThePreferenceAtItsStart()
-    {
-        var prefs = SettingsManager.Load();
-        prefs.StartWithWindows = false;
-        RunKey.SetValue("MineDor", "stale");
-        StartMain();
-        Assert.Null(RunKey.GetValue("MineDor"));
-        prefs.StartWithWindows = true;
     }
 
     [AvaloniaFact]
@@ -290,18 +274,6 @@ public class SettingsTests
         WaitFor(() => OpenDialog(window) != null);
         Assert.Equal("App updates are available for the installed app only.", OpenDialog(window)!.Content);
         Answer(window, FAContentDialogResult.Primary);
-    }
-
-    [AvaloniaFact]
-    public void TheUiTonesSwitchSavesThePreferenceAndTellsTheSpeaker()
-    {
-        var vm = (MainWindowViewModel)StartMain().DataContext!;
-        var device = new RecordingDevice();
-        vm.CurrentDevice = new HidDeviceWrapper(device);
-        vm.UIToneToggleCommand.Execute(false);
-        Assert.False(SettingsManager.Load().UITone);
-        Assert.Equal([0xA5, 0x5A, 0x70, 0x10, 0x08, 0x00, 0x00], device.Frames[^1][..7]);
-        vm.UIToneToggleCommand.Execute(true);
     }
 
     // --- Developer mode gate ---

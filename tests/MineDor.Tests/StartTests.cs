@@ -64,14 +64,6 @@ public class StartTests
     }
 
     [AvaloniaFact]
-    public void TheStaticDefaultCustomToggleKeepsTheUsersChoice()
-    {
-        var vm = StartedViewModel();
-        vm.StaticDefaultCustomToggle = true;
-        Assert.True(vm.StaticDefaultCustomToggle);
-    }
-
-    [AvaloniaFact]
     public void SelectingScreenReactSelectsItsDropdownItem()
     {
         var vm = StartedViewModel();

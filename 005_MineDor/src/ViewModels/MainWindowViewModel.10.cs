@@ -82,8 +82,8 @@ public partial class MainWindowViewModel
 
     partial void OnBrightnessLevelChanged(int value)
     {
-        // Fire and forget - apply setting asynchronously
-        Task.Run(async () => await SetBrightness());
+        // Fire and forget - apply setting asynchronously; the level the speaker reported is not sent back.
+        if (value != LedLevel) Task.Run(async () => await SetBrightness());
     }
 
     partial void OnSubwooferLevelChanged(double value)
@@ -248,11 +248,13 @@ public partial class MainWindowViewModel
         OnPropertyChanged(nameof(ShowPrimaryColorOption));
         // Turning Breathe either on or off clears the Static toggle.
         StaticDefaultCustomToggle = false; // Turn off Static since Breathe doesn't support it on some devices
+        if (value) SendDefaultCommand();
     }
 
     partial void OnStaticDefaultCustomToggleChanged(bool value)
     {
         OnPropertyChanged(nameof(ShowPrimaryColorOption));
+        if (value) SendDefaultCommand();
     }
 
     partial void OnMusicReactDefaultCustomToggleChanged(bool value)

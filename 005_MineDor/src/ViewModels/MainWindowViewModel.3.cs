@@ -42,6 +42,7 @@ using System.Threading.Tasks;
          {
              case "LedLevel":
                  LedLevel = Convert.ToInt32(e.NewValue);
+                 BrightnessLevel = LedLevel;
                  break;
              case "SubVolume":
                  // Skip updating subwoofer level from device if user is actively using slider - app is master
