@@ -37,7 +37,6 @@ public sealed class CloudTests : IDisposable
         Environment.SetEnvironmentVariable("MINEDOR_SPEAKER", _speaker.EndPoint.ToString());
         Environment.SetEnvironmentVariable("MINEDOR_SERIAL_BY_ID", Directory.CreateTempSubdirectory("minedor-by-id").FullName);
         foreach (var stale in Directory.GetFiles(Path.GetTempPath(), "PM21L_*.bin")) File.Delete(stale);
-        ResetDeviceServices();
         Release("1.1.0");
         Run("SolraliaApi.dll", "--urls", $"http://127.0.0.1:{_port}", "--ApiKey", Key, "--DataFolder", _data);
         _http.DefaultRequestHeaders.Add(SolraliaApiService.ApiKeyHeader, Key);
@@ -50,9 +49,9 @@ public sealed class CloudTests : IDisposable
 
     public void Dispose()
     {
+        TestApp.Stop();
         Environment.SetEnvironmentVariable("MINEDOR_SPEAKER", null);
         Environment.SetEnvironmentVariable("MINEDOR_SERIAL_BY_ID", null);
-        ResetDeviceServices();
         _speaker.Dispose();
         foreach (var process in _processes.Where(p => !p.HasExited)) process.Kill(true);
     }
@@ -100,16 +99,6 @@ public sealed class CloudTests : IDisposable
     }
 
     List<UserProductModel> Registrations() => _http.GetFromJsonAsync<List<UserProductModel>>(Api("v2/UserProduct")).Result!;
-
-    /// <summary>Stops the device services an earlier start left, so App's next start makes its own.</summary>
-    static void ResetDeviceServices()
-    {
-        App.DeviceMonitorService?.StopMonitoring();
-        if (App.HidService is not { } hid) return;
-        (typeof(HidService).GetField("_timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(hid) as DispatcherTimer)?.Stop();
-        foreach (var device in hid.ConnectedDevices) device.StopListening();
-        typeof(App).GetProperty(nameof(App.HidService))!.SetValue(null, null);
-    }
 
     MainWindowViewModel Start(bool waitForSpeaker = true)
     {
@@ -159,7 +148,7 @@ public sealed class CloudTests : IDisposable
         // Known to the server but not to this app (a new install): it asks, and does not send it again.
         App.UserPreferences.RegisteredMacAddresses.Clear();
         SettingsManager.Save(App.UserPreferences);
-        ResetDeviceServices();
+        TestApp.Stop();
         Start();
         WaitFor(() => App.UserPreferences.RegisteredMacAddresses.Contains(SpeakerMac));
         Assert.Single(Registrations());

@@ -29,36 +29,25 @@ public sealed class DeviceTests : IDisposable
     MainWindow _window = null!;
     MainWindowViewModel _vm = null!;
 
-    public DeviceTests()
-    {
-        Environment.SetEnvironmentVariable("MINEDOR_SPEAKER", _server.EndPoint.ToString());
-        ResetDeviceServices();
-    }
+    public DeviceTests() => Environment.SetEnvironmentVariable("MINEDOR_SPEAKER", _server.EndPoint.ToString());
 
     public void Dispose()
     {
+        TestApp.Stop();
         Environment.SetEnvironmentVariable("MINEDOR_SPEAKER", null);
-        ResetDeviceServices();
         _server.Dispose();
     }
 
-    /// <summary>Stops the device services an earlier start left, so App's next start makes its own.</summary>
-    static void ResetDeviceServices()
-    {
-        if (App.HidService is not { } hid) return;
-        (typeof(HidService).GetField("_timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(hid) as DispatcherTimer)?.Stop();
-        foreach (var device in hid.ConnectedDevices) device.StopListening();
-        typeof(App).GetProperty(nameof(App.HidService))!.SetValue(null, null);
-    }
-
-    /// <summary>Starts the app and waits until it has connected to the speaker.</summary>
+    /// <summary>
+    /// Starts the app and waits until it has connected to the speaker: ConnectToDevice's last step
+    /// hands the speaker's light mode (Rainbow, byte 0, which raises no change event) to the view model.
+    /// </summary>
     MainWindowViewModel Connect()
     {
         SettingsManager.Save(SettingsManager.Load());
         _window = (MainWindow)TestApp.Start();
         _vm = (MainWindowViewModel)_window.DataContext!;
-        WaitFor(() => _vm.CurrentDevice?.DataLoaded == true && _vm.FirmwareVersion != "Not Available");
-        Wait(1200); // ConnectToDevice's own steps
+        WaitFor(() => _vm.CurrentDevice?.DataLoaded == true && _vm.FirmwareVersion != "Not Available" && _vm.LightsOn);
         return _vm;
     }
 
@@ -116,7 +105,6 @@ public sealed class DeviceTests : IDisposable
         Assert.Equal(1, vm.SelectedSoundModeIndex);
         Assert.Equal(6, vm.SubwooferLevel);
         Assert.True(vm.NightMode);
-        Assert.True(vm.LightsOn);             // Rainbow is byte 0: no change event, still read
         Assert.Equal("1.02", vm.FirmwareVersion);
         Assert.Equal("00:1A:7D:DA:71:13", vm.MacAddress);
         Assert.Equal("MD07024A0B00417", vm.FullSerialNumber);

@@ -6,6 +6,8 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using HidLibrary;
 using MineDor;
+using MineDor.Services;
+using MineDor.ViewModels;
 using MineDor.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
@@ -40,6 +42,39 @@ public static class TestApp
         window.Show();
         Dispatcher.UIThread.RunJobs();
         return window;
+    }
+
+    /// <summary>
+    /// Stops what the app's start and the test set going, before the headless session makes the
+    /// next test's app and dispatcher: work left running reaches for the dispatcher from its own
+    /// thread and lands in the next test's set-up. Stopped are the device polling, the one-second
+    /// device check, the device monitor, the screen sampler and the firmware timer; this test's
+    /// dispatcher then runs until the work they had in flight has landed on it, and the next start
+    /// makes its own device services.
+    /// </summary>
+    public static void Stop()
+    {
+        const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var vm = App.GetMainWindow()?.DataContext as MainWindowViewModel;
+        if (vm != null)
+        {
+            vm.ScreenSamplerService?.Stop();
+            (typeof(MainWindowViewModel).GetField("_firmwareCheckTimer", Private)!.GetValue(vm) as IDisposable)?.Dispose();
+        }
+        App.DeviceMonitorService?.StopMonitoring();
+        var devices = App.HidService?.ConnectedDevices.ToList() ?? [];
+        if (vm?.CurrentDevice != null) devices.Add(vm.CurrentDevice);
+        if (App.HidService != null) (typeof(HidService).GetField("_timer", Private)!.GetValue(App.HidService) as DispatcherTimer)?.Stop();
+        foreach (var device in devices) device.StopListening();
+        typeof(App).GetProperty(nameof(App.HidService))!.SetValue(null, null);
+
+        // A poll already reading finishes its report (events, and the tasks they start) before its loop ends.
+        var end = DateTime.Now.AddMilliseconds(devices.Count > 0 ? 800 : 200);
+        while (DateTime.Now < end)
+        {
+            using var moment = new CancellationTokenSource(20);
+            Dispatcher.UIThread.MainLoop(moment.Token);
+        }
     }
 
     public static T Find<T>(Visual root, Func<T, bool>? match = null) where T : Visual =>

@@ -18,8 +18,10 @@ using SkiaSharp;
 namespace MineDor.Tests;
 
 /// <summary>Screen React, PC volume, app settings, developer gate, logs, encryption, first run, uninstall.</summary>
-public class SettingsTests
+public sealed class SettingsTests : IDisposable
 {
+    public void Dispose() => TestApp.Stop();
+
     static string ConfigDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MineDor");
 
     static MainWindow StartMain()

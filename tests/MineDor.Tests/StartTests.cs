@@ -8,8 +8,10 @@ using MineDor.Views;
 
 namespace MineDor.Tests;
 
-public class StartTests
+public sealed class StartTests : IDisposable
 {
+    public void Dispose() => TestApp.Stop();
+
     [AvaloniaFact]
     public void FirstStartShowsTheFirstRunDialogAndItsOkOpensTheMainWindow()
     {
