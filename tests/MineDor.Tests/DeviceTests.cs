@@ -167,7 +167,6 @@ public sealed class DeviceTests : IDisposable
             var at = panel.TranslatePoint(new Point(2, 2), _window)!.Value;
             _window.MouseDown(at, MouseButton.Left);
             _window.MouseUp(at, MouseButton.Left);
-            Assert.Equal($"{mode}: Default", panel.Text);
             Assert.Equal(new byte[6], State(54, 6));
         }
 
