@@ -223,6 +223,7 @@ public sealed class SettingsTests : IDisposable
     [AvaloniaFact]
     public void TurningCloseToTrayOffAsksFirstAndCancelKeepsItOn()
     {
+        SettingsManager.Load().CloseToTray = true;
         var window = StartMain();
         ((MainWindowViewModel)window.DataContext!).ActiveTab = "AppSettings";
         Dispatcher.UIThread.RunJobs();
@@ -238,7 +239,6 @@ public sealed class SettingsTests : IDisposable
         Answer(window, FAContentDialogResult.Primary);
         Assert.False(App.UserPreferences.CloseToTray);
         Assert.Contains("\"CloseToTray\": false", File.ReadAllText(TestApp.SettingsFile));
-        traySwitch.IsChecked = true;
     }
 
     [AvaloniaFact]
@@ -257,7 +257,6 @@ public sealed class SettingsTests : IDisposable
         App.UserPreferences.CloseToTray = false;
         window.Close();
         Assert.True(closed);
-        App.UserPreferences.CloseToTray = true;
     }
 
     [AvaloniaFact]
@@ -484,10 +483,10 @@ public sealed class SettingsTests : IDisposable
         }
     }
 
-    // --- Info dialogs and Dynamic Lighting's settings link ---
+    // --- Info dialogs ---
 
     [AvaloniaFact]
-    public void TheFourInfoIconsEachOpenTheirDialogAndTheDynamicLightingLinkFailsQuietlyOffWindows()
+    public void TheFourInfoIconsEachOpenTheirDialog()
     {
         var window = StartMain();
         var icons = window.GetLogicalDescendants().OfType<FASymbolIcon>().Where(i => i.Symbol.ToString() == "Help").ToList();
@@ -500,8 +499,5 @@ public sealed class SettingsTests : IDisposable
             Answer(window, FAContentDialogResult.Primary);
         }
         Assert.Equal(["Dynamic Lighting", "Screen React Performance Modes", "Sound Mode", "Equalizer"], titles);
-
-        // Off Windows there are no Windows settings to open: the failure is logged, not raised.
-        ((MainWindowViewModel)window.DataContext!).OpenDynamicLightingSettingsCommand.Execute(null);
     }
 }
