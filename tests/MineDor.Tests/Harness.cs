@@ -46,11 +46,11 @@ public static class TestApp
 
     /// <summary>
     /// Stops what the app's start and the test set going, before the headless session makes the
-    /// next test's app and dispatcher: work left running reaches for the dispatcher from its own
-    /// thread and lands in the next test's set-up. Stopped are the device polling, the one-second
-    /// device check, the device monitor, the screen sampler and the firmware timer; this test's
-    /// dispatcher then runs until the work they had in flight has landed on it, and the next start
-    /// makes its own device services.
+    /// next test's app and dispatcher: work left running reaches for Dispatcher.UIThread from its
+    /// own thread, and so runs in the next test or its set-up. Stopped are the device polling, the
+    /// one-second device check, the device monitor, the screen sampler and the firmware timer; this
+    /// test's dispatcher then runs until the work they had in flight has landed on it, and the next
+    /// start makes its own device services.
     /// </summary>
     public static void Stop()
     {
