@@ -20,6 +20,9 @@ public static class TestApp
     /// <summary>The app as Program builds it, headless, with its settings in a fresh folder.</summary>
     public static AppBuilder BuildAvaloniaApp()
     {
+        // A temp folder of this run's own: the app keeps and looks for firmware files there
+        // (PM21L_*.bin), which a test run beside this one would otherwise take or remove.
+        Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateTempSubdirectory("minedor-tests").FullName);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("minedor-config").FullName);
         // The local data (LocalApplicationData) and the desktop (shortcuts) in fresh folders too.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("minedor-data").FullName);
