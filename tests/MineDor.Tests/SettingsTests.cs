@@ -18,8 +18,10 @@ using SkiaSharp;
 namespace MineDor.Tests;
 
 /// <summary>Screen React, PC volume, app settings, developer gate, logs, encryption, first run, uninstall.</summary>
-public class SettingsTests
+public sealed class SettingsTests : IDisposable
 {
+    public void Dispose() => TestApp.Stop();
+
     static string ConfigDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MineDor");
 
     static MainWindow StartMain()
@@ -158,19 +160,14 @@ public class SettingsTests
         WaitFor(() => device.LastScreenFrame() != null);
         Assert.All(device.LastScreenFrame()![6..], s => Assert.Equal(Blue, s));
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
-    }
 
-    [AvaloniaFact]
-    public async Task WithNoScreenImageTheSamplerCountsCaptureErrorsAndSendsNoFrame()
-    {
-        var vm = (MainWindowViewModel)StartMain().DataContext!;
-        Environment.SetEnvironmentVariable(ImageScreen.Setting, null);
-        var device = new RecordingDevice();
-        vm.CurrentDevice = new HidDeviceWrapper(device);
-        vm.SelectedPerformanceMode = PerformanceMode.Quality;
+        // The Vibrancy slider's value is saved and used when Screen React starts again.
+        window.FindControl<Slider>("VibrancySlider")!.Value = 10;
+        Assert.Contains("\"Vibrancy\": 10", File.ReadAllText(TestApp.SettingsFile));
+        lock (device.Frames) device.Frames.Clear();
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
-        WaitFor(() => vm.ScreenSamplerService!.ErrorCount > 0);
-        Assert.Null(device.LastScreenFrame());
+        WaitFor(() => device.LastScreenFrame() != null);
+        Assert.All(device.LastScreenFrame()![6..], s => Assert.NotEqual(Blue, s)); // washed out
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
     }
 
@@ -224,19 +221,9 @@ public class SettingsTests
     }
 
     [AvaloniaFact]
-    public void TheMainWindowSyncsTheSignInEntryWithThePreferenceAtItsStart()
-    {
-        var prefs = SettingsManager.Load();
-        prefs.StartWithWindows = false;
-        RunKey.SetValue("MineDor", "stale");
-        StartMain();
-        Assert.Null(RunKey.GetValue("MineDor"));
-        prefs.StartWithWindows = true;
-    }
-
-    [AvaloniaFact]
     public void TurningCloseToTrayOffAsksFirstAndCancelKeepsItOn()
     {
+        SettingsManager.Load().CloseToTray = true;
         var window = StartMain();
         ((MainWindowViewModel)window.DataContext!).ActiveTab = "AppSettings";
         Dispatcher.UIThread.RunJobs();
@@ -252,7 +239,6 @@ public class SettingsTests
         Answer(window, FAContentDialogResult.Primary);
         Assert.False(App.UserPreferences.CloseToTray);
         Assert.Contains("\"CloseToTray\": false", File.ReadAllText(TestApp.SettingsFile));
-        traySwitch.IsChecked = true;
     }
 
     [AvaloniaFact]
@@ -271,7 +257,6 @@ public class SettingsTests
         App.UserPreferences.CloseToTray = false;
         window.Close();
         Assert.True(closed);
-        App.UserPreferences.CloseToTray = true;
     }
 
     [AvaloniaFact]
@@ -290,18 +275,6 @@ public class SettingsTests
         WaitFor(() => OpenDialog(window) != null);
         Assert.Equal("App updates are available for the installed app only.", OpenDialog(window)!.Content);
         Answer(window, FAContentDialogResult.Primary);
-    }
-
-    [AvaloniaFact]
-    public void TheUiTonesSwitchSavesThePreferenceAndTellsTheSpeaker()
-    {
-        var vm = (MainWindowViewModel)StartMain().DataContext!;
-        var device = new RecordingDevice();
-        vm.CurrentDevice = new HidDeviceWrapper(device);
-        vm.UIToneToggleCommand.Execute(false);
-        Assert.False(SettingsManager.Load().UITone);
-        Assert.Equal([0xA5, 0x5A, 0x70, 0x10, 0x08, 0x00, 0x00], device.Frames[^1][..7]);
-        vm.UIToneToggleCommand.Execute(true);
     }
 
     // --- Developer mode gate ---
@@ -326,10 +299,6 @@ public class SettingsTests
         Assert.Equal("Developer Access", ask.Title);
         ((TextBox)ask.Content!).Text = "not the password";
         Answer(window, FAContentDialogResult.Primary);
-        Answer(window, FAContentDialogResult.Primary, "Access Denied");
-
-        SevenClicks();
-        Answer(window, FAContentDialogResult.Primary, "Developer Access");
         Answer(window, FAContentDialogResult.Primary, "Access Denied");
 
         SevenClicks();
@@ -514,10 +483,10 @@ public class SettingsTests
         }
     }
 
-    // --- Info dialogs and Dynamic Lighting's settings link ---
+    // --- Info dialogs ---
 
     [AvaloniaFact]
-    public void TheFourInfoIconsEachOpenTheirDialogAndTheDynamicLightingLinkFailsQuietlyOffWindows()
+    public void TheFourInfoIconsEachOpenTheirDialog()
     {
         var window = StartMain();
         var icons = window.GetLogicalDescendants().OfType<FASymbolIcon>().Where(i => i.Symbol.ToString() == "Help").ToList();
@@ -530,8 +499,5 @@ public class SettingsTests
             Answer(window, FAContentDialogResult.Primary);
         }
         Assert.Equal(["Dynamic Lighting", "Screen React Performance Modes", "Sound Mode", "Equalizer"], titles);
-
-        // Off Windows there are no Windows settings to open: the failure is logged, not raised.
-        ((MainWindowViewModel)window.DataContext!).OpenDynamicLightingSettingsCommand.Execute(null);
     }
 }

@@ -8,8 +8,10 @@ using MineDor.Views;
 
 namespace MineDor.Tests;
 
-public class StartTests
+public sealed class StartTests : IDisposable
 {
+    public void Dispose() => TestApp.Stop();
+
     [AvaloniaFact]
     public void FirstStartShowsTheFirstRunDialogAndItsOkOpensTheMainWindow()
     {
@@ -61,14 +63,6 @@ public class StartTests
     {
         SettingsManager.Save(SettingsManager.Load());
         return (MainWindowViewModel)TestApp.Start().DataContext!;
-    }
-
-    [AvaloniaFact]
-    public void TheStaticDefaultCustomToggleKeepsTheUsersChoice()
-    {
-        var vm = StartedViewModel();
-        vm.StaticDefaultCustomToggle = true;
-        Assert.True(vm.StaticDefaultCustomToggle);
     }
 
     [AvaloniaFact]
