@@ -42,6 +42,9 @@ public static class Bootloader
         {
             if (!socat.HasExited) socat.Kill();
             socat.WaitForExit();
+            // socat, killed, leaves its links: the port leaves with the bootloader, as a device's does.
+            File.Delete(appEnd);
+            File.Delete(ownEnd);
         }
     }
 

@@ -218,7 +218,7 @@ public sealed class CloudTests : IDisposable
     }
 
     [Avalonia.Headless.XUnit.AvaloniaFact]
-    public void TheAutomaticCheckRunsAtItsScheduledTimeOnlyWhileItsToggleIsOn()
+    public void TheAutomaticCheckRunsAtItsScheduledTimeOnlyWhileItsToggleIsOnAndFlashesANewerRelease()
     {
         var vm = Start();
         WaitFor(() => Registrations().Count == 1);
@@ -232,22 +232,43 @@ public sealed class CloudTests : IDisposable
         WaitFor(() => DateTime.Now > end);
         Assert.Equal(registered, Registrations().Single().LastCheckedForFirmwareUpdates);
 
+        Release("1.3.0");
         vm.ToggleAutoProductUpdateCommand.Execute(true);
         vm.SetAutoProductUpdateTimeCommand.Execute(DateTime.Now.TimeOfDay + TimeSpan.FromSeconds(1));
         Assert.True(App.UserPreferences.AutoProductUpdate);
         WaitFor(() => Registrations().Single().LastCheckedForFirmwareUpdates > registered);
+        WaitFor(() => vm.CurrentDevice?.FirmwareVersion == "1.3.0", 90000);
     }
 
     [Avalonia.Headless.XUnit.AvaloniaFact]
-    public void RepeatedReconnectsOfferBootLoopRecoveryWhichFlashesTheProductsLatestFirmware()
+    public void RepeatedReconnectsOfferBootLoopRecoveryOnceAnOpenDialogClosesAgainAfterAStableSpellAndItFlashesTheLatestFirmware()
     {
-        Start();
-        for (int i = 0; i < 6; i++)
+        var vm = Start();
+        void Pause(double seconds)
         {
-            _speaker.Speaker.Plug(i % 2 == 1);
-            var end = DateTime.Now.AddSeconds(1.5);
-            WaitFor(() => DateTime.Now > end);
+            var end = DateTime.Now.AddSeconds(seconds);
+            WaitFor(() => DateTime.Now > end, (int)(seconds * 1000) + 20000);
         }
+        void Reconnects()
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                _speaker.Speaker.Plug(i % 2 == 1);
+                Pause(1.5);
+            }
+        }
+
+        // The loop is seen while another dialog is open: the offer waits for it.
+        vm.ManualCheckFirmwareUpdateCommand.Execute(null);
+        var upToDate = Dialog("Firmware Update");
+        Reconnects();
+        Assert.DoesNotContain(_window.GetVisualDescendants().OfType<FAContentDialog>(), d => Equals(d.Title, "Device Boot Loop Detected"));
+        Close(upToDate);
+        Close(Dialog("Device Boot Loop Detected", 30000), FAContentDialogResult.Secondary);
+
+        // A connection stable for the 30-second window clears the detection: a new loop is offered again.
+        Pause(31);
+        Reconnects();
         Close(Dialog("Device Boot Loop Detected", 30000));
         // No firmware file is left, so the product's latest (1.1.0) is downloaded and flashed.
         Assert.Equal("Firmware update was successful! Device will now reboot.", Dialog("Firmware Update", 90000).Content);

@@ -1,9 +1,11 @@
 using Avalonia;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
@@ -367,6 +369,70 @@ public class SettingsTests
         Assert.Equal("Found 1 matching lines", vm.StatusMessage);
         Assert.StartsWith(Path.GetFileName(logFile) + ":", vm.DecryptedContent);
         Assert.DoesNotContain("first " + token, vm.DecryptedContent);
+    }
+
+    /// <summary>The system's save picker over one window: it answers with one file.</summary>
+    public class SavePicker : DispatchProxy
+    {
+        IStorageFile _file = null!;
+
+        public static void Over(TopLevel window, IStorageFile file)
+        {
+            var picker = DispatchProxy.Create<IStorageProvider, SavePicker>();
+            ((SavePicker)(object)picker)._file = file;
+            typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, picker);
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == nameof(IStorageProvider.SaveFilePickerAsync) ? Task.FromResult<IStorageFile?>(_file) : throw new NotSupportedException(method.Name);
+    }
+
+    [AvaloniaFact]
+    public void ExportDecryptedSavesTheDecryptedLogThroughAPickerOverTheViewerAgainAndAgain()
+    {
+        var window = StartMain();
+        var token = Guid.NewGuid().ToString("N");
+        App.LoggingService.LogInfo($"exported {token}");
+        var saved = Path.Combine(Path.GetTempPath(), $"minedor-export-{token}.log");
+        File.WriteAllText(saved, "");
+        TestApp.Find<Button>(window, b => b.Content as string == "Log Viewer").RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        var viewer = window.OwnedWindows.OfType<LogViewerWindow>().Single();
+        SavePicker.Over(viewer, window.StorageProvider.TryGetFileFromPathAsync(new Uri(saved)).Result!);
+        var vm = (LogViewerViewModel)viewer.DataContext!;
+        vm.SelectedLogFile = Path.Combine(ConfigDir, "Logs", $"log-{DateTime.Now:yyyyMMdd}.log");
+        WaitFor(() => vm.DecryptedContent.Contains($"exported {token}"));
+        for (int i = 0; i < 2; i++)
+        {
+            File.WriteAllText(saved, "");
+            var export = vm.ExportDecryptedCommand.ExecuteAsync(null);
+            Answer(viewer, FAContentDialogResult.Primary, "Success");
+            WaitFor(() => export.IsCompleted);
+            Assert.Equal(vm.DecryptedContent, File.ReadAllText(saved));
+        }
+        viewer.Close();
+        File.Delete(saved);
+    }
+
+    [AvaloniaFact]
+    public void ThePasswordLogArchiveOpensOnlyWithItsPassword()
+    {
+        StartMain();
+        App.LoggingService.LogInfo("zipped");
+        var zip = App.LoggingService.ZipLogsWithPassword("zip-secret");
+        try
+        {
+            using var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip);
+            var entry = archive.GetEntry($"log-{DateTime.Now:yyyyMMdd}.log");
+            Assert.True(entry.IsCrypted);
+            Assert.Throws<ICSharpCode.SharpZipLib.Zip.ZipException>(() => archive.GetInputStream(entry).ReadByte());
+            archive.Password = "zip-secret";
+            using var reader = new StreamReader(archive.GetInputStream(entry));
+            Assert.StartsWith(reader.ReadToEnd(), File.ReadAllText(Path.Combine(ConfigDir, "Logs", entry.Name)));
+        }
+        finally
+        {
+            File.Delete(zip);
+        }
     }
 
     [AvaloniaFact]

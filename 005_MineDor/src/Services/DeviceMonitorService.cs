@@ -142,6 +142,11 @@ public class DeviceMonitorService
                 }
             }
 
+            // Remove state changes older than the time window, on every check, so a stable
+            // connection empties the list and clears the detection below
+            var cutoffTime = DateTime.Now.AddSeconds(-BOOT_LOOP_TIME_WINDOW_SECONDS);
+            _deviceStateChanges.RemoveAll(time => time < cutoffTime);
+
             // Track device state changes for boot loop detection
             if (deviceStateChanged)
             {
@@ -149,10 +154,6 @@ public class DeviceMonitorService
                 // detection. For example, connect and disconnect at 0, 5, 10, 15 and 20 s would do
                 // it.
                 _deviceStateChanges.Add(DateTime.Now);
-                
-                // Remove state changes older than the time window
-                var cutoffTime = DateTime.Now.AddSeconds(-BOOT_LOOP_TIME_WINDOW_SECONDS);
-                _deviceStateChanges.RemoveAll(time => time < cutoffTime);
                 
                 // Check for boot loop
                 if (_deviceStateChanges.Count >= BOOT_LOOP_THRESHOLD && !_bootLoopDetected)

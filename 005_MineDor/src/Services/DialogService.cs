@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
 
 namespace MineDor.Services;
@@ -15,7 +16,7 @@ public static class DialogService
 
     public static FAContentDialog? CurrentDialog => _currentDialog;
 
-    public static async Task ShowOkBox(string title, string message)
+    public static async Task ShowOkBox(string title, string message, TopLevel? owner = null)
     {
         // This replaces any tracked dialog without hiding it.
         _currentDialog = new FAContentDialog
@@ -28,7 +29,7 @@ public static class DialogService
             DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
-        await _currentDialog.ShowAsync();
+        await _currentDialog.ShowAsync(owner);
         // Clears the reference even if another dialog was registered while this one was open.
         _currentDialog = null;
     }
@@ -66,7 +67,7 @@ public static class DialogService
     /// <summary>
     /// Error boxes are not tracked, so CloseCurrentDialog cannot dismiss them.
     /// </summary>
-    public static async Task ShowErrorBox(string title, string message)
+    public static async Task ShowErrorBox(string title, string message, TopLevel? owner = null)
     {
         var dialog = new FAContentDialog
         {
@@ -78,7 +79,7 @@ public static class DialogService
             DefaultButton = FAContentDialogButton.Primary,
             FullSizeDesired = false
         };
-        await dialog.ShowAsync();
+        await dialog.ShowAsync(owner);
     }
 
     public static async Task<bool> ShowCustomDialog(string title, string message, string primaryButtonText, string secondaryButtonText)
@@ -161,6 +162,13 @@ public static class DialogService
         // The dialog is tracked before it is shown, so a close call made right after this one
         // still reaches it.
         dialog.ShowAsync(); // Fire and forget
+    }
+
+    /// <summary>Waits until no content dialog is open over the main window.</summary>
+    public static async Task WaitForOpenDialogs()
+    {
+        while (App.GetMainWindow()?.GetVisualDescendants().OfType<FAContentDialog>().Any() == true)
+            await Task.Delay(200);
     }
 
     /// <summary>

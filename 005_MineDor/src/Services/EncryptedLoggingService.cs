@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using SharpZip = ICSharpCode.SharpZipLib.Zip;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -531,25 +532,22 @@ namespace MineDor.Services
                     if (File.Exists(zipPath))
                         File.Delete(zipPath);
                     
-                    using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+                    // Each entry is AES-256 encrypted with the password.
+                    using (var archive = new SharpZip.ZipOutputStream(File.Create(zipPath)) { Password = password })
                     {
                         var files = Directory.GetFiles(logDirectory, "*.log");
                         
                         foreach (var file in files)
                         {
                             var entryName = Path.GetFileName(file);
-                            var entry = archive.CreateEntry(entryName);
+                            archive.PutNextEntry(new SharpZip.ZipEntry(entryName) { AESKeySize = 256 });
                             
-                            using (var entryStream = entry.Open())
                             using (var fileStream = File.OpenRead(file))
                             {
-                                fileStream.CopyTo(entryStream);
+                                fileStream.CopyTo(archive);
                             }
                         }
                     }
-                    
-                    // Note: .NET doesn't have built-in password protection for zip files
-                    Log.Warning("Password protection not implemented - created regular zip file");
                     
                     return zipPath;
                 }

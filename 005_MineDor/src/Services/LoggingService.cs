@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Compression;
+using SharpZip = ICSharpCode.SharpZipLib.Zip;
 using MineDor.Interface;
 
 namespace MineDor.Services;
@@ -54,8 +55,16 @@ public class LoggingService : ILoggingService
         return zipPath;
     }
 
-    // System.IO.Compression writes no password-protected archives; the archive is the plain one.
-    public string ZipLogsWithPassword(string password) => ZipLogs();
+    /// <summary>The same archive as <see cref="ZipLogs"/>, each entry AES-256 encrypted with the password.</summary>
+    public string ZipLogsWithPassword(string password)
+    {
+        var zipPath = Path.Combine(Path.GetTempPath(), $"MineDor_Logs_{DateTime.Now:yyyyMMddHHmmss}.zip");
+        lock (FileLock)
+        {
+            new SharpZip.FastZip { Password = password, EntryEncryptionMethod = SharpZip.ZipEncryptionMethod.AES256 }.CreateZip(zipPath, _logDirectory, true, null);
+        }
+        return zipPath;
+    }
 
     public void OpenEmailWithLogs(string zipPath)
     {

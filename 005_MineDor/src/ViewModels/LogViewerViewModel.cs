@@ -187,7 +187,7 @@ public partial class LogViewerViewModel : ViewModelBase
         try
         {
             // Get top level window for file picker
-            var topLevel = TopLevel.GetTopLevel(App.GetMainWindow());
+            var topLevel = DialogOwner ?? TopLevel.GetTopLevel(App.GetMainWindow());
             // Without a top-level window there is no storage provider. The command then stops
             // after the error dialog and opens no picker.
             if (topLevel?.StorageProvider == null)
@@ -269,7 +269,7 @@ public partial class LogViewerViewModel : ViewModelBase
             }
 
             // Get top level window for file picker
-            var topLevel = TopLevel.GetTopLevel(App.GetMainWindow());
+            var topLevel = DialogOwner ?? TopLevel.GetTopLevel(App.GetMainWindow());
             if (topLevel?.StorageProvider == null)
             {
                 await ShowErrorAsync("File picker is not available", "Error");

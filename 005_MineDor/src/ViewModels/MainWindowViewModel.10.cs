@@ -284,6 +284,8 @@ public partial class MainWindowViewModel
     {
         try
         {
+            // A dialog already open (e.g. the resume dialog) is answered first: this one opens after it.
+            await DialogService.WaitForOpenDialogs();
             App.DeviceMonitorService?.SetRecoveryMode(true);
         
             // Recovery mode is switched on before the prompt so it covers the whole flow; every
@@ -443,13 +445,13 @@ public partial class MainWindowViewModel
         return Task.CompletedTask;
     }
 
-    /// <summary>Runs the automatic firmware check every day at the given time of day.</summary>
+    /// <summary>Runs the automatic firmware check every day at the given time of day, on the UI thread, where its dialogs show.</summary>
     private void ScheduleAutoFirmwareUpdate(TimeSpan timeOfDay)
     {
         _firmwareCheckTimer?.Dispose();
         var due = DateTime.Today + timeOfDay - DateTime.Now;
         if (due < TimeSpan.Zero) due += TimeSpan.FromDays(1);
-        _firmwareCheckTimer = new System.Threading.Timer(async _ => await AutoCheckFirmwareUpdate(), null, due, TimeSpan.FromDays(1));
+        _firmwareCheckTimer = new System.Threading.Timer(_ => Dispatcher.UIThread.Post(async () => await AutoCheckFirmwareUpdate()), null, due, TimeSpan.FromDays(1));
     }
 
     /// <summary>Sends the primary and secondary colours in one CustomRGB write.</summary>

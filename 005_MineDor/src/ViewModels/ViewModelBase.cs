@@ -6,13 +6,16 @@ namespace MineDor.ViewModels;
 
 public class ViewModelBase : ObservableObject
 {
+    /// <summary>The window this view model's messages open over; null: the active window, else the main one.</summary>
+    public Avalonia.Controls.TopLevel? DialogOwner { get; init; }
+
     /// <summary>
     /// Show message dialog
     /// </summary>
     protected async Task ShowMessageAsync(string message, string title = "Information")
     {
         // The title is passed first here, while callers give the message first.
-        await DialogService.ShowOkBox(title, message);
+        await DialogService.ShowOkBox(title, message, DialogOwner);
     }
 
     /// <summary>
@@ -20,7 +23,7 @@ public class ViewModelBase : ObservableObject
     /// </summary>
     protected async Task ShowErrorAsync(string message, string title = "Error")
     {
-        await DialogService.ShowErrorBox(title, message);
+        await DialogService.ShowErrorBox(title, message, DialogOwner);
     }
 
     /// <summary>
