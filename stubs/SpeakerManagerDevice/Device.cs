@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using SpeakerManager.Services;
+using SpeakerManager.ViewModels;
 using static SpeakerManager.Services.DataProtocol;
 
 namespace SpeakerManagerDevice;
@@ -23,6 +24,8 @@ public class DeviceSettings
     public string Password { get; set; } = "";
     public int Inputs { get; set; } = 4;
     public int Outputs { get; set; } = 8;
+    /// <summary>Dante channels each way (0: not a Dante device).</summary>
+    public int Dante { get; set; }
     public string SerialPort { get; set; }
     public byte[] Mac { get; set; } = [0x02, 0x53, 0x4D, 0x00, 0x00, 0x01];
 
@@ -40,6 +43,7 @@ public class DeviceSettings
                 case "--password": settings.Password = value; break;
                 case "--inputs": settings.Inputs = int.Parse(value); break;
                 case "--outputs": settings.Outputs = int.Parse(value); break;
+                case "--dante": settings.Dante = int.Parse(value); break;
                 case "--serial": settings.SerialPort = value; break;
             }
         }
@@ -152,6 +156,8 @@ public class Device : IDisposable
     {
         AnalogInputChannelNum = (byte)_settings.Inputs,
         AnalogOutputChannelNum = (byte)_settings.Outputs,
+        DanteInputChannelNum = (byte)_settings.Dante,
+        DanteOutputChannelNum = (byte)_settings.Dante,
         IP = IPAddress.Parse(_settings.Host).GetAddressBytes(),
         Netmask = [255, 0, 0, 0],
         Gateway = IPAddress.Parse(_settings.Host).GetAddressBytes(),
@@ -232,6 +238,8 @@ public class Device : IDisposable
                                 _scenes[file[0]] = file;
                                 _activePreset.ActivePreset[file[0]] = 1;
                             }
+                            else if (command == DspControlType.PcUploadPresetSceneFilePayloadCmd && file[0] == 255)
+                                ApplyPreset(file);
                             Console.WriteLine($"{command}: {file.Length} bytes received");
                         }
                     }
@@ -322,6 +330,23 @@ public class Device : IDisposable
             }
         }
         return replies;
+    }
+
+    /// <summary>The app's own model of a device of these channels, to read a preset file into parameters.</summary>
+    private DeviceViewModel _model;
+
+    /// <summary>A preset file uploaded into the current scene (255) replaces the parameters with its values.</summary>
+    private void ApplyPreset(byte[] file)
+    {
+        _model ??= new DeviceViewModel(new DeviceTypeViewModel(_settings.Inputs, _settings.Outputs));
+        _model.SetPresetSceneFilePayloadToDeviceViewModel(DataConverter.ToStruct<PresetSceneFilePayload>(file));
+        Parameters.Clear();
+        foreach (var parameter in _model.DSPParameters.Where(p => !DataProvider.IsMeterItem(p.DspParamType, (byte)p.DspControlItem)))
+        {
+            var packet = AudioDataService.Instance.ToDspParamPacket(parameter, Convert.ToInt32(parameter.DSPValue));
+            Parameters[AudioDataService.ParameterKey(packet)] = packet;
+        }
+        Console.WriteLine($"preset applied: {Parameters.Count} parameters");
     }
 
     /// <summary>Every 200 ms, the channel level meters (item 4 of the gain blocks) move along a wave.</summary>

@@ -1,12 +1,25 @@
 using System.Diagnostics;
+using System.Runtime.InteropServices;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Avalonia.LogicalTree;
+using FluentAvalonia.UI.Controls;
+using SpeakerManager.Controls;
 using SpeakerManager.Misc;
 using SpeakerManager.Services;
 using SpeakerManager.ViewModels;
+using SpeakerManager.Views;
 using SpeakerManagerDevice;
 using static SpeakerManager.Services.DataProtocol;
 using static SpeakerManager.Tests.PresetDeviceTests;
+using static SpeakerManager.Tests.SettingsTests;
 
 namespace SpeakerManager.Tests;
 
@@ -16,7 +29,7 @@ public class DeviceTests
     static DeviceTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
 
     /// <summary>Starts the app, picks lo and waits for the device to be listed.</summary>
-    private static (MainViewModel, DeviceViewModel) Discover()
+    internal static (MainViewModel, DeviceViewModel) Discover()
     {
         TestApp.Start();
         var main = App.MainViewModel;
@@ -36,7 +49,7 @@ public class DeviceTests
         return dvm;
     }
 
-    private static int? Held(Device device, DeviceViewModel dvm, IDSPParameter parameter)
+    internal static int? Held(Device device, DeviceViewModel dvm, IDSPParameter parameter)
     {
         var key = AudioDataService.ParameterKey(AudioDataService.Instance.ToDspParamPacket(parameter, 0));
         lock (device.Sync)
@@ -78,21 +91,6 @@ public class DeviceTests
         dvm.InputViewModelCollection[0].Gain.Value = 6;
         Thread.Sleep(300);
         Assert.Null(Held(device, dvm, dvm.InputViewModelCollection[0].Gain));
-    }
-
-    [AvaloniaFact]
-    public void SourceMuteAndPolarityOfAChannelReachTheDevice()
-    {
-        using var device = new Device(new DeviceSettings());
-        device.StartUdp();
-        var dvm = Connected(device);
-        var output = dvm.OutputViewModelCollection[2];
-
-        output.SignalSource.Value = 3;
-        output.Mute.Value = true;
-        output.Invert.Value = true;
-
-        Until(() => Held(device, dvm, output.SignalSource) == 3 && Held(device, dvm, output.Mute) == 1 && Held(device, dvm, output.Invert) == 1);
     }
 
     [AvaloniaFact]
@@ -144,44 +142,144 @@ public class DeviceTests
         Until(() => meters.Add(input.Meter.Value) && meters.Count >= 3);
     }
 
+    /// <summary>The device page, as the main window shows it.</summary>
+    internal static DeviceControlView Page() => App.MainView.GetVisualDescendants().OfType<DeviceControlView>().Single();
+
+    /// <summary>A command of the device card's right-click menu.</summary>
+    internal static void CardMenu(string label) =>
+        ((FACommandBarFlyout)App.MainView.Resources["DeviceCommandBarFlyout"]!).SecondaryCommands.OfType<FACommandBarButton>().Single(b => b.Label == label).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    internal static T Shown<T>(Visual parent) where T : Visual => parent.GetVisualDescendants().OfType<T>().First(v => v.IsEffectivelyVisible);
+
+    /// <summary>What the headless renderer (Skia) drew of a control.</summary>
+    private static byte[] Pixels(Control control)
+    {
+        var window = TopLevel.GetTopLevel(control)!;
+        using var frame = window.CaptureRenderedFrame()!;
+        var box = new Rect(control.Bounds.Size).TransformToAABB(control.TransformToVisual(window)!.Value);
+        using var buffer = frame.Lock();
+        int x = (int)box.X, width = Math.Max(1, (int)box.Width), height = Math.Max(1, (int)box.Height);
+        var bytes = new byte[width * 4 * height];
+        for (int y = 0; y < height; y++)
+            Marshal.Copy(buffer.Address + ((int)box.Y + y) * buffer.RowBytes + x * 4, bytes, y * width * 4, width * 4);
+        return bytes;
+    }
+
     [AvaloniaFact]
-    public void AFirFileGoesToTheDeviceChunkByChunk()
+    public void MetersDrawTheDevicesLevelsAndAKnobShowsAndTurnsAValueOnTheDevice()
     {
         using var device = new Device(new DeviceSettings());
         device.StartUdp();
         var dvm = Connected(device);
-        var fir = dvm.OutputViewModelCollection[0].XOverViewModel.FirViewModel;
-        fir.Data = Enumerable.Range(0, 128).Select(i => i / 128.0).ToList();
-        fir.Tags = 128;
+        var page = Page();
+        var meter = Shown<Meter>(page);
+        var drawn = Pixels(meter);
+        Assert.True(drawn.Distinct().Count() > 4);
+        Until(() => !Pixels(meter).SequenceEqual(drawn));
 
-        // As FIRView's upload button does.
-        byte[] bytes = DataConverter.ToBytes(fir.ToFirDataPayload().Payload);
-        dvm.DataService.FirFileTransmissionDataService.InitUploadBytes(bytes);
-        dvm.DataService.SendFilePayload(dvm.DataService.FirFileTransmissionDataService, DataProvider.OnePacketLength, DspControlType.FirFileDataUploadCmd);
+        page.GotoInputView(0);
+        Dispatcher.UIThread.RunJobs();
+        var knob = Shown<Knob>(Shown<ExpanderView>(page));
+        Assert.True(Pixels(knob).Distinct().Count() > 4);
+        var window = (Window)TopLevel.GetTopLevel(knob)!;
+        var from = knob.TranslatePoint(new Point(knob.Bounds.Width / 4, knob.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(from, MouseButton.Left);
+        window.MouseMove(from + new Point(knob.Bounds.Width / 2, 0));
+        window.MouseUp(from + new Point(knob.Bounds.Width / 2, 0), MouseButton.Left);
+        var threshold = dvm.InputViewModelCollection[0].ExpanderViewModel.Threshold;
+        Assert.True(threshold.Value > -80);
+        Until(() => Held(device, dvm, threshold) == (int)Math.Round(threshold.Value * 10));
+    }
 
+    [AvaloniaFact]
+    public void TheInputGainTabShowsEachInputsStripAndItsEditsReachTheDevice()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected(device);
+        var page = Page();
+        page.GotoView(true, 1, 0);
+        Dispatcher.UIThread.RunJobs();
+
+        var strips = Shown<GainView>(page).GetVisualDescendants().OfType<ChannelView>().ToList();
+        Assert.Equal(dvm.InputViewModelCollection, strips.Select(s => s.DataContext));
+        Click(strips[2].GetVisualDescendants().OfType<ToggleButton>().Single(t => Equals(t.Content, Assets.Resources.Mute)));
+        Until(() => Held(device, dvm, dvm.InputViewModelCollection[2].Mute) == 1);
+    }
+
+    [AvaloniaFact]
+    public void ADeqModeAndFilterTypeShowTheirNamesAndAPickReachesTheDevice()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected(device);
+        var page = Page();
+        page.GotoView(true, 5, 0);
+        Dispatcher.UIThread.RunJobs();
+
+        var lists = Shown<DEQView>(page).GetVisualDescendants().OfType<ComboBox>().Where(c => c.IsEffectivelyVisible).Take(2).ToList();
+        lists[0].SelectedIndex = 2;
+        lists[1].SelectedIndex = 1;
+        Dispatcher.UIThread.RunJobs();
+        var band = dvm.InputViewModelCollection[0].DeqViewModel.SectionCollection[0];
+        Assert.Contains(lists[0].GetVisualDescendants().OfType<TextBlock>(), t => t.Text == DataProvider.DEQModeCollection[2].StringValue);
+        Assert.Contains(lists[1].GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "LS-Q");
+        Until(() => Held(device, dvm, band.Mode) == 2 && Held(device, dvm, band.FilterType) == 1);
+    }
+
+    [AvaloniaFact]
+    public void AFirFileIsImportedIntoAWholeDialogUploadedChunkByChunkAndTheDialogClosesOnEscape()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected(device);
+        var page = Page();
+        page.GotoView(false, 1, 0);
+        Dispatcher.UIThread.RunJobs();
+        File.WriteAllLines(Picker.Choose(Path.ChangeExtension(Path.GetTempFileName(), ".txt")), Enumerable.Range(0, 128).Select(i => (i / 128.0).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+
+        Shown<XOverView>(page).GetVisualDescendants().OfType<Button>().First(b => b.IsEffectivelyVisible && Equals(b.Content, "\ue67d")).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        var dialog = OpenDialog();
+        var fir = dialog.GetVisualDescendants().OfType<FIRView>().Single();
+        var box = dialog.GetVisualDescendants().OfType<Border>().Single(b => b.Name == "BackgroundElement");
+        var edge = fir.TranslatePoint(new Point(fir.Bounds.Width, fir.Bounds.Height), box)!.Value;
+        Assert.True(edge.X <= box.Bounds.Width && edge.Y <= box.Bounds.Height, "the editor shows whole");
+
+        fir.FindControl<Button>("uploadButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        byte[] bytes = DataConverter.ToBytes(dvm.OutputViewModelCollection[0].XOverViewModel.FirViewModel.ToFirDataPayload().Payload);
+        Assert.True(bytes.Length > 2 * DataProvider.OnePacketLength);
         Until(() => { lock (device.Sync) return device.Files.TryGetValue(DspControlType.FirFileDataUploadCmd, out var file) && file.SequenceEqual(bytes); });
+
+        SettingsTests.MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        SettingsTests.MainWindow.KeyReleaseQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        Until(() => !SettingsTests.MainWindow.GetVisualDescendants().Contains(dialog));
     }
 
     [AvaloniaFact]
-    public void OneChannelsSettingsArePastedOntoAnother()
+    public void CtrlCAndCtrlVPasteEveryChangedValueOfOneInputOntoTheDevicesOther()
     {
         using var device = new Device(new DeviceSettings());
         device.StartUdp();
         var dvm = Connected(device);
-        var (source, target) = (dvm.InputViewModelCollection[0], dvm.InputViewModelCollection[3]);
+        var (source, target) = (dvm.InputViewModelCollection[0], dvm.InputViewModelCollection[1]);
+        var bands = source.PeqViewModel.SectionCollection.Take(6).ToList();
         source.Gain.Value = -9;
-        source.PeqViewModel.SectionCollection[1].Frequency.Value = 440;
+        bands.ForEach(b => (b.Frequency.Value, b.Gain.Value) = (100 + b.Id * 50, -2));
+        Until(() => Held(device, dvm, source.PeqViewModel.SectionCollection[5].Gain) == -20);
 
-        dvm.CurrentChannelViewModel = source;
-        dvm.Copy();
-        dvm.CurrentChannelViewModel = target;
-        dvm.Paste();
+        var page = Page();
+        page.GotoInputView(0);
+        SettingsTests.MainWindow.KeyPressQwerty(PhysicalKey.C, RawInputModifiers.Control);
+        page.GotoInputView(1);
+        SettingsTests.MainWindow.KeyPressQwerty(PhysicalKey.V, RawInputModifiers.Control);
 
-        Until(() => Held(device, dvm, target.Gain) == -90 && Held(device, dvm, target.PeqViewModel.SectionCollection[1].Frequency) == 4400);
+        var pasted = target.PeqViewModel.SectionCollection.Take(6).SelectMany(b => new IDSPParameter[] { b.Frequency, b.Gain }).Append(target.Gain).ToList();
+        Assert.Equal(13, pasted.Count);
+        Until(() => Held(device, dvm, target.Gain) == -90 && pasted.All(p => Held(device, dvm, p) == Convert.ToInt32(p.DSPValue)));
     }
 
     [AvaloniaFact]
-    public void AFactoryResetClearsTheDeviceAndTheEditors()
+    public void AFactoryResetFromTheCardAfterItsConfirmationClearsTheDeviceAndTheEditors()
     {
         using var device = new Device(new DeviceSettings());
         device.StartUdp();
@@ -190,12 +288,28 @@ public class DeviceTests
         gain.Value = -20;
         Until(() => Held(device, dvm, gain) == -200);
 
-        // As the preset bar's reset button does.
-        dvm.SendPayLoad(DspControlType.PresetSceneFileClearCmd, new ClearPresetsSceneParamPayload { Cmd = 0, SceneID = 255 });
+        CardMenu(Assets.Resources.Reset);
+        Close(OpenDialog(), FAContentDialogResult.Primary);
 
         Until(() => gain.Value == 0);
         lock (device.Sync)
             Assert.Empty(device.Parameters);
+    }
+
+    [AvaloniaFact]
+    public void ToolsUpgradeSendsTheImageChunkByChunkOnTheDevicesAcksUntilItHoldsIt()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        Connected(device);
+        var image = Enumerable.Range(0, 5 * (int)DataProvider.OnePacketSize + 17).Select(i => (byte)(i * 7)).ToArray();
+        File.WriteAllBytes(Picker.Choose(Path.GetTempFileName()), image);
+
+        var tools = App.MainView.GetLogicalDescendants().OfType<MenuItem>().Single(m => Equals(m.Header, Assets.Resources.Tools));
+        tools.Items.OfType<MenuItem>().Single(m => Equals(m.Header, Assets.Resources.Upgrade)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+        // Each chunk goes only on the device's ack of the one before, so a whole image is every chunk acked.
+        Until(() => { lock (device.Sync) return device.Files.TryGetValue(DspControlType.UpgradeCmd, out var file) && file.SequenceEqual(image); });
     }
 
     [AvaloniaFact]

@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
+using System.Reflection;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using SpeakerManager;
 using SpeakerManager.Tests;
@@ -35,4 +37,48 @@ public static class TestApp
         Dispatcher.UIThread.RunJobs();
         return window;
     }
+}
+
+/// <summary>
+/// The file pickers the app opens, answered with the file a test names, as a user would pick it
+/// (the headless platform has none). Avalonia lets no user code implement its storage interfaces,
+/// so the provider and its files are proxies made at run time.
+/// </summary>
+public class Picker : DispatchProxy, Avalonia.Controls.Platform.IStorageProviderFactory
+{
+    private static string _chosen;
+    private string _path;
+
+    /// <summary>
+    /// The file the next open or save picker returns. TopLevel asks the locator for a storage
+    /// provider factory first (each test has its own locator scope; Bind is public only at run time).
+    /// </summary>
+    public static string Choose(string path)
+    {
+        var locator = typeof(AvaloniaLocator).GetProperty("CurrentMutable")!.GetValue(null)!;
+        var registration = locator.GetType().GetMethod("Bind")!.MakeGenericMethod(typeof(Avalonia.Controls.Platform.IStorageProviderFactory)).Invoke(locator, null)!;
+        registration.GetType().GetMethod("ToConstant")!.MakeGenericMethod(typeof(Picker)).Invoke(registration, [new Picker()]);
+        return _chosen = path;
+    }
+
+    public IStorageProvider CreateProvider(TopLevel topLevel) => Create<IStorageProvider, Picker>();
+
+    private static IStorageFile File(string path)
+    {
+        var file = Create<IStorageFile, Picker>();
+        ((Picker)(object)file)._path = path;
+        return file;
+    }
+
+    protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+    {
+        "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>([File(_chosen)]),
+        "SaveFilePickerAsync" => Task.FromResult(File(_chosen)),
+        "get_Name" => Path.GetFileName(_path),
+        "get_Path" => new Uri(_path),
+        "OpenReadAsync" => Task.FromResult<Stream>(System.IO.File.OpenRead(_path)),
+        "OpenWriteAsync" => Task.FromResult<Stream>(System.IO.File.Create(_path)),
+        "Dispose" => null,
+        _ => throw new NotSupportedException(method.Name),
+    };
 }

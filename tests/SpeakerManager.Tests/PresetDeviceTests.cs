@@ -1,11 +1,21 @@
 using System.Diagnostics;
 using System.Text;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
 using Avalonia.Threading;
 using SpeakerManager.Services;
 using SpeakerManager.ViewModels;
+using SpeakerManager.Views;
 using SpeakerManagerDevice;
 using static SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Tests.DeviceTests;
+using static SpeakerManager.Tests.SettingsTests;
 
 namespace SpeakerManager.Tests;
 
@@ -23,6 +33,16 @@ public class PresetDeviceTests
             Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
             Thread.Sleep(20);
         }
+    }
+
+    /// <summary>A left click at the middle of a control, as the mouse gives it.</summary>
+    internal static void Click(Control control)
+    {
+        var window = (Window)TopLevel.GetTopLevel(control)!;
+        var at = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
     }
 
     /// <summary>Starts the app on lo, waits for the stand-in to be listed and connects to it.</summary>
@@ -108,5 +128,85 @@ public class PresetDeviceTests
         var offline = new DeviceViewModel(dvm.DeviceTypeViewModel);
         offline.SetPresetSceneFilePayloadToDeviceViewModel(exported);
         Assert.Equal(-7.5, offline.InputViewModelCollection[1].Gain.Value);
+    }
+
+    /// <summary>The message dialog the app shows now, which must say that text.</summary>
+    private static FAContentDialog Message(string text)
+    {
+        var dialog = OpenDialog();
+        Assert.Contains(dialog.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == text);
+        return dialog;
+    }
+
+    private static PresetView PresetTab()
+    {
+        var page = Page();
+        page.GotoPresetView();
+        Dispatcher.UIThread.RunJobs();
+        return Shown<PresetView>(page);
+    }
+
+    private static Button Labelled(Visual view, string label) => view.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, label));
+
+    [AvaloniaFact]
+    public void ABadPresetFileEndsInThePresetFileMessageFromTheCardAndFromTheImport()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        Connected();
+        File.WriteAllBytes(Picker.Choose(Path.GetTempFileName()), System.Security.Cryptography.RandomNumberGenerator.GetBytes(50));
+
+        CardMenu(Assets.Resources.LoadPreset);
+        Close(Message(Assets.Resources.PresetFileError), FAContentDialogResult.Primary);
+
+        var view = PresetTab();
+        view.FindControl<DataGrid>("presetDataGrid")!.SelectedIndex = 3;
+        Labelled(view, Assets.Resources.Import).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Close(Message(Assets.Resources.PresetFileError), FAContentDialogResult.Primary);
+    }
+
+    [AvaloniaFact]
+    public void APresetLoadedIntoTheConnectedDeviceIsAppliedThereAndShownAgain()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected();
+        var gain = dvm.InputViewModelCollection[1].Gain;
+        gain.Value = -7.5;
+        Until(() => Held(device, dvm, gain) == -75);
+        var file = Picker.Choose(Path.GetTempFileName());
+        CardMenu(Assets.Resources.SavePreset);
+        Until(() => new FileInfo(file).Length > 2000);
+
+        gain.Value = 0;
+        Until(() => Held(device, dvm, gain) == 0);
+        CardMenu(Assets.Resources.LoadPreset);
+
+        Until(() => Held(device, dvm, gain) == -75 && gain.Value == -7.5);
+    }
+
+    [AvaloniaFact]
+    public void AnImportedSceneIsActiveAfterItsUploadAndASelectedOneAfterALogin()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected();
+        var view = PresetTab();
+        view.FindControl<DataGrid>("presetDataGrid")!.SelectedIndex = 2;
+        var recall = Labelled(view, Assets.Resources.Recall);
+        Assert.False(recall.IsEnabled);
+        File.WriteAllBytes(Picker.Choose(Path.GetTempFileName()), DataConverter.ToBytes(dvm.DeviceViewModelToPresetSceneFilePayload()));
+        Labelled(view, Assets.Resources.Import).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Until(() => recall.IsEnabled);
+
+        // The app started again: the scene's row is picked before the login, whose scene list enables it.
+        var (main, again) = Discover();
+        main.CurrentDeviceViewModel = again;
+        view = PresetTab();
+        view.FindControl<DataGrid>("presetDataGrid")!.SelectedIndex = 2;
+        recall = Labelled(view, Assets.Resources.Recall);
+        Assert.False(recall.IsEnabled);
+        main.ConnectCommand.Execute(null);
+        Until(() => recall.IsEnabled);
     }
 }

@@ -12,6 +12,7 @@ using SpeakerManager.ViewModels;
 using SpeakerManager.Views;
 using SpeakerManagerDevice;
 using static SpeakerManager.Services.DataProtocol;
+using static SpeakerManager.Tests.DeviceTests;
 using static SpeakerManager.Tests.PresetDeviceTests;
 
 namespace SpeakerManager.Tests;
@@ -21,17 +22,17 @@ public class SettingsTests
 {
     static SettingsTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
 
-    private static Window MainWindow => ((IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!;
+    internal static Window MainWindow => ((IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!;
 
     /// <summary>The dialog the app shows now (FluentAvalonia puts it in the main window's overlay).</summary>
-    private static FAContentDialog OpenDialog()
+    internal static FAContentDialog OpenDialog()
     {
         FAContentDialog dialog = null;
         Until(() => (dialog = MainWindow.GetVisualDescendants().OfType<FAContentDialog>().FirstOrDefault(d => d.IsVisible)) != null);
         return dialog;
     }
 
-    private static void Close(FAContentDialog dialog, FAContentDialogResult result)
+    internal static void Close(FAContentDialog dialog, FAContentDialogResult result)
     {
         dialog.Hide(result);
         Until(() => !MainWindow.GetVisualDescendants().Contains(dialog));
@@ -226,5 +227,51 @@ public class SettingsTests
         Assert.True(LogsIn(device, "1234"));
         Change("1234", "5678");
         Until(() => LogsIn(device, "5678"));
+    }
+
+    [AvaloniaFact]
+    public void ADiscoveredDeviceShowsItsModelAndWithDanteChannelsItsDanteNetworkAndSources()
+    {
+        using var device = new Device(new DeviceSettings { Dante = 2 });
+        device.StartUdp();
+        var dvm = Connected();
+        var page = Page();
+        page.GotoSettingView();
+        Dispatcher.UIThread.RunJobs();
+        var shown = Shown<SettingView>(page).GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text).ToList();
+        Assert.Contains("X48", shown);
+        Assert.Contains(Assets.Resources.DanteNetwork, shown);
+
+        page.GotoHomeView();
+        Dispatcher.UIThread.RunJobs();
+        var source = page.GetVisualDescendants().OfType<ComboBox>().First(c => c.IsEffectivelyVisible && c.ItemsSource == DataProvider.SignalSourceCollection);
+        source.SelectedItem = DataProvider.SignalSourceCollection.Single(s => s.StringValue == "Dante");
+        Until(() => Held(device, dvm, dvm.InputViewModelCollection[0].SignalSource) == 1);
+    }
+
+    [AvaloniaFact]
+    public void SavingTheLocksKeepsTheSecurityTabOpenAlsoAfterAReconnect()
+    {
+        using var device = new Device(new DeviceSettings());
+        device.StartUdp();
+        var dvm = Connected();
+        int replies = 0;
+        dvm.DataService.OnSecurityLockConfigCmdRes += (s, e) => replies++;
+        var page = Page();
+        page.GotoLockView();
+        Dispatcher.UIThread.RunJobs();
+        var view = Shown<LockView>(page);
+        for (int round = 1; round <= 2; round++)
+        {
+            dvm.LockViewModel.InputLockView[0].LockModelCollection[1].IsLocked = round == 1;
+            view.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, Assets.Resources.Save2)).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Until(() => replies == round);
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(view.IsEffectivelyVisible);
+
+            App.MainViewModel.UnConnectCommand.Execute(null);
+            App.MainViewModel.ConnectCommand.Execute(null);
+            Until(() => dvm.ConnectStatusViewModel.IsConnected);
+        }
     }
 }

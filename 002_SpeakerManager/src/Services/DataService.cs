@@ -243,7 +243,9 @@ namespace SpeakerManager.Services
             _usbDataProcessThread.Start();
         }
 
+        /// <summary>Set around a paste: the values queued meanwhile are all sent, however many wait (counted in _batchQueued).</summary>
         public bool IsBatch { get; set; }
+        private int _batchQueued;
 
         private void SendDSPParametersProcess(object? obj)
         {
@@ -261,8 +263,10 @@ namespace SpeakerManager.Services
                 }
                 Thread.Sleep(1);
 
-                if (_dspParameterSendQueue.Count <= 10 || IsBatch)
+                if (_dspParameterSendQueue.Count <= 10 || IsBatch || _batchQueued > 0)
                 {
+                    if (_batchQueued > 0)
+                        Interlocked.Decrement(ref _batchQueued);
                     var start = DateTime.Now;
                     var timeSpan = start - _lastTime;
                     _lastTime = start;
@@ -500,6 +504,8 @@ namespace SpeakerManager.Services
         }
         public void ProcessDSPParameter(IDSPParameter parameter)
         {
+            if (IsBatch)
+                Interlocked.Increment(ref _batchQueued);
             _dspParameterSendQueue.Enqueue(parameter);
         }
 

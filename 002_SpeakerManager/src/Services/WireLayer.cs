@@ -219,6 +219,9 @@ namespace SpeakerManager.Services
             dvm.DeviceID = payload.DeviceId.ToString();
             dvm.RunTime = payload.RunTime.ToString();
             dvm.HealthStatus = System.Text.Encoding.UTF8.GetString(payload.HealthStatus ?? []).Replace("\0", "");
+            dvm.DeviceTypeViewModel.ModelName = System.Text.Encoding.UTF8.GetString(payload.ProductModel ?? []).Replace("\0", "");
+            // A device that announces Dante channels shows the Dante network settings and sources.
+            dvm.IsDante = dvm.DeviceTypeViewModel.IsDante = payload.DanteInputChannelNum + payload.DanteOutputChannelNum > 0;
         }
     }
 

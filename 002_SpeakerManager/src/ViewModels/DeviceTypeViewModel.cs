@@ -139,11 +139,12 @@ namespace SpeakerManager.ViewModels
         /// <summary>
         /// Reads only the first channel's lock entry, and only when the payload reports more than
         /// one channel on that side. A lock value of 2 turns the stage off; any other value turns
-        /// it on. A side with one or zero channels keeps its earlier flags. Update runs in every
-        /// case, so listeners re-read the flags.
+        /// it on. A side with one or zero channels keeps its earlier flags. Update runs only when a
+        /// flag changed, so a lock reply that changes no stage leaves the device page where it is.
         /// </summary>
         public void ModuleSecurityToViewModel(ModuleSecurityLockPayload payload)
         {
+            var stages = (IsHaveInputDEQ, IsHaveInputPEQ, IsHaveInputExpander, IsHaveInputCompressor, IsHaveOutputPEQ, IsHaveOutputLimiter);
             byte inputColumn = payload.InputChannelNum;
             byte outputColumn = payload.OutputChannelNum;
             if (inputColumn > 1)
@@ -161,7 +162,8 @@ namespace SpeakerManager.ViewModels
                 IsHaveOutputLimiter = payload.OutputLock[0].LockOutputLimiter != 2;
             }
 
-            Update();
+            if (stages != (IsHaveInputDEQ, IsHaveInputPEQ, IsHaveInputExpander, IsHaveInputCompressor, IsHaveOutputPEQ, IsHaveOutputLimiter))
+                Update();
         }
 
         /// <summary>

@@ -121,6 +121,7 @@ namespace SpeakerManager.ViewModels
                     return;
                 PresetViewModel.SetActivePresets(active.ActivePreset);
                 PresetViewModel.SetCurrentPreset(active.SelectPresetId);
+                PresetViewModel.Update();
             });
             DataService.OnPresetStoreRes += (s, e) => Dispatcher.UIThread.Post(() =>
             {

@@ -81,7 +81,12 @@ namespace SpeakerManager.ViewModels
             DataService.OnOutputModuleMeterCmdRes += DataService_OnModuleMeterCmdRes;
             DataService.OnPresetSceneClearRes += DataService_OnPresetSceneClearRes;
             DataService.OnUploadFirFileRes += (s, e) => ContinueUpload(e, DataService.FirFileTransmissionDataService, DataProvider.OnePacketLength, DspControlType.FirFileDataUploadCmd);
-            DataService.OnPcUploadPresetSceneFileRes += (s, e) => ContinueUpload(e, DataService.PresetFileTransmissionDataService, 500, DspControlType.PcUploadPresetSceneFilePayloadCmd);
+            // A preset file taken whole (into a scene, or applied by the device into its current one) is read back as after a login.
+            DataService.OnPcUploadPresetSceneFileRes += (s, e) =>
+            {
+                if (ContinueUpload(e, DataService.PresetFileTransmissionDataService, 500, DspControlType.PcUploadPresetSceneFilePayloadCmd))
+                    Dispatcher.UIThread.Post(ReadDevice);
+            };
             DataService.OnUpgradeRes += (s, e) => ContinueUpload(e, DataService.UpgradeTransmissionDataService, DataProvider.OnePacketSize, DspControlType.UpgradeCmd);
             RegisterSettingReplies();
         }
@@ -144,11 +149,15 @@ namespace SpeakerManager.ViewModels
             IsLoginRefused = !accepted;
             ConnectStatusViewModel.IsConnected = accepted;
             if (accepted)
-            {
-                DataService.SendQueryCommand(DspControlType.DSPAudioModuleParamCmd);
-                QuerySettings();
-            }
+                ReadDevice();
         });
+
+        /// <summary>Reads the device's parameters, scenes, locks and settings.</summary>
+        private void ReadDevice()
+        {
+            DataService.SendQueryCommand(DspControlType.DSPAudioModuleParamCmd);
+            QuerySettings();
+        }
 
         /// <summary>After a factory reset (scene 255) every parameter takes its default and the device is read again.</summary>
         private void DataService_OnPresetSceneClearRes(object sender, AudioDataEventArgs e) => Dispatcher.UIThread.Post(() =>
@@ -160,11 +169,15 @@ namespace SpeakerManager.ViewModels
             DataService.SendQueryCommand(DspControlType.DSPAudioModuleParamCmd);
         });
 
-        /// <summary>Each accepted chunk of a file upload sends the next one.</summary>
-        private void ContinueUpload(AudioDataEventArgs e, TransmissionDataService service, uint size, DspControlType command)
+        /// <summary>Each accepted chunk of a file upload sends the next one; true once the last one is accepted.</summary>
+        private bool ContinueUpload(AudioDataEventArgs e, TransmissionDataService service, uint size, DspControlType command)
         {
-            if (e.Payload is FileTransferAckParamPayload { AckFlag: (byte)AckState.Accepted } && service.UploadBytes != null)
-                DataService.SendFilePayload(service, size, command);
+            if (e.Payload is not FileTransferAckParamPayload { AckFlag: (byte)AckState.Accepted } || service.UploadBytes == null)
+                return false;
+            if (service.UploadPosition >= service.UploadTotalSize)
+                return true;
+            DataService.SendFilePayload(service, size, command);
+            return false;
         }
 
         partial void OnNameChanged(string value) => OnPropertyChanged(nameof(NameAndIpAddress));
@@ -221,7 +234,13 @@ namespace SpeakerManager.ViewModels
 
         public void CopyModule() => (CurrentChannelViewModel?.CurrentDSPView as IClipboard)?.Copy();
 
-        public void Paste() => (CurrentChannelViewModel as IClipboard)?.Paste();
+        /// <summary>Ctrl+V and Edit > Paste: as a batch, as the flyout's paste, so every pasted value reaches the device.</summary>
+        public void Paste()
+        {
+            DataService.IsBatch = true;
+            (CurrentChannelViewModel as IClipboard)?.Paste();
+            DataService.IsBatch = false;
+        }
 
         public void Upgrade() { }
 

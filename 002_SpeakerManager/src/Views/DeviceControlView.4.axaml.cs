@@ -277,7 +277,7 @@ public partial class DeviceControlView : UserControl
 
         inputTabControl.Items.Add(CreateTab("Gain",
             new FuncDataTemplate<DeviceViewModel>((_, _) => CreateGainTabHeader()),
-            CreateTabBorder(new GainView { [!DataContextProperty] = new Binding("MixerViewModel") }, true)));
+            CreateTabBorder(new GainView(), true)));
 
         var inputDelayPanel = CreateDelayPanel("InputViewModelCollection",
             new FuncDataTemplate<InputViewModel>((_, _) => CreateInputDelayItem()));

@@ -413,7 +413,6 @@ public partial class MainView : UserControl
                 // The whole file is read into one buffer. The same bytes are parsed here and, for
                 // a connected device, sent unchanged.
                 byte[] bytes = streamReader.ReadBytes((int)stream.Length);
-                PresetSceneFilePayload presetSceneFilePayload = DataConverter.ToStruct<PresetSceneFilePayload>(bytes);
 
 
 
@@ -428,6 +427,7 @@ public partial class MainView : UserControl
                     {
                         try
                         {
+                            PresetSceneFilePayload presetSceneFilePayload = DataConverter.ToStruct<PresetSceneFilePayload>(bytes);
                             // Both counts must match. For example, a device with 4 inputs and 8
                             // outputs accepts only a file whose header says 4 and 8; any other
                             // combination shows the mismatch message.

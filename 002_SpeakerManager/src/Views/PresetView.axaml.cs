@@ -353,7 +353,16 @@ public partial class PresetView : UserControl
                 await using var inputStreamRef = await result[0].OpenReadAsync();
 
                 using var reader = new BinaryReader(inputStreamRef);
-                var payload = DataConverter.ToStruct<PresetSceneFilePayload>(reader.ReadBytes((int)inputStreamRef.Length));
+                PresetSceneFilePayload payload;
+                try
+                {
+                    payload = DataConverter.ToStruct<PresetSceneFilePayload>(reader.ReadBytes((int)inputStreamRef.Length));
+                }
+                catch (Exception)
+                {
+                    await MessageContentDialog.ShowMessage(Assets.Resources.GetString("PresetFileError"));
+                    return;
+                }
 
                 if (DataContext is PresetViewModel viewModel)
                 {
