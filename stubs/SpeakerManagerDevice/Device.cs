@@ -2,8 +2,9 @@
  * Stand-in DSP speaker for SpeakerManager (not the real device). It answers discovery with a
  * DeviceInfoPayload built from its settings, checks the login password, holds every DSP parameter
  * it is sent and answers a read with them, streams meters (and input 1's audio for the spectrum) to logged-in clients, takes file chunks
- * with an ack and answers the query commands from its state. Frames, payloads and COBS are the
- * app's own (SpeakerManager.Services).
+ * with an ack (a preset file uploaded into the current scene, 255, is applied to its parameters)
+ * and answers the query commands from its state. Frames, payloads and COBS are the app's own
+ * (SpeakerManager.Services).
  */
 using System.IO.Ports;
 using System.Net;

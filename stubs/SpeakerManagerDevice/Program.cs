@@ -1,7 +1,7 @@
 /*
  * Stand-in DSP speaker for SpeakerManager (not the real device): one device on UDP 127.0.0.1:8900
  * and, with --serial PATH, on a serial port (a socat pty). Options: --host, --port, --name,
- * --password, --inputs, --outputs, --serial. Stops on Enter or Ctrl+C.
+ * --password, --inputs, --outputs, --dante, --serial. Stops on Enter or Ctrl+C.
  */
 using SpeakerManagerDevice;
 

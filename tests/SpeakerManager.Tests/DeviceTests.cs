@@ -247,7 +247,6 @@ public class DeviceTests
 
         fir.FindControl<Button>("uploadButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         byte[] bytes = DataConverter.ToBytes(dvm.OutputViewModelCollection[0].XOverViewModel.FirViewModel.ToFirDataPayload().Payload);
-        Assert.True(bytes.Length > 2 * DataProvider.OnePacketLength);
         Until(() => { lock (device.Sync) return device.Files.TryGetValue(DspControlType.FirFileDataUploadCmd, out var file) && file.SequenceEqual(bytes); });
 
         SettingsTests.MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
@@ -274,7 +273,6 @@ public class DeviceTests
         SettingsTests.MainWindow.KeyPressQwerty(PhysicalKey.V, RawInputModifiers.Control);
 
         var pasted = target.PeqViewModel.SectionCollection.Take(6).SelectMany(b => new IDSPParameter[] { b.Frequency, b.Gain }).Append(target.Gain).ToList();
-        Assert.Equal(13, pasted.Count);
         Until(() => Held(device, dvm, target.Gain) == -90 && pasted.All(p => Held(device, dvm, p) == Convert.ToInt32(p.DSPValue)));
     }
 

@@ -70,7 +70,7 @@ public class Picker : DispatchProxy, Avalonia.Controls.Platform.IStorageProvider
         return file;
     }
 
-    protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+    protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
     {
         "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>([File(_chosen)]),
         "SaveFilePickerAsync" => Task.FromResult(File(_chosen)),

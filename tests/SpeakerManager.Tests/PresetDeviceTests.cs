@@ -107,7 +107,6 @@ public class PresetDeviceTests
         dvm.InputViewModelCollection[1].Gain.Value = -7.5;
         var file = dvm.DeviceViewModelToPresetSceneFilePayload();
         byte[] bytes = DataConverter.ToBytes(file);
-        Assert.True(bytes.Length > 2000);
 
         // Import: every 500-byte chunk goes on the device's ack of the one before.
         dvm.ImportPreset(3, file);

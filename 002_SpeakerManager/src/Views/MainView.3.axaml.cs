@@ -4,8 +4,8 @@
  * two hidden group views and a link strip. InitializeComponent calls the Create helpers in order.
  * Each helper registers its named controls in one shared NameScope through Named and also stores
  * them in fields for the rest of the class. Data flows in through bindings on the inherited data
- * context (Devices, Groups, SelectedDevice and the commands), while clicks go to handler methods
- * of this partial class. Colors and themes are read once through FindStaticResource, so those
+ * context (DeviceViewModelCollection, GroupViewModelCollection, CurrentDeviceViewModel and the
+ * commands), while clicks go to handler methods of this partial class. Colors and themes are read once through FindStaticResource, so those
  * resources must be findable from this control or the application while the tree is being built.
  */
 using Avalonia;
@@ -202,8 +202,6 @@ namespace SpeakerManager.Views
             var editMenuItem = new MenuItem { Header = Strings.Edit };
 
             var copyMenuItem = new MenuItem { InputGesture = KeyGesture.Parse("Ctrl+C") };
-            // The header text is read from the selected device, so the label changes whenever
-            // SelectedDevice changes.
             copyMenuItem.Header = Strings.Copy;
             copyMenuItem.Bind(MenuItem.CommandProperty, new Binding("CopyCommand"));
             editMenuItem.Items.Add(copyMenuItem);
@@ -239,15 +237,15 @@ namespace SpeakerManager.Views
             toolsMenuItem.Items.Add(securityMenuItem);
 
             var upgradeMenuItem = new MenuItem();
-            // The Upgrade item is enabled according to SelectedDevice.IsConnected, so it follows
-            // the connection state of whichever device is selected.
+            // The Upgrade item is enabled according to CurrentDeviceViewModel's connection, so it
+            // follows the connection state of whichever device is selected.
             upgradeMenuItem.Bind(InputElement.IsEnabledProperty, new Binding("CurrentDeviceViewModel.ConnectStatusViewModel.IsConnected"));
             upgradeMenuItem.Header = Strings.Upgrade;
             upgradeMenuItem.Click += UpgradeButton_Click;
             toolsMenuItem.Items.Add(upgradeMenuItem);
 
             var featureSettingsMenuItem = new MenuItem();
-            // Visibility comes from IsFeatureSettingsVisible on the data context rather than being
+            // Visibility comes from IsFeatureSettingsVisiable on the data context rather than being
             // fixed here.
             featureSettingsMenuItem.Bind(Visual.IsVisibleProperty, new Binding("IsFeatureSettingsVisiable"));
             featureSettingsMenuItem.Click += FeatureSettingsButton_Click;
@@ -332,9 +330,9 @@ namespace SpeakerManager.Views
             SetStaticResource(DeviceListBox, StyledElement.ThemeProperty, "DeviceListBoxTheme");
             Grid.SetRow(DeviceListBox, 1);
             DeviceListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("DeviceViewModelCollection"));
-            // SelectedItem binds two-way by default, so clicking a device writes SelectedDevice.
-            // The control view, the preset combo box, the toolbar lists and the link lists all
-            // read that value.
+            // SelectedItem binds two-way by default, so clicking a device writes
+            // CurrentDeviceViewModel. The control view, the preset combo box, the toolbar lists and
+            // the link lists all read that value.
             DeviceListBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("CurrentDeviceViewModel"));
             // The template ignores the item argument and builds the same tree for every entry.
             // Each entry gets its item as its data context, and the content's bindings resolve
@@ -414,8 +412,8 @@ namespace SpeakerManager.Views
             deviceControlView = Named(new DeviceControlView(), "deviceControlView", nameScope);
             deviceControlView.Margin = new Thickness(4, 2, 4, 4);
             Grid.SetRow(deviceControlView, 2);
-            // Binding DataContext to SelectedDevice makes every binding inside the control view
-            // resolve against the selected device. The two group views get no such binding here
+            // Binding DataContext to CurrentDeviceViewModel makes every binding inside the control
+            // view resolve against the selected device. The two group views get no such binding here
             // and inherit this view's data context.
             deviceControlView.Bind(StyledElement.DataContextProperty, new Binding("CurrentDeviceViewModel"));
             areaGrid.Children.Add(deviceControlView);
@@ -444,8 +442,8 @@ namespace SpeakerManager.Views
                 VerticalAlignment = VerticalAlignment.Center,
             });
 
-            // Shows the same SelectedDevice.Inputs collection as the toolbar's inputs list, but
-            // with the link panel and link item template.
+            // Shows the same CurrentDeviceViewModel.InputViewModelCollection as the toolbar's inputs
+            // list, but with the link panel and link item template.
             var inputLinkListBox = new ListBox { Width = 400 };
             SetStaticResource(inputLinkListBox, StyledElement.ThemeProperty, "ListBoxTheme");
             // ARGB 0x00FFFFFF has alpha 0, so the background is fully transparent. Unlike a null
@@ -464,8 +462,8 @@ namespace SpeakerManager.Views
                 VerticalAlignment = VerticalAlignment.Center,
             });
 
-            // Twice as wide as the input link list, and bound to SelectedDevice.Outputs with the
-            // output link panel and template.
+            // Twice as wide as the input link list, and bound to
+            // CurrentDeviceViewModel.OutputViewModelCollection with the output link panel and template.
             var outputLinkListBox = new ListBox { Width = 800 };
             SetStaticResource(outputLinkListBox, StyledElement.ThemeProperty, "ListBoxTheme");
             outputLinkListBox.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
@@ -537,8 +535,8 @@ namespace SpeakerManager.Views
             mixerRadioButton.Content = Strings.MatrixMixer;
             grid.Children.Add(mixerRadioButton);
 
-            // Aligned right so the output items sit next to the outputs label in column 4. Items
-            // come from SelectedDevice.Outputs with the output panel and template.
+            // Aligned right so the output items sit next to the outputs label in column 4. Items come
+            // from CurrentDeviceViewModel.OutputViewModelCollection with the output panel and template.
             var outputsListBox = new ListBox { HorizontalAlignment = HorizontalAlignment.Right };
             Grid.SetColumn(outputsListBox, 3);
             outputsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.OutputViewModelCollection"));
@@ -579,19 +577,12 @@ namespace SpeakerManager.Views
             // that the binding makes is not missed.
             presetComboBox = new ComboBox();
             presetComboBox.DataContextChanged += ComboBox_DataContextChanged;
-            // A DataContext binding resolves against the parent's data context, so SelectedDevice
-            // is read from this view. The Preset paths below then resolve against the selected
-            // device.
+            // A DataContext binding resolves against the parent's data context, so
+            // CurrentDeviceViewModel is read from this view; the handler then binds the list to
+            // that device's presets (MainView.axaml.cs).
             presetComboBox.Bind(StyledElement.DataContextProperty, new Binding("CurrentDeviceViewModel"));
             Named(presetComboBox, "presetComboBox", nameScope);
             presetComboBox.Margin = new Thickness(2, 0, 4, 0);
-            // Selection is matched by comparing each preset's Id with Preset.SelectedPresetId. If
-            // that value is 3, the preset whose Id is 3 is shown, and picking a preset sends its
-            // Id back through the SelectedValue binding.
-            presetComboBox.Bind(SelectingItemsControl.SelectedValueProperty, new Binding("CurrentDeviceViewModel.PresetViewModel.CurrentPresetIndex"));
-            presetComboBox.SelectedValueBinding = new Binding("PresetIndex");
-            presetComboBox.DisplayMemberBinding = new Binding("Name");
-            presetComboBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("CurrentDeviceViewModel.PresetViewModel.ValidPresetCollection"));
             presetComboBox.VerticalAlignment = VerticalAlignment.Center;
             presetComboBox.Width = 160;
             presetPanel.Children.Add(presetComboBox);
