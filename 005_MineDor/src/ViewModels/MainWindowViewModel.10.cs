@@ -82,8 +82,10 @@ public partial class MainWindowViewModel
 
     partial void OnBrightnessLevelChanged(int value)
     {
-        // Fire and forget - apply setting asynchronously; the level the speaker reported is not sent back.
-        if (value != LedLevel) Task.Run(async () => await SetBrightness());
+        // Fire and forget - apply setting asynchronously; the level the speaker holds (LedLevel) is not sent again.
+        if (value == LedLevel) return;
+        LedLevel = value;
+        Task.Run(async () => await SetBrightness());
     }
 
     partial void OnSubwooferLevelChanged(double value)
