@@ -95,6 +95,9 @@ public class HomeTests
         Combo(h, home.BridgeSources).SelectedItem = home.BridgeSources.Single(o => o.Id == "builtin");
         h.Pump();
         Assert.True(update.IsEffectivelyVisible);
+        // The pick goes to the engine on a request of its own; a user's click comes after it lands.
+        var config = Path.Combine(h.Data, "config.json");
+        await Harness.Until(() => File.Exists(config) && File.ReadAllText(config).Contains("\"builtin\""));
         h.Click(update);
         await Harness.Until(() => home.IsUpdatingBridges);
         Assert.False(update.IsEnabled);

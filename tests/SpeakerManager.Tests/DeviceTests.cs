@@ -208,7 +208,7 @@ public class DeviceTests
     }
 
     [AvaloniaFact]
-    public void ADeqModeAndFilterTypeShowTheirNamesAndAPickReachesTheDevice()
+    public void DeqBandsShowTheirNumbersAModeAndFilterTypeTheirNamesAndAPickReachesTheDevice()
     {
         using var device = new Device(new DeviceSettings());
         device.StartUdp();
@@ -217,6 +217,8 @@ public class DeviceTests
         page.GotoView(true, 5, 0);
         Dispatcher.UIThread.RunJobs();
 
+        var cards = Shown<DEQView>(page).GetVisualDescendants().OfType<ListBoxItem>().ToList();
+        Assert.Equal(cards.Select((_, i) => (i + 1).ToString()), cards.Select(c => c.GetVisualDescendants().OfType<TextBlock>().First().Text));
         var lists = Shown<DEQView>(page).GetVisualDescendants().OfType<ComboBox>().Where(c => c.IsEffectivelyVisible).Take(2).ToList();
         lists[0].SelectedIndex = 2;
         lists[1].SelectedIndex = 1;
