@@ -242,8 +242,9 @@ public sealed class CloudTests : IDisposable
         {
             for (int i = 0; i < 6; i++)
             {
+                // Each state is held past the app's one-second HID and monitor ticks, so each one is seen.
                 _speaker.Speaker.Plug(i % 2 == 1);
-                Pause(1.5);
+                Pause(2.5);
             }
         }
 
@@ -256,7 +257,8 @@ public sealed class CloudTests : IDisposable
         Close(Dialog("Device Boot Loop Detected", 30000), FAContentDialogResult.Secondary);
 
         // A connection stable for the 30-second window clears the detection: a new loop is offered again.
-        Pause(31);
+        // The last change is seen up to two ticks after its plug, and cleared on the first check past the window.
+        Pause(34);
         Reconnects();
         Close(Dialog("Device Boot Loop Detected", 30000));
         // No firmware file is left, so the product's latest (1.1.0) is downloaded and flashed.
