@@ -10,6 +10,7 @@ using SpeakerManager.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace SpeakerManager.Tests;
 
