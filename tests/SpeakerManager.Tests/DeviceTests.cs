@@ -217,9 +217,10 @@ public class DeviceTests
         page.GotoView(true, 5, 0);
         Dispatcher.UIThread.RunJobs();
 
-        var cards = Shown<DEQView>(page).GetVisualDescendants().OfType<ListBoxItem>().ToList();
+        var deq = Shown<DEQView>(page);
+        var cards = deq.GetVisualDescendants().OfType<ListBoxItem>().ToList();
         Assert.Equal(cards.Select((_, i) => (i + 1).ToString()), cards.Select(c => c.GetVisualDescendants().OfType<TextBlock>().First().Text));
-        var lists = Shown<DEQView>(page).GetVisualDescendants().OfType<ComboBox>().Where(c => c.IsEffectivelyVisible).Take(2).ToList();
+        var lists = deq.GetVisualDescendants().OfType<ComboBox>().Where(c => c.IsEffectivelyVisible).Take(2).ToList();
         lists[0].SelectedIndex = 2;
         lists[1].SelectedIndex = 1;
         Dispatcher.UIThread.RunJobs();

@@ -52,7 +52,7 @@ public class Picker : DispatchProxy, Avalonia.Controls.Platform.IStorageProvider
 
     /// <summary>
     /// The file the next open or save picker returns. TopLevel asks the locator for a storage
-    /// provider factory first (each test has its own locator scope; Bind is public only at run time).
+    /// provider factory first (the assembly's one application shares it; Bind is public only at run time).
     /// </summary>
     public static string Choose(string path)
     {
