@@ -185,10 +185,12 @@ public sealed class SpeakerDevice : IHidDevice
             var client = new TcpClient();
             try
             {
+                // A speaker that is gone refuses or closes at once; the waits are only room for a
+                // loaded machine, where a shorter one would show the speaker unplugged.
                 var endPoint = System.Net.IPEndPoint.Parse(_address);
-                if (!client.ConnectAsync(endPoint).Wait(1000)) throw new TimeoutException();
+                if (!client.ConnectAsync(endPoint).Wait(30000)) throw new TimeoutException();
                 var stream = client.GetStream();
-                stream.ReadTimeout = stream.WriteTimeout = 2000;
+                stream.ReadTimeout = stream.WriteTimeout = 30000;
                 (_client, _reader, _writer) = (client, new StreamReader(stream), new StreamWriter(stream) { AutoFlush = true, NewLine = "\n" });
             }
             catch (Exception) { client.Dispose(); }

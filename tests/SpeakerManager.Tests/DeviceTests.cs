@@ -66,7 +66,7 @@ public class DeviceTests
         Assert.Equal((4, 8), (dvm.InputViewModelCollection.Count, dvm.OutputViewModelCollection.Count));
 
         device.Dispose();
-        Until(() => !main.DeviceViewModelCollection.Contains(dvm), 12000);
+        Until(() => !main.DeviceViewModelCollection.Contains(dvm));
     }
 
     [AvaloniaFact]

@@ -6,6 +6,7 @@ using System.Reflection;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using SpeakerManager;
+using SpeakerManager.Services;
 using SpeakerManager.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
@@ -28,6 +29,12 @@ public static class TestApp
     /// <summary>Runs App's start with a desktop lifetime, as Program does, and shows the main window.</summary>
     public static Window Start()
     {
+        // The assembly's one application outlives each test, where a process would end with its
+        // window: the last test's window is hidden (its Closing ends the process) so that its page
+        // no longer renders beside this one, and its view model leaves the shared discovery (where
+        // each answer would wait for the UI thread once for every earlier test).
+        (Application.Current!.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Hide();
+        typeof(AudioDataService).GetField(nameof(AudioDataService.OnDeviceDiscovered), BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(AudioDataService.Instance, null);
         // The desktop lifetime that Program's StartWithClassicDesktopLifetime installs; the headless
         // setup leaves none, and the setter refuses once set up.
         typeof(Application).GetField("_applicationLifetime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!

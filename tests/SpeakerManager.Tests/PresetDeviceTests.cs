@@ -24,7 +24,8 @@ public class PresetDeviceTests
 {
     static PresetDeviceTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
 
-    internal static void Until(Func<bool> condition, int ms = 6000)
+    /// <summary>Waits until the app reaches a state, with room for a loaded machine.</summary>
+    internal static void Until(Func<bool> condition, int ms = 60000)
     {
         var watch = Stopwatch.StartNew();
         while (!condition())

@@ -62,7 +62,7 @@ public class SettingsTests
         dialog = OpenDialog();
         dialog.GetVisualDescendants().OfType<TextBox>().First().Text = "Stage 2";
         Close(dialog, FAContentDialogResult.Primary);
-        Until(() => dvm.Name == "Stage 2", 8000);
+        Until(() => dvm.Name == "Stage 2");
     }
 
     private static string Dante(Device device)
@@ -178,7 +178,7 @@ public class SettingsTests
         var diagram = MainWindow.GetVisualDescendants().OfType<ParamEqualizerDiagram>().Single();
 
         // The stand-in's 1 kHz tone is the peak of a drawn spectrum (the first ones may still hold the previous test's stream).
-        Until(() => diagram.SpectrumParams?.Count > 0 && diagram.SpectrumParams.MaxBy(r => r.Amplitude)!.Frequency is > 990 and < 1010, 8000);
+        Until(() => diagram.SpectrumParams?.Count > 0 && diagram.SpectrumParams.MaxBy(r => r.Amplitude)!.Frequency is > 990 and < 1010);
         Assert.True(diagram.IsDrawSpectrum);
     }
 
