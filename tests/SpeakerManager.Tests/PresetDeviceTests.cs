@@ -25,13 +25,13 @@ public class PresetDeviceTests
     static PresetDeviceTests() => Environment.SetEnvironmentVariable("SPEAKERMANAGER_DISCOVERY", "127.0.0.1");
 
     /// <summary>Waits until the app reaches a state, with room for a loaded machine.</summary>
-    internal static void Until(Func<bool> condition, int ms = 60000)
+    internal static void Until(Func<bool> condition)
     {
         var watch = Stopwatch.StartNew();
         while (!condition())
         {
             Dispatcher.UIThread.RunJobs();
-            Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
+            Assert.True(watch.ElapsedMilliseconds < 60000, "timed out");
             Thread.Sleep(20);
         }
     }
