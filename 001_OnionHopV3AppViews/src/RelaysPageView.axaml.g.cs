@@ -50,7 +50,7 @@ namespace OnionHopV3.App.Views {
                 promoteRelayBtn.Bind(Button.CommandParameterProperty, new Binding());
                 Material.Icons.Avalonia.MaterialIcon promoteIcon = new Material.Icons.Avalonia.MaterialIcon();
                 promoteRelayBtn.Content = promoteIcon;
-                promoteIcon.Bind(MaterialIcon.KindProperty, new Binding("ArrowUp"));
+                promoteIcon.Kind = MaterialIconKind.ArrowUp;
                 promoteIcon.Width = 16d;
                 promoteIcon.Height = 16d;
                 promoteIcon.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center;
