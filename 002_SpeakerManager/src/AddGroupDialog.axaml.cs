@@ -28,6 +28,10 @@ public partial class AddGroupDialog : UserControl
         {
             // Tab index 0 is the input tab; any other index yields an output group.
             bool isInput = tabControl.SelectedIndex == 0 ? true : false;
+            if (!VerificationHelper.IsValidName(isInput ? groupNameTextBox.Text : groupNameTextBox2.Text, 64))
+            {
+                return null;
+            }
             GroupViewModel? result = null;
             if (isInput)
             {

@@ -155,6 +155,7 @@ public class SettingsTests
 
         var dialog = new AddGroupDialog { DataContext = main };
         Assert.Null(dialog.GetGroup());
+        Assert.True(a.InputViewModelCollection[0].IsCanAddGroup);
         dialog.FindControl<TextBox>("groupNameTextBox")!.Text = "Front";
         var group = (InputGroupViewModel)dialog.GetGroup();
         main.GroupViewModelCollection.Add(group);
