@@ -39,7 +39,8 @@ namespace SpeakerManager.Controls
             Value,
             Active,
             Indeterminate,
-            IsUnusualChange
+            IsUnusualChange,
+            Bound
         }
 
         /// <summary>
@@ -58,8 +59,8 @@ namespace SpeakerManager.Controls
         }
 
         /// <summary>
-        /// _handler is created again on every attach, but _sfc only on the first, and the visual
-        /// keeps the handler it was created with.
+        /// _handler and _sfc are created only on the first attach, and the visual keeps the
+        /// handler it was created with.
         /// </summary>
         private CustomCompHandler? _handler;
         private CompositionCustomVisual? _sfc;
@@ -77,7 +78,7 @@ namespace SpeakerManager.Controls
             var knob = this.FindAncestorOfType<Knob>();
             var indeterminate = false;
 
-            _handler = new CustomCompHandler(knob.Minimum, knob.Maximum, knob.Value,
+            _handler ??= new CustomCompHandler(knob.Minimum, knob.Maximum, knob.Value,
                 knob.IsEnabled, knob.Background, knob.Foreground, knob.DecimalOffset, knob.IsEnabled, knob.IsUnusualChange);
             // The visual is created once and stays 80 by 80 until the first size change.
             if (_sfc == null)
@@ -102,7 +103,7 @@ namespace SpeakerManager.Controls
                     // Keeps the composition visual the same size as the control's layout, then
                     // rescales stroke and bounds to match.
                     _sfc.Size = new Vector(e.NewSize.Width, e.NewSize.Height);
-                    _handler?.UpdateBound(e.NewSize.Width, e.NewSize.Height);
+                    _sfc.SendHandlerMessage(new HandlerMessage(HandlerMessageType.Bound, e.NewSize));
                 }
             }
         }
@@ -257,7 +258,7 @@ namespace SpeakerManager.Controls
 
                 var canvas = skia.SkCanvas;
 
-                SKPaint knobBgPaint = new SKPaint
+                using SKPaint knobBgPaint = new SKPaint
                 {
                     IsAntialias = true,
                     IsStroke = true,
@@ -320,7 +321,7 @@ namespace SpeakerManager.Controls
                 canvas.DrawPath(_path, _paint);
 
                 _paint.Color = _active ? SKColor.Parse("#FFFFFFFF") : SKColor.Parse("#5DFEFEFE");
-                SKPaint thumbPaint = new SKPaint
+                using SKPaint thumbPaint = new SKPaint
                 {
                     IsAntialias = true,
                     Style = SKPaintStyle.Fill,
@@ -415,6 +416,7 @@ namespace SpeakerManager.Controls
                     _path.MoveTo(40, 10);
                     _path.AddArc(_visualBounds, -225, _angle);
                 }
+                _thumbPath.Reset();
                 _thumbPath.AddCircle(_strokeWidth, _strokeWidth, _strokeWidth, SKPathDirection.Clockwise);
 
             }
@@ -450,7 +452,7 @@ namespace SpeakerManager.Controls
                             else
                             {
                                 _value = val;
-                                _isAnimatingToValue = false;
+                                _isAnimatingToValue = _active;
                                 RegisterForNextAnimationFrameUpdate();
                                 return;
                             }
@@ -512,6 +514,12 @@ namespace SpeakerManager.Controls
                                 // Changes the scale RelativeValue uses, so the following Update
                                 // recomputes the angle for the same value.
                                 _isUnusualChange = (bool)newValue.Data;
+                            }
+                            break;
+                        case HandlerMessageType.Bound:
+                            {
+                                var size = (Size)newValue.Data;
+                                UpdateBound(size.Width, size.Height);
                             }
                             break;
                     }
