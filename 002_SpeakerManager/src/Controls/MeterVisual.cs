@@ -49,12 +49,11 @@ namespace SpeakerManager.Controls
             var isIndeterminate = false;
             // The handler starts active, so it draws from the first frame. The Meter's Width and
             // Height are used only for the vertical extent of a gradient foreground.
-            _handler = new CustomCompHandler(meter!.Minimum, meter.Maximum, meter.Value, true, meter.Background, meter.Foreground, new Size(meter.Width, meter.Height),meter.IsInvert);
-
-            // The visual is created once. Its 80 by 80 size matches the handler's default bounds
+            // The handler and visual are created once. Its 80 by 80 size matches the handler's default bounds
             // of 10..70 until the first OnSizeChanged sets the real size.
             if (_sfc == null)
             {
+                _handler = new CustomCompHandler(meter!.Minimum, meter.Maximum, meter.Value, true, meter.Background, meter.Foreground, new Size(meter.Width, meter.Height),meter.IsInvert);
                 var composition = ElementComposition.GetElementVisual(this).Compositor;
                 _sfc = composition.CreateCustomVisual((CompositionCustomVisualHandler)_handler);
 
@@ -71,10 +70,10 @@ namespace SpeakerManager.Controls
 
             if (e.NewSize.Width != double.NaN && e.NewSize.Height != double.NaN)
             {
-                // The visual's size sets the drawable area, and UpdateBound sets the rectangle the
+                // The visual's size sets the drawable area, and the Bounds message sets the rectangle the
                 // fill is measured against, so both must follow the new size.
                 _sfc.Size = new Vector(e.NewSize.Width, e.NewSize.Height);
-                _handler?.UpdateBound(e.NewSize.Width, e.NewSize.Height);
+                _sfc.SendHandlerMessage(new HandlerMessage(HandlerMessageType.Bounds, e.NewSize));
 
             }
         }
@@ -124,14 +123,13 @@ namespace SpeakerManager.Controls
             }
         }
         /// <summary>
-        /// Unlike the other setters, this writes the handler property directly instead of sending a
-        /// message. It does nothing before attach.
+        /// Like the other setters, this sends a message to the handler. It does nothing before attach.
         /// </summary>
         internal void SetIsInvert(bool isInvert)
         {
             if(_handler != null)
             {
-                _handler.IsInvert = isInvert;
+                _sfc?.SendHandlerMessage(new HandlerMessage(HandlerMessageType.Invert, isInvert));
 
             }
         }
@@ -159,7 +157,9 @@ namespace SpeakerManager.Controls
             Max,
             Value,
             Active,
-            Indeterminate
+            Indeterminate,
+            Bounds,
+            Invert
         }
 
         class HandlerMessage
@@ -215,6 +215,7 @@ namespace SpeakerManager.Controls
                 _value = (float)value;
                 _active = isActive;
                 IsInvert = isInvert;
+                _bursh = foreground?.ToImmutable();
 
                 if (background is ISolidColorBrush bsc)
                 {
@@ -397,6 +398,10 @@ namespace SpeakerManager.Controls
                                 {
                                     var skColor = (SKColor)colorObj;
                                     _foreground = skColor;
+                                    if (_paint.Shader == null)
+                                    {
+                                        _paint.Color = skColor;
+                                    }
                                 }
                                 else
                                 {
@@ -404,6 +409,19 @@ namespace SpeakerManager.Controls
                                 }
 
                             }
+                            break;
+
+                        case HandlerMessageType.Bounds:
+                            {
+                                var size = (Size)msg.Data;
+                                UpdateBound(size.Width, size.Height);
+                                UpdateShader();
+                            }
+                            break;
+
+                        case HandlerMessageType.Invert:
+                            IsInvert = (bool)msg.Data;
+                            UpdateShader();
                             break;
 
                     }
@@ -415,6 +433,22 @@ namespace SpeakerManager.Controls
                 }
 
 
+            }
+
+            private void UpdateShader()
+            {
+                if (_bursh is ILinearGradientBrush lgb)
+                {
+                    var sp = lgb.StartPoint;
+                    var ep = lgb.EndPoint;
+                    var colors = lgb.GradientStops.Select(gsb => gsb.Color.ToSKColor()).ToArray();
+                    var locations = lgb.GradientStops.Select(gsb => (float)gsb.Offset).ToArray();
+                    var y1 = IsInvert ? sp.Point.Y : _visualBounds.Bottom;
+                    var y2 = IsInvert ? _visualBounds.Bottom : sp.Point.Y;
+                    var old = _paint.Shader;
+                    _paint.Shader = SKShader.CreateLinearGradient(new SKPoint((float)sp.Point.X, (float)y1), new SKPoint((float)ep.Point.X, (float)y2), colors, locations, SKShaderTileMode.Clamp);
+                    old?.Dispose();
+                }
             }
 
             internal void UpdateBound(double width, double height)
