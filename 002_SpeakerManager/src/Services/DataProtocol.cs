@@ -641,6 +641,7 @@ namespace SpeakerManager.Services {
 
                 }
                 DeviceNetworkLock = data[position];
+                position++;
                 Reserve = new byte[4];
                 position+= 4;
             }
