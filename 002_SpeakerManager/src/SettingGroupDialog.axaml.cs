@@ -126,6 +126,7 @@ public partial class SettingGroupDialog : UserControl
                         // New entries take the device's NameAndIpAddress as their name and land
                         // after all existing members.
                         GroupChannelViewModel gcvm = new (deviceViewModel) {GroupChannelName = deviceViewModel.NameAndIpAddress, ChannelViewModel = channelViewModel};
+                        channelViewModel.IsCanAddGroup = false;
                         willRomoveChannelViewModelList.Add(gcvm);
                     }
                 }
