@@ -28,6 +28,7 @@ public class PresetFileTests
         source.OutputViewModelCollection[5].XOverViewModel.HighPass.Frequency.Value = 80;
         source.OutputViewModelCollection[6].LimiterViewModel.PeakLimiterViewModel.Threshold.Value = -6;
         source.MixerViewModel.InputMixerViewModelCollection[7].MixerModelCollection[2].Gain.Value = -3;
+        source.InputViewModelCollection[0].GeqViewModel.GeqType.Value = 2;
 
         // What Save writes and Load reads.
         byte[] bytes = DataConverter.ToBytes(source.DeviceViewModelToPresetSceneFilePayload());
@@ -43,6 +44,7 @@ public class PresetFileTests
         Assert.Equal(80, target.OutputViewModelCollection[5].XOverViewModel.HighPass.Frequency.Value);
         Assert.Equal(-6, target.OutputViewModelCollection[6].LimiterViewModel.PeakLimiterViewModel.Threshold.Value);
         Assert.Equal(-3, target.MixerViewModel.InputMixerViewModelCollection[7].MixerModelCollection[2].Gain.Value);
+        Assert.Equal(2, target.InputViewModelCollection[0].GeqViewModel.GeqType.Value);
         // A block of the file changed nothing else.
         Assert.Equal(0, target.InputViewModelCollection[0].Gain.Value);
     }

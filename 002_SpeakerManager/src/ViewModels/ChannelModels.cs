@@ -162,11 +162,23 @@ namespace SpeakerManager.ViewModels
         private void GeqType_DSPPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             if (GeqType.Value == 0)
+            {
+                IsNormal = false;
+                IsWide = false;
                 IsNarrow = true;
+            }
             else if (GeqType.Value == 1)
+            {
+                IsNarrow = false;
+                IsWide = false;
                 IsNormal = true;
+            }
             else if (GeqType.Value == 2)
+            {
+                IsNarrow = false;
+                IsNormal = false;
                 IsWide = true;
+            }
         }
 
         private void GEQViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
