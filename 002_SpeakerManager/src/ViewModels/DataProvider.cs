@@ -237,7 +237,7 @@ public class DataProvider
         "Disabled", "FireClosed", "FireOpen", "PresetRecallClosed"
     };
 
-    public static int[] SampleRates { get; } = { 16000, 32000, 44100, 48000, 96000, 19200 };
+    public static int[] SampleRates { get; } = { 16000, 32000, 44100, 48000, 96000, 192000 };
 
     /// <summary>
     /// Parallel to InputLabels, so InputKeys[k] is the image for InputLabels[k]; OutputKeys,
