@@ -55,8 +55,12 @@ public partial class LCDSettingModel : ViewModelBase
         isChanged = true;
         if (e.PropertyName == "OffTime")
         {
-            // Only 0, 1, 5, 10 and 20 set a flag, and any other value leaves the flags as they
-            // are; flags are set here but never cleared.
+            // Only 0, 1, 5, 10 and 20 set a flag and clear the others, and any other value leaves
+            // the flags as they are.
+            if (OffTime is 0 or 1 or 5 or 10 or 20)
+            {
+                IsClosed = Is1Minute = Is5Minute = Is10Minute = Is20Minute = false;
+            }
             if (OffTime == 0)
             {
                 IsClosed = true;
