@@ -363,7 +363,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void ASerialFrameIsQueuedOnlyWhenItEncodesToOneMoreByte()
+    public void ASerialFrameIsQueuedCobsEncodedAlsoPast254Bytes()
     {
         var usb = new USBInfoViewModel(new UsbDevice("USB\\VID_045B&PID_4010\\(/dev/null-port)"));
         var queue = (System.Collections.Concurrent.ConcurrentQueue<byte[]>)typeof(USBInfoViewModel)
@@ -375,7 +375,11 @@ public class DeviceTests
 
         Assert.True(queue.TryDequeue(out var sent));
         Assert.Equal(new byte[] { 0, 2, 1, 2, 2, 0 }, sent);
-        Assert.Empty(queue);
+        Assert.True(queue.TryDequeue(out var large));
+        var body = large[1..^1];
+        var decoded = new byte[300];
+        Assert.Equal(300, COBS.cobs_decode(ref body, body.Length, ref decoded));
+        Assert.Equal(Enumerable.Repeat((byte)7, 300), decoded);
     }
 
     [Fact]

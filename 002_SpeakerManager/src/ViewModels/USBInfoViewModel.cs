@@ -44,13 +44,13 @@ namespace SpeakerManager.ViewModels
 
         public void Send(byte[] sendData, int length)
         {
-            byte[] encodeData = new byte[length + 1];
-            // The output buffer is one byte longer than the packet, and a frame is queued only
-            // when the encoder reports exactly that length; any other result drops the packet with
-            // no error. Example: a 5-byte packet must encode to 6 bytes, giving an 8-byte frame of
-            // 0, six encoded bytes, 0.
+            byte[] encodeData = new byte[length + length / 254 + 1];
+            // The output buffer holds the worst-case encoded size (one extra byte per 254 packet
+            // bytes, plus one), and a frame is queued only when the encoder reports a length that
+            // fits it; any other result drops the packet with no error. Example: a 5-byte packet
+            // encodes to 6 bytes, giving an 8-byte frame of 0, six encoded bytes, 0.
             int encodeLength = COBS.cobs_encode(ref sendData, length, ref encodeData);
-            if (encodeLength == encodeData.Length)
+            if (encodeLength > 0 && encodeLength <= encodeData.Length)
             {
                 byte[] serialSendData = new byte[encodeLength + 2];
                 serialSendData[0] = 0;
@@ -72,8 +72,11 @@ namespace SpeakerManager.ViewModels
             SerialPort.Open();
 
             // Frames queued before this point stay in the queue and go out once the thread runs.
-            _serialSendThread = new Thread(SerialDataProcess) { Name = "SerialSendThread", IsBackground = true };
-            _serialSendThread.Start();
+            if (_serialSendThread == null)
+            {
+                _serialSendThread = new Thread(SerialDataProcess) { Name = "SerialSendThread", IsBackground = true };
+                _serialSendThread.Start();
+            }
             // 默认等待一下设备的发包
             Thread.Sleep(20);
         }
