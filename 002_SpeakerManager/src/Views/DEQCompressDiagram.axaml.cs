@@ -157,7 +157,7 @@ public class DEQCompressDiagram : DiagramBase
 
     }
     /// <summary>
-    /// The points must be computed before the two draw calls, because both read the PointParam
+    /// The points must be computed before the draw calls, because they all read the PointParam
     /// fields that GetThreadPoint fills.
     /// </summary>
     public override void Render(DrawingContext drawingContext)
@@ -166,6 +166,8 @@ public class DEQCompressDiagram : DiagramBase
         GetThreadPoint();
         DrawLine(drawingContext);
         DrawCurveZone(drawingContext);
+        DrawThresholdPoint(drawingContext);
+        DrawEndPoint(drawingContext);
     }
 
     /// <summary>
@@ -395,14 +397,38 @@ public class DEQCompressDiagram : DiagramBase
         }
         else if (_currentPtParam.Equals(_ppEnd))
         {
-            // Only a pointer above the threshold point counts; this keeps the denominator positive
-            // and non-zero.
-            if (_ppThreshold.Point.Y > e.GetPosition(this).Y)
+            // Only a pointer on the end handle's side of the threshold point counts; this keeps the
+            // denominator positive and non-zero.
+            Point pos = e.GetPosition(this);
+            switch (Mode)
             {
-                // Ratio is a ratio of pixel distances. For example, with the threshold 200 px from
-                // the right edge and the pointer 50 px above it, Ratio becomes 4. The same formula
-                // is used in every Mode.
-                Ratio = (CoordinateRect.Right - _ppThreshold.Point.X) / (_ppThreshold.Point.Y - e.GetPosition(this).Y);
+                case CompressMode.BoostAbove:
+                    if (pos.X > _ppThreshold.Point.X)
+                    {
+                        Ratio = (_ppThreshold.Point.Y - CoordinateRect.Top) / (pos.X - _ppThreshold.Point.X);
+                    }
+                    break;
+                case CompressMode.BoostBelow:
+                    if (pos.Y > _ppThreshold.Point.Y)
+                    {
+                        Ratio = (_ppThreshold.Point.X - CoordinateRect.Left) / (pos.Y - _ppThreshold.Point.Y);
+                    }
+                    break;
+                case CompressMode.CutBelow:
+                    if (pos.X < _ppThreshold.Point.X)
+                    {
+                        Ratio = (CoordinateRect.Bottom - _ppThreshold.Point.Y) / (_ppThreshold.Point.X - pos.X);
+                    }
+                    break;
+                default:
+                    if (_ppThreshold.Point.Y > pos.Y)
+                    {
+                        // Ratio is a ratio of pixel distances. For example, with the threshold 200 px from
+                        // the right edge and the pointer 50 px above it, Ratio becomes 4. Each Mode uses
+                        // the distances along the edge its end point lies on.
+                        Ratio = (CoordinateRect.Right - _ppThreshold.Point.X) / (_ppThreshold.Point.Y - pos.Y);
+                    }
+                    break;
             }
         }
 
@@ -429,8 +455,9 @@ public class DEQCompressDiagram : DiagramBase
             context.LineTo(_ppEnd.Point, true);
             // The two bottom-edge legs are passed with isStroked false, so they close the fill
             // without drawing an outline along the axis.
-            context.LineTo(new Point(CoordinateRect.Right, CoordinateRect.Bottom), false);
-            context.LineTo(new Point(CoordinateRect.Left, CoordinateRect.Bottom), false);
+            bool below = Mode == CompressMode.BoostBelow || Mode == CompressMode.CutBelow;
+            context.LineTo(new Point(below ? CoordinateRect.Left : CoordinateRect.Right, CoordinateRect.Bottom), false);
+            context.LineTo(new Point(below ? CoordinateRect.Right : CoordinateRect.Left, CoordinateRect.Bottom), false);
             var fillB = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
             if (Bypass)
             {
