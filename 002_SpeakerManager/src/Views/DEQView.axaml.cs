@@ -20,7 +20,8 @@ public partial class DEQView : UserControl
         InitializeComponent();
         DataContextChanged += GEQView_DataContextChanged;
         // Results for every channel arrive here and are filtered in the handler.
-        AudioProcessService.Instance.OnFFTCalculated += Instance_OnFFTCalculated;
+        AttachedToVisualTree += (_, _) => AudioProcessService.Instance.OnFFTCalculated += Instance_OnFFTCalculated;
+        DetachedFromVisualTree += (_, _) => AudioProcessService.Instance.OnFFTCalculated -= Instance_OnFFTCalculated;
     }
 
     private void Instance_OnFFTCalculated(object? sender, FFTEventArgs e)
