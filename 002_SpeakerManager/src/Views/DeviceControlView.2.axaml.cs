@@ -144,6 +144,7 @@ namespace SpeakerManager.Views
                                     // channel's SignalSource.Value. DisplayMemberBinding shows
                                     // each item's StringValue.
                                     comboBox.Bind(ComboBox.SelectedValueProperty, new Binding { Source = deviceViewModel.InputViewModelCollection[j - 1], Path = "SignalSource.Value" });
+                                    deviceViewModel.InputViewModelCollection[j - 1].PropertyChanged -= this.DeviceControlView_PropertyChanged;
                                     deviceViewModel.InputViewModelCollection[j - 1].PropertyChanged += this.DeviceControlView_PropertyChanged;
                                     comboBox.SelectedIndex = deviceViewModel.InputViewModelCollection[j - 1].SignalSource.Value;
                                     comboBox.Width = buttonWidth;
