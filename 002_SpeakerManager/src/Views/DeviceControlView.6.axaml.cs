@@ -112,12 +112,13 @@ public partial class DeviceControlView : UserControl
 
         // A new bitmap is decoded from the embedded asset on every call, and AssetLoader.Open
         // throws if the asset is absent.
+        using var expandStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/expand.png"));
         var expandImage = new Image
         {
             Margin = new Thickness(0, 20, 0, 0),
             Width = 60,
             Height = 60,
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/expand.png")))
+            Source = new Bitmap(expandStream)
         };
         expandColumn.Children.Add(expandImage);
 
