@@ -102,12 +102,13 @@ namespace SpeakerManager.Views
             };
             peqColumn.Children.Add(title);
 
+            using var imageStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/peq.png"));
             var image = new Image
             {
                 Margin = new Thickness(0, 20, 0, 0),
                 Width = 60,
                 Height = 60,
-                Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/peq.png")))
+                Source = new Bitmap(imageStream)
             };
             peqColumn.Children.Add(image);
 
