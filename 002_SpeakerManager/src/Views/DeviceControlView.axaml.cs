@@ -27,6 +27,7 @@ public partial class DeviceControlView : UserControl
     public int SettingIndex { get; }
 
     private FlowCanvas flowCanvas;
+    private DeviceViewModel? subscribedViewModel;
     private System.Collections.Generic.List<int> OtherIndexList;
     private System.Collections.Generic.List<Button> signalButtons;
     private void PresetComboBox_Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -78,7 +79,10 @@ public partial class DeviceControlView : UserControl
         if (DataContext is DeviceViewModel viewModel)
         {
             RefreshView(viewModel);
+            viewModel.DeviceTypeViewModel.FeatureUpdated -= DeviceTypeViewModel_FeatureUpdated;
             viewModel.DeviceTypeViewModel.FeatureUpdated += DeviceTypeViewModel_FeatureUpdated;
+            subscribedViewModel = viewModel;
+            DataContextChanged -= DeviceControlView_DataContextChanged;
             DataContextChanged += DeviceControlView_DataContextChanged;
         }
     }
@@ -132,10 +136,14 @@ public partial class DeviceControlView : UserControl
     /// </summary>
     private void DeviceControlView_DataContextChanged(object? sender, EventArgs e)
     {
+        if (subscribedViewModel != null)
+            subscribedViewModel.DeviceTypeViewModel.FeatureUpdated -= DeviceTypeViewModel_FeatureUpdated;
+        subscribedViewModel = null;
         if (DataContext is DeviceViewModel viewModel)
         {
             RefreshView(viewModel);
             viewModel.DeviceTypeViewModel.FeatureUpdated += DeviceTypeViewModel_FeatureUpdated;
+            subscribedViewModel = viewModel;
         }
     }
 
