@@ -505,7 +505,7 @@ namespace SpeakerManager.Views
         /// <returns></returns>
         public double GetFreq(double x)
         {
-            return x * (GetMaxFreq() - GetMinFreq()) / CoordinateRect.Height + GetMinFreq();
+            return (x - CoordinateRect.Left) * (GetMaxFreq() - GetMinFreq()) / CoordinateRect.Width + GetMinFreq();
         }
 
         /// <summary>
