@@ -84,7 +84,7 @@ public class DynamicEqualizerDiagram : DiagramBase
     private Point[] _mPtCurve = new Point[2];
     private Point[] _mPtMeterCurve = new Point[2];
     /// <summary>
-    /// Band whose handle was last pressed. Only a new press changes it, so it keeps the focus
+    /// Band whose handle was last pressed. Only a new press changes the band, so it keeps the focus
     /// colour in DrawGainPoint after release.
     /// </summary>
     public BiquadParam? CurrentMoveParam;
@@ -450,6 +450,8 @@ public class DynamicEqualizerDiagram : DiagramBase
                             CurrentMoveParam.Freq = fq > 20000 ? 20000 : fq < 20 ? 20 : fq;
                             SectionCollection[CurrentMoveParam.Index].Frequency.Value = (int)CurrentMoveParam.Freq;
                         }
+
+                        CurrentMoveParam = _mBpFilter[CurrentMoveParam.Index];
 
                         // Bypass is refreshed from the band's Enable value before the bubbling
                         // change event is raised.
