@@ -145,14 +145,14 @@ namespace SpeakerManager.Views
             _currentPtParam = null;
 
             _isMouseDown = true;
-            if (_ppThreshold.Rect.Contains(e.GetPosition(this)))
+            if (CanChangeValue && _ppThreshold.Rect.Contains(e.GetPosition(this)))
             {
                 _currentPtParam = _ppThreshold;
                 // Capture keeps move events coming if the pointer leaves the control during a
                 // drag.
                 e.Pointer.Capture(this);
             }
-            else if (_ppEnd.Rect.Contains(e.GetPosition(this)))
+            else if (CanChangeValue && _ppEnd.Rect.Contains(e.GetPosition(this)))
             {
                 _currentPtParam = _ppEnd;
                 e.Pointer.Capture(this);
