@@ -363,6 +363,16 @@ public class DeviceTests
     }
 
     [Fact]
+    public void AnEqCurvePeaksAtItsFrequencyAtAnyRate()
+    {
+        var f = new double[] { 500, 1000, 2000 };
+        var gain = new double[3];
+        var filter = new Filters.FilterT { filter_type = Filters.FilterType.BqEqPeakingEq, freq = 1000, fs = 96000, gain = 6, q = 2, smpl = 3 };
+        Filters.Filters_freqz(ref filter, f, gain, 18, -18);
+        Assert.InRange(gain[1], 5.9, 6.1);
+    }
+
+    [Fact]
     public void ASerialFrameIsQueuedCobsEncodedAlsoPast254Bytes()
     {
         var usb = new USBInfoViewModel(new UsbDevice("USB\\VID_045B&PID_4010\\(/dev/null-port)"));

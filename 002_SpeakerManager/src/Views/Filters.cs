@@ -1,7 +1,7 @@
 /*
  * Turns one filter setting into a magnitude curve in dB over a set of frequencies, clamped to a
  * display window. Filters_freqz is the entry point. For the Bessel, Butterworth and Linkwitz-Riley
- * types it takes the order from q and has Bessels, Butters or Linkwitzs fill a 4-row table of
+ * types it takes the order from q and has Bessels, Butters or Linkwitzs fill a 5-row table of
  * biquads, each row holding b0, b1, b2, a0, a1, a2. Every other type gets one biquad from Eq. The
  * table is then evaluated by freqz, Freqz2 or Freqz; each takes every section's magnitude from
  * Iirfreqz, multiplies the sections together, converts to 20·log10 and clamps. Freqz2 also
@@ -108,10 +108,10 @@ namespace SpeakerManager.Views
           double[] gain,
           double max, double min)
         {
-            // Every builder writes rows from 0 upward into this fixed 4-by-6 table. The response
+            // Every builder writes rows from 0 upward into this fixed 5-by-6 table. The response
             // routines read only the first section rows, so rows a builder leaves at zero are
             // never evaluated.
-            double[,] sos = new double[4, 6];
+            double[,] sos = new double[5, 6];
             int section = 4;
 
             // The cast truncates toward zero, so q = 3.7 gives order 3.
@@ -264,6 +264,10 @@ namespace SpeakerManager.Views
              * 巴特沃斯低通生成IIR调用。。。。。
              * **/
             int section = (n + 1) / 2;//使用整数运算（(n + 1) / 2），确保在n为奇数时能够向上取整
+            if (n < 1)
+            {
+                return 0;
+            }
 
             double pi = Math.PI;
             // The prewarped corner is tan(π·fc/fs). For example, fc = 1000 and fs = 48000 give
@@ -560,10 +564,10 @@ namespace SpeakerManager.Views
         private static int Eq(FilterType type, int f0, double g, double q, int fs1, double[,] sos)
         {
             // Builds one biquad into row 0 from the type, f0 in Hz, g in dB and q. The angle w0 is
-            // taken against a fixed 48000 Hz rate; for example, f0 = 1000 gives w0 ≈ 0.1309 rad.
+            // taken against the sample rate fs1; for example, f0 = 1000 at 48000 Hz gives w0 ≈ 0.1309 rad.
             // Rows are stored with a0 not normalised to 1, which Iirfreqz handles because it
             // divides the full numerator magnitude by the full denominator magnitude.
-            double fs = 48000;
+            double fs = fs1;
             double A = 1.0;
             double w0 = 2.0 * Math.PI * f0 / fs;//双线性变换，双线性变化频率映射后关系使得高频的点分布更加密集
 
