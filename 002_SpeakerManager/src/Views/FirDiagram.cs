@@ -436,7 +436,7 @@ public class FirDiagram : DiagramBase
                 context.LineTo(item);
             }
 
-            context.LineTo(_mPtCurve3.First());
+            context.LineTo(_mPtCurve3.First(), false);
 
             var pen = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
             var pen2 = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
