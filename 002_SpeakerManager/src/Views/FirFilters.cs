@@ -309,7 +309,11 @@ public class FirFilters
 
             // Atan2 angles converted to degrees span ±180. Dividing by 9 maps that to ±20, the
             // span of FirDiagram's left-axis labels.
-            Phase[i] = (ang + ((ang2 - ang) * fr)) / 9;
+            var dAng = ang2 - ang;
+            if (dAng > 180) dAng -= 360; else if (dAng < -180) dAng += 360;
+            var angI = ang + (dAng * fr);
+            if (angI > 180) angI -= 360; else if (angI < -180) angI += 360;
+            Phase[i] = angI / 9;
         }
 
         ay = Phase;
