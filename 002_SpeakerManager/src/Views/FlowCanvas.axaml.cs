@@ -72,6 +72,7 @@ public class FlowCanvas : Control
     /// </summary>
     private List<Point> _inputEndPoints = new List<Point>();
     private List<Point> _outputEndPoints = new List<Point>();
+    private MixerViewModel? _subscribedContext;
     public FlowCanvas()
     {
         _brushes = new List<Brush>();
@@ -114,7 +115,19 @@ public class FlowCanvas : Control
     /// </summary>
     private void FlowCanvas_DataContextChanged(object? sender, EventArgs e)
     {
+        if (_subscribedContext != null)
+        {
+            foreach (var input in _subscribedContext.InputMixerViewModelCollection)
+            {
+                foreach (var model in input.MixerModelCollection)
+                {
+                    model.Enable.PropertyChanged -= MixerViewModel_PropertyChanged;
+                }
+            }
+        }
+
         var context = this.DataContext as MixerViewModel;
+        _subscribedContext = context;
 
         if (context != null)
         {
