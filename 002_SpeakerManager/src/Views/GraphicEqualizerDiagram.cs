@@ -43,7 +43,7 @@ namespace SpeakerManager.Views
             AvaloniaProperty.Register<GraphicEqualizerDiagram, double>(nameof(Bandwidth), 1.41);
 
         public static readonly StyledProperty<bool> CanChangeFreqProperty =
-            AvaloniaProperty.Register<GraphicEqualizerDiagram, bool>(" CanChangeFreq");
+            AvaloniaProperty.Register<GraphicEqualizerDiagram, bool>(nameof(CanChangeFreq));
 
         public static readonly StyledProperty<bool> CanChangeGainProperty =
             AvaloniaProperty.Register<GraphicEqualizerDiagram, bool>(nameof(CanChangeGain), true);
@@ -268,6 +268,13 @@ namespace SpeakerManager.Views
             // before repainting.
             set
             {
+                if (_sectionGain != null)
+                {
+                    foreach (var model in _sectionGain)
+                    {
+                        model.Gain.PropertyChanged -= Obj_PropertyChanged;
+                    }
+                }
                 _sectionGain = value;
                 UpdateParam();
                 SectionGainChanged();
@@ -412,6 +419,8 @@ namespace SpeakerManager.Views
                             // The section at the band's Index is the one this band was built from
                             // in UpdateParam.
                             SectionGain[CurrentMoveParam.Index].Gain.Value = CurrentMoveParam.Gain;
+                            CurrentMoveParam = _mBpFilter[CurrentMoveParam.Index];
+                            CurrentMoveParam.QParam[0].IsShow = true;
                             CurrentMoveParam.Bypass = false;
 
                             RaiseEvent(new RoutedEventArgs(IsParamChangeEvent));
