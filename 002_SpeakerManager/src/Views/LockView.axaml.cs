@@ -36,6 +36,26 @@ public partial class LockView : UserControl
         InitializeComponent();
 
         this.Loaded += LockView_Loaded;
+        this.Unloaded += LockView_Unloaded;
+    }
+
+    private DeviceViewModel? _featureDevice;
+
+    private void LockView_Unloaded(object? sender, RoutedEventArgs e)
+    {
+        if (_featureDevice != null)
+        {
+            _featureDevice.DeviceTypeViewModel.FeatureUpdated -= DeviceTypeViewModel_FeatureUpdated;
+            _featureDevice = null;
+        }
+    }
+
+    private void DeviceTypeViewModel_FeatureUpdated(object? sender, EventArgs e)
+    {
+        if (_featureDevice != null)
+        {
+            LoadCanvas(_featureDevice);
+        }
     }
     
     /// <summary>
@@ -49,10 +69,12 @@ public partial class LockView : UserControl
             //节点变化后 功放句柄可能会变化
             LoadCanvas(viewModel.DeviceViewModel);
 
-            viewModel.DeviceViewModel.DeviceTypeViewModel.FeatureUpdated += (s, a) =>
+            if (_featureDevice != null)
             {
-                LoadCanvas(viewModel.DeviceViewModel);
-            };
+                _featureDevice.DeviceTypeViewModel.FeatureUpdated -= DeviceTypeViewModel_FeatureUpdated;
+            }
+            _featureDevice = viewModel.DeviceViewModel;
+            _featureDevice.DeviceTypeViewModel.FeatureUpdated += DeviceTypeViewModel_FeatureUpdated;
         }
     }
 
