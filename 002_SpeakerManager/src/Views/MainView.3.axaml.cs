@@ -353,7 +353,7 @@ namespace SpeakerManager.Views
             Grid.SetRow(groupStackPanel, 3);
             groupStackPanel.HorizontalAlignment = HorizontalAlignment.Center;
             groupStackPanel.IsVisible = false;
-            groupStackPanel.Children.Add(new TextBlock { Text = Strings.DeviceList });
+            groupStackPanel.Children.Add(new TextBlock { Text = Strings.Group });
             grid.Children.Add(groupStackPanel);
 
             // The group list reports its selection through ListBox_SelectionChanged instead of a
