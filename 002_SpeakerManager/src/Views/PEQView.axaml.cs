@@ -25,8 +25,11 @@ public partial class PEQView : UserControl
 
         DataContextChanged += View_DataContextChanged;
 
-        AudioProcessService.Instance.OnFFTCalculated += Instance_OnFFTCalculated;
+        AttachedToVisualTree += (_, _) => AudioProcessService.Instance.OnFFTCalculated += Instance_OnFFTCalculated;
+        DetachedFromVisualTree += (_, _) => AudioProcessService.Instance.OnFFTCalculated -= Instance_OnFFTCalculated;
     }
+
+    private PEQViewModel? _currentItem;
 
     private void Instance_OnFFTCalculated(object? sender, FFTEventArgs e)
     {
@@ -77,6 +80,12 @@ public partial class PEQView : UserControl
 
     private void View_DataContextChanged(object? sender, EventArgs e)
     {
+        if (_currentItem != null)
+        {
+            _currentItem.ResetValue.PropertyChanged -= ResetValue_PropertyChanged;
+        }
+        _currentItem = DataContext as PEQViewModel;
+
         if (DataContext is PEQViewModel item)
         {
             paramEqualizerDiagram.ResetSpectrumParams();
