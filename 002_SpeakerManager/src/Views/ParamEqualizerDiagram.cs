@@ -40,7 +40,7 @@ public class ParamEqualizerDiagram : DiagramBase
     ///     是否可以修改频率
     /// </summary>
     public static readonly StyledProperty<bool> CanChangeFreqProperty =
-        AvaloniaProperty.Register<ParamEqualizerDiagram, bool>(" CanChangeFreq", false, false);
+        AvaloniaProperty.Register<ParamEqualizerDiagram, bool>(nameof(CanChangeFreq), false, false);
 
     /// <summary>
     ///     是否可以修改增益
@@ -100,7 +100,7 @@ public class ParamEqualizerDiagram : DiagramBase
 
     /// <summary>
     /// When set, drags change Q instead of gain and frequency. Release leaves it set; it is cleared
-    /// only by a press that selects no filter.
+    /// at the start of the next press.
     /// </summary>
     private BiquadParam.QvParam? _currentQParam; //标记当前操作的Q值竖线
 
@@ -284,6 +284,15 @@ public class ParamEqualizerDiagram : DiagramBase
         get => _paramEqItems;
         set
         {
+            foreach (var item in _paramEqItems)
+            {
+                item.Gain.PropertyChanged -= Item1_PropertyChanged;
+                item.FilterType.PropertyChanged -= Item2_PropertyChanged;
+                item.Frequency.PropertyChanged -= Item3_PropertyChanged;
+                item.QValue.PropertyChanged -= Item4_PropertyChanged;
+                item.Enable.PropertyChanged -= Item5_PropertyChanged;
+            }
+
             _paramEqItems = value;
             UpdateParam();
             ParamEqItemsChanged();
@@ -491,6 +500,7 @@ public class ParamEqualizerDiagram : DiagramBase
         Dispatcher.UIThread.Invoke(() =>
         {
             _isMouseDown = true;
+            _currentQParam = null;
             _mouseDownPoint = new Point(e.GetPosition(this).X, e.GetPosition(this).Y);
             // Point hit: the first entry whose RectPoint, set by DrawGainPoint, contains the
             // press.
@@ -617,7 +627,7 @@ public class ParamEqualizerDiagram : DiagramBase
                     }
                     else
                     {
-                        if (CurrentMoveParam.CanChangeGain)
+                        if (CanChangeGain && CurrentMoveParam.CanChangeGain)
                         {
                             // Example: a pointer at 7.8 dB stores 7.8 on the entry but 7 in the
                             // view model, because the cast truncates toward zero; -3.7 becomes -3.
@@ -675,8 +685,8 @@ public class ParamEqualizerDiagram : DiagramBase
     }
 
     /// <summary>
-    /// Ends the drag and releases capture; the selection and the held Q handle stay as they are, so
-    /// the next press starts from them.
+    /// Ends the drag and releases capture; the selection stays as it is, so the next press starts
+    /// from it, and the held Q handle stays until the next press clears it.
     /// </summary>
     protected override void OnPointerReleased(PointerReleasedEventArgs e)
     {
