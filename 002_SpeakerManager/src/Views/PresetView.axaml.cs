@@ -206,7 +206,7 @@ public partial class PresetView : UserControl
                         // Same scheme as the name: the description's bytes are copied to the start
                         // of FileDescription.
                         var bytes = Encoding.Default.GetBytes(preset.Description);
-                        Array.Copy(bytes, 0, recallPayload.FileDescription, 0, bytes.Length);
+                        Array.Copy(bytes, 0, recallPayload.FileDescription, 0, Math.Min(bytes.Length, recallPayload.FileDescription.Length));
 
                         viewModel.SendPayLoad(DspControlType.PresetSceneFileDescriptionCmd, recallPayload);
                     }
@@ -431,7 +431,7 @@ public partial class PresetView : UserControl
                     recallPayload.IsOutputUse = (byte)(presetModel.IsOutputRecall ? 1 : 0);
 
                     var descriptionBytes = Encoding.Default.GetBytes(presetViewModel.Description);
-                    Array.Copy(descriptionBytes, 0, recallPayload.FileDescription, 0, descriptionBytes.Length);
+                    Array.Copy(descriptionBytes, 0, recallPayload.FileDescription, 0, Math.Min(descriptionBytes.Length, recallPayload.FileDescription.Length));
 
                     // The name is copied to the start of Filename in the same way as the
                     // description above.
