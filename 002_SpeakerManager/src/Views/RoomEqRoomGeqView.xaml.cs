@@ -91,12 +91,13 @@ public partial class DeviceControlView : UserControl
             VerticalAlignment = VerticalAlignment.Top,
             HorizontalAlignment = HorizontalAlignment.Center
         });
+        using var geqStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/geq.png"));
         titlePanel.Children.Add(new Image
         {
             Margin = new Thickness(0, 20, 0, 0),
             Width = 60,
             Height = 60,
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/geq.png")))
+            Source = new Bitmap(geqStream)
         });
 
         var contentPanel = new StackPanel
