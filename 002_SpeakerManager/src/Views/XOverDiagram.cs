@@ -135,6 +135,19 @@ public class XOverDiagram : DiagramBase
 
         set
         {
+            if (_xOverModel != null)
+            {
+                _xOverModel.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.HighPass.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.LowPass.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.HighPass.Gain.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.HighPass.Frequency.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.HighPass.Enable.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.LowPass.Gain.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.LowPass.Frequency.PropertyChanged -= XOverModel_PropertyChanged;
+                _xOverModel.LowPass.Enable.PropertyChanged -= XOverModel_PropertyChanged;
+            }
+
             _xOverModel = value;
             XOverModelChanged();
         }
@@ -363,8 +376,10 @@ public class XOverDiagram : DiagramBase
                 // pair moves together. For example, moving from X mapping to 1000 to X mapping to
                 // 1100 adds 100 to each.
                 var num4 = GetF(num3) - GetF(_lastMiddleX);
-                XOverModel.HighPass.Frequency.Value = (ushort)(XOverModel.HighPass.Frequency.Value + (ushort)num4);
-                XOverModel.LowPass.Frequency.Value = (ushort)(XOverModel.LowPass.Frequency.Value + (ushort)num4);
+                XOverModel.HighPass.Frequency.Value =
+                    (float)Math.Clamp(XOverModel.HighPass.Frequency.Value + num4, 20.0, 20000.0);
+                XOverModel.LowPass.Frequency.Value =
+                    (float)Math.Clamp(XOverModel.LowPass.Frequency.Value + num4, 20.0, 20000.0);
 
                 // The clamped X is stored, so the next step measures from where this one ended.
                 _lastMiddleX = num3;
