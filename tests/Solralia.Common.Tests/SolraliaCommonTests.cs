@@ -51,6 +51,7 @@ public class SolraliaCommonTests
 
         Assert.True(new UserEmailParameter { Email = "\"someone@example.com\"" }.IsValid());
         Assert.False(new UserEmailParameter { Email = "someone@example.com" }.IsValid());
+        Assert.True(new CreateUserRequest { Auth0UserId = "a", FirstName = "F", LastName = "L", Email = "some+one@example.museum" }.IsValid());
     }
 
     [Fact]

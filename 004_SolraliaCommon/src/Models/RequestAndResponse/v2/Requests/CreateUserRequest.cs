@@ -45,7 +45,7 @@ public class CreateUserRequest
     public string? LastName { get; set; }
     
     [Required]
-    [RegularExpression(@"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$", ErrorMessage = "Please provide a valid Email Address.")]
+    [RegularExpression(@"^[\w\-\.+]+@([\w-]+\.)+[\w-]{2,}$", ErrorMessage = "Please provide a valid Email Address.")]
     [DisplayName("Email Address")]
     public string? Email { get; set; }
     
