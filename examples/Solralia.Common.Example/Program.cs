@@ -14,7 +14,7 @@ foreach (var mac in new[] { "00-1A-2B-3C-4D-5E", "001a.2b3c.4d5e", "00:1A:2B:3C:
     Console.WriteLine($"MAC {mac}: {mac.IsMacAddress()}");
 foreach (var email in new[] { "someone@example.com", "someone at example" })
     Console.WriteLine($"e-mail {email}: {email.IsEmail()}");
-try { "".IsEmail(); } catch (ArgumentException e) { Console.WriteLine($"empty e-mail: {e.GetType().Name}"); }
+Console.WriteLine($"empty e-mail: {"".IsEmail()}");
 
 var products = new List<UserProductModel>
 {

@@ -26,15 +26,16 @@ public class SolraliaCommonTests
         Assert.True("001a.2b3c.4d5e".IsMacAddress());
         Assert.False("00:1A:2B:3C:4D:5E".IsMacAddress());
         Assert.False("00-1A-2B-3C-4D".IsMacAddress());
+        Assert.False("x00-1A-2B-3C-4D-5Ey".IsMacAddress());
         Assert.False(" ".IsMacAddress());
     }
 
     [Fact]
-    public void EmailFormatErrorIsFalseButEmptyThrows()
+    public void EmailFormatErrorAndEmptyAreFalse()
     {
         Assert.True("someone@example.com".IsEmail());
         Assert.False("someone at example".IsEmail());
-        Assert.Throws<ArgumentException>(() => "".IsEmail());
+        Assert.False("".IsEmail());
     }
 
     [Fact]

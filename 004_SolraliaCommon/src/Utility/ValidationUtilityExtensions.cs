@@ -16,9 +16,9 @@ namespace Solralia.Common.Utility
             if (string.IsNullOrWhiteSpace(macAddress)) return false;
 
             // Accepts six hyphen-separated pairs or three dot-separated groups of four. The
-            // pattern is not anchored, so a longer string containing a match also passes, and
-            // colon separators do not match.
-            var macRegex = new Regex(@"(([0-9A-Fa-f]{2}[-]){5}[0-9A-Fa-f]{2})|(([0-9A-Fa-f]{4}\.){2}[0-9A-Fa-f]{4})");
+            // pattern is anchored, so the whole string must match, and colon separators do not
+            // match.
+            var macRegex = new Regex(@"^(([0-9A-Fa-f]{2}[-]){5}[0-9A-Fa-f]{2})$|^(([0-9A-Fa-f]{4}\.){2}[0-9A-Fa-f]{4})$");
             return macRegex.IsMatch(macAddress.ToString());
         }
         /// <summary>
@@ -87,8 +87,9 @@ namespace Solralia.Common.Utility
         {
             try
             {
-                // Only a FormatException means invalid. A null or empty address throws other
-                // exception types, which reach the caller.
+                // A null, empty or whitespace address is invalid. Otherwise only a FormatException
+                // means invalid.
+                if (string.IsNullOrWhiteSpace(emailaddress)) return false;
                 MailAddress m = new(emailaddress);
 
                 return true;
