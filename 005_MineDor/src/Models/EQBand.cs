@@ -25,8 +25,8 @@ public partial class EQBand : ObservableObject, IEquatable<EQBand>
     /// </summary>
     public bool Equals(EQBand? other)
     {
-        // Ignores Type and Q, and gains within 0.01 count as equal. The hash rounds gain to two
-        // places to stay roughly consistent with this.
+        // Ignores Type and Q, and gains within 0.01 count as equal. The hash leaves gain out to
+        // stay consistent with this.
         if (other is null) return false;
         return Index == other.Index &&
                Fc == other.Fc &&
@@ -35,7 +35,7 @@ public partial class EQBand : ObservableObject, IEquatable<EQBand>
 
     public override bool Equals(object? obj) => Equals(obj as EQBand);
 
-    public override int GetHashCode() => HashCode.Combine(Index, Fc, MathF.Round(Gain, 2));
+    public override int GetHashCode() => HashCode.Combine(Index, Fc);
 
 
     /// <summary>
