@@ -19,8 +19,8 @@ public class OXSDataParser
 
     public static OXSData Parse(byte[] data)
     {
-        // Bytes 0-8 are never read; the check covers indices up to 19.
-        if (data == null || data.Length < 20)
+        // Bytes 0-8 are never read; the check covers indices up to 23.
+        if (data == null || data.Length < 24)
         {
             throw new ArgumentException("Invalid data length.");
         }
