@@ -121,7 +121,7 @@ namespace MineDor.Services
                 
                 if (!System.Diagnostics.Debugger.IsAttached)
                 {
-                    var transaction = Sentry.SentrySdk.StartTransaction(message, "app.telemetry");
+                    var transaction = Sentry.SentrySdk.StartTransaction(processedMessage, "app.telemetry");
 
                     if (processedMetadata != null)
                     {
@@ -344,9 +344,9 @@ namespace MineDor.Services
                 throw new InvalidOperationException("Log decryption is only available in development and test builds");
             }
 
+            var tempDir = Path.Combine(Path.GetTempPath(), $"DecryptedLogs_{DateTime.Now:yyyyMMddHHmmss}");
             try
             {
-                var tempDir = Path.Combine(Path.GetTempPath(), $"DecryptedLogs_{DateTime.Now:yyyyMMddHHmmss}");
                 Directory.CreateDirectory(tempDir);
 
                 var logFiles = GetEncryptedLogFiles();
@@ -369,6 +369,11 @@ namespace MineDor.Services
             catch (Exception ex)
             {
                 throw new InvalidOperationException("Failed to create decrypted logs zip", ex);
+            }
+            finally
+            {
+                if (Directory.Exists(tempDir))
+                    Directory.Delete(tempDir, true);
             }
         }
 
