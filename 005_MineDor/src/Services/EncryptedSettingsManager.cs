@@ -80,6 +80,7 @@ namespace MineDor.Services
                 catch (Exception ex)
                 {
                     App.LoggingService?.LogError("Failed to save settings", ex);
+                    throw;
                 }
             }
         }
