@@ -18,6 +18,7 @@ namespace MineDor.Services
                         port.Open();
                         return true; // Success
                     }
+                    return true; // Already open
                 }
                 catch (System.IO.IOException ex)
                 {
