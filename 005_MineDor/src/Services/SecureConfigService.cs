@@ -22,7 +22,7 @@ public static class SecureConfigService
     private static readonly object _lock = new();
     /// <summary>
     /// Null until first use, then filled from disk once. Every read and write of this field happens
-    /// under _lock, except the serialization in ExportSecureConfigAsync.
+    /// under _lock.
     /// </summary>
     private static Dictionary<string, string> _cachedConfig;
 
@@ -142,14 +142,15 @@ public static class SecureConfigService
     /// <param name="filePath">Path to export file</param>
     public static async Task ExportSecureConfigAsync(string filePath)
     {
+        string json;
         lock (_lock)
         {
-            // Only the load is locked. The export serializes the stored, still-encrypted values
-            // outside the lock.
+            // The load and the serialization of the stored, still-encrypted values happen under
+            // the lock. Only the file write happens outside it.
             _cachedConfig ??= LoadSecureConfig();
+            json = JsonSerializer.Serialize(_cachedConfig, new JsonSerializerOptions { WriteIndented = true });
         }
 
-        var json = JsonSerializer.Serialize(_cachedConfig, new JsonSerializerOptions { WriteIndented = true });
         await File.WriteAllTextAsync(filePath, json);
     }
 
