@@ -44,6 +44,8 @@ public partial class LogViewerViewModel : ViewModelBase
 
     private readonly EncryptedLoggingService _encryptedLoggingService;
 
+    private int _decryptVersion;
+
     public LogViewerViewModel()
     {
         // The flag passed to the service is used as given.
@@ -134,9 +136,9 @@ public partial class LogViewerViewModel : ViewModelBase
                     // Development mode: attempt to decrypt and display the first log file
                     try
                     {
-                        // This takes the first entry in the order the service returned. The sorted
-                        // LogFiles list does not change that array.
-                        var firstFile = encryptedFiles[0];
+                        // This takes the first entry of the sorted LogFiles list, which is the
+                        // newest file shown at the top.
+                        var firstFile = LogFiles[0];
                         DecryptedContent = await _encryptedLoggingService.DecryptLogFileAsync(firstFile);
                     }
                     catch (Exception ex)
@@ -436,6 +438,7 @@ public partial class LogViewerViewModel : ViewModelBase
 
     private async Task DecryptLogFile(string filePath)
     {
+        var version = ++_decryptVersion;
         try
         {
             // This guard keeps release builds from decrypting files even if a file is opened or
@@ -459,6 +462,10 @@ public partial class LogViewerViewModel : ViewModelBase
             }
 
             var decryptedContent = await _encryptedLoggingService.DecryptLogFileAsync(filePath);
+            if (version != _decryptVersion)
+            {
+                return;
+            }
             
             // An empty result is treated the same as a file that could not be decrypted, and is
             // shown with one shared message.
@@ -476,6 +483,10 @@ public partial class LogViewerViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
+            if (version != _decryptVersion)
+            {
+                return;
+            }
             StatusMessage = $"Failed to decrypt log file: {ex.Message}";
             DecryptedContent = $"ERROR: Failed to decrypt log file\n\nException: {ex.Message}";
         }
@@ -503,7 +514,7 @@ public partial class LogViewerViewModel : ViewModelBase
         {
             // The returned task is discarded on purpose. DecryptLogFile catches every exception
             // itself, so nothing goes unobserved. Selecting files quickly can start overlapping
-            // decryptions, and whichever finishes last sets DecryptedContent.
+            // decryptions, and only the most recently started one sets DecryptedContent.
             _ = DecryptLogFile(value);
         }
     }
