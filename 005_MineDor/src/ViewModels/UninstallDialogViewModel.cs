@@ -47,8 +47,8 @@ public partial class UninstallDialogViewModel : ViewModelBase
     /// </summary>
     private static void CleanupAppDataFolders()
     {
-        // Errors are ignored on purpose, so a locked file leaves the rest of the data in place and
-        // reports nothing.
+        // Errors are passed to the caller, so a locked file leaves the rest of the data in place and
+        // is reported.
         try
         {
             // CLEANUP LOCALAPPDATA
@@ -79,7 +79,8 @@ public partial class UninstallDialogViewModel : ViewModelBase
         }
         catch
         {
-            // IGNORE CLEANUP ERRORS - NON-CRITICAL
+            // PASS CLEANUP ERRORS TO THE CALLER
+            throw;
         }
     }
 }
