@@ -88,9 +88,14 @@ namespace MineDor.Views
 
             // The picture and name are fixed, so every tile shows the same product whatever device
             // it is bound to.
+            Bitmap heroBitmap;
+            using (var heroStream = AssetLoader.Open(new Uri("avares://MineDor/Assets/Images/Hero/promedia_lumina_hero.png")))
+            {
+                heroBitmap = new Bitmap(heroStream);
+            }
             var heroImage = new Image
             {
-                Source = new Bitmap(AssetLoader.Open(new Uri("avares://MineDor/Assets/Images/Hero/promedia_lumina_hero.png")))
+                Source = heroBitmap
             };
             contentGrid.Children.Add(heroImage);
 
