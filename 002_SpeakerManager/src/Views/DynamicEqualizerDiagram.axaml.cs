@@ -45,7 +45,7 @@ public class DynamicEqualizerDiagram : DiagramBase
     public static readonly StyledProperty<bool> BypassAllProperty = AvaloniaProperty.Register<DynamicEqualizerDiagram, bool>(
         nameof(BypassAll), defaultValue: true);
     public static readonly StyledProperty<bool> CanChangeFreqProperty = AvaloniaProperty.Register<DynamicEqualizerDiagram, bool>(
-        name: " CanChangeFreq", defaultValue: false);
+        name: nameof(CanChangeFreq), defaultValue: false);
     public static readonly StyledProperty<bool> CanChangeGainProperty = AvaloniaProperty.Register<DynamicEqualizerDiagram, bool>(
         name: nameof(CanChangeGain), defaultValue: true);
     public static readonly StyledProperty<bool> CanChangeQProperty = AvaloniaProperty.Register<DynamicEqualizerDiagram, bool>(
@@ -238,6 +238,16 @@ public class DynamicEqualizerDiagram : DiagramBase
 
         set
         {
+            foreach (var sectionViewModel in _sectionCollection)
+            {
+                sectionViewModel.MaxEffect.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.FilterType.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.Frequency.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.QValue.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.Enable.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.Mode.PropertyChanged -= Item_PropertyChanged;
+                sectionViewModel.Meter.PropertyChanged -= Item_PropertyChanged;
+            }
             _sectionCollection = value;
             UpdateParam();
             ParamEqItemsChanged();
