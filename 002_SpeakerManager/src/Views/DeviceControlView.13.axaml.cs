@@ -105,12 +105,13 @@ namespace SpeakerManager.Views
             };
             infoColumn.Children.Add(title);
 
+            using var xoverStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/xover.png"));
             var image = new Image
             {
                 Margin = new Thickness(0, 20, 0, 0),
                 Width = 60,
                 Height = 60,
-                Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/xover.png")))
+                Source = new Bitmap(xoverStream)
             };
             infoColumn.Children.Add(image);
 

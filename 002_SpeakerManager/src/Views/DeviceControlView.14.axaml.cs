@@ -94,11 +94,12 @@ namespace SpeakerManager.Views {
 			};
 			peqColumn.Children.Add(peqLabel);
 
+			using var peqStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/peq.png"));
 			var peqImage = new Image {
 				Margin = new Thickness(0, 20, 0, 0),
 				Width = 60,
 				Height = 60,
-				Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/peq.png")))
+				Source = new Bitmap(peqStream)
 			};
 			peqColumn.Children.Add(peqImage);
 

@@ -73,6 +73,7 @@ public partial class DeviceControlView : UserControl
 
         // Opening the avares asset stream throws if the path names no embedded asset, and that
         // failure aborts the whole panel build.
+        using var limiterStream = AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/limiter.png"));
         var limiterColumn = new StackPanel
         {
             Width = 180,
@@ -93,7 +94,7 @@ public partial class DeviceControlView : UserControl
                     Margin = new Thickness(0, 20, 0, 0),
                     Width = 60,
                     Height = 60,
-                    Source = new Bitmap(AssetLoader.Open(new Uri("avares://SpeakerManager/Assets/Images/limiter.png")))
+                    Source = new Bitmap(limiterStream)
                 }
             }
         };

@@ -60,10 +60,11 @@ public partial class DeviceControlView
     {
         var column = new StackPanel { Width = 106 };
         column.Children.Add(new TextBlock { Margin = new Thickness(0, -8, 0, 0), Text = caption, HorizontalAlignment = HorizontalAlignment.Center });
+        using var imageStream = AssetLoader.Open(new Uri($"avares://SpeakerManager/Assets/Images/{image}.png"));
         column.Children.Add(new Image
         {
             Margin = new Thickness(0, 20, 0, 0), Width = 60, Height = 60,
-            Source = new Bitmap(AssetLoader.Open(new Uri($"avares://SpeakerManager/Assets/Images/{image}.png")))
+            Source = new Bitmap(imageStream)
         });
         var border = new Border { Margin = new Thickness(0, 4, 4, 4), Child = column };
         border.Bind(ThemeProperty, border.GetResourceObservable("InputBorderTheme"));
