@@ -64,8 +64,12 @@ public class AuroraModeToggleConverter : OneWayConverter
 /// <summary>An avares:// image path to a bitmap.</summary>
 public class ImagePathConverter : OneWayConverter
 {
-    public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        value is string path && !string.IsNullOrEmpty(path) ? new Bitmap(AssetLoader.Open(new Uri(path))) : null;
+    public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        if (value is not string path || string.IsNullOrEmpty(path)) return null;
+        using var stream = AssetLoader.Open(new Uri(path));
+        return new Bitmap(stream);
+    }
 }
 
 /// <summary>Word wrap on or off.</summary>
