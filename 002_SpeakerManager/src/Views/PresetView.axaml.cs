@@ -194,7 +194,7 @@ public partial class PresetView : UserControl
                         // payload's Filename array and the rest of the array is untouched; for
                         // example, "Hall" fills indices 0 to 3.
                         var bytes = Encoding.Default.GetBytes(preset.Name);
-                        Array.Copy(bytes, 0, recallPayload.Filename, 0, bytes.Length);
+                        Array.Copy(bytes, 0, recallPayload.Filename, 0, Math.Min(bytes.Length, recallPayload.Filename.Length));
 
                         viewModel.SendPayLoad(DspControlType.PresetSceneFileNameCmd, recallPayload);
                     }
