@@ -49,7 +49,7 @@ public partial class AddGroupDialog : UserControl
 
                 foreach (var channel in list)
                 {
-                    if (channel.IsGroupSelected == true)
+                    if (channel.IsGroupSelected == true && channel.IsCanAddGroup)
                     {
                         // Each entry keeps its owning device and uses the device's
                         // name-and-address text as its label.
