@@ -44,7 +44,7 @@ public class UpdateUserRequest
     /// Same pattern as CreateUserRequest, so both paths accept the same addresses.
     /// </summary>
     [Required]
-    [RegularExpression(@"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$", ErrorMessage = "Please provide a valid Email Address.")]
+    [RegularExpression(@"^[\w\-\.+]+@([\w-]+\.)+[\w-]{2,}$", ErrorMessage = "Please provide a valid Email Address.")]
     [DisplayName("Email Address")]
     public string? Email { get; set; }
     

@@ -11,6 +11,6 @@ public class UserEmailParameter
     /// The pattern requires the literal quote characters at both ends, so an unquoted address
     /// fails.
     /// </summary>
-    [RegularExpression(@"^[""][\w-.]+@([\w-]+\.)+[\w-]{2,4}[""]$", ErrorMessage = "Email address must be in the correct format.")]
+    [RegularExpression(@"^[""][\w\-\.+]+@([\w-]+\.)+[\w-]{2,}[""]$", ErrorMessage = "Email address must be in the correct format.")]
     public string? Email { get; set; }
 }
