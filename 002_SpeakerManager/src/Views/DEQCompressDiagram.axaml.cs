@@ -107,6 +107,9 @@ public class DEQCompressDiagram : DiagramBase
         InitializeComponent();
         XArray = "-60,-45,-30,-15,0";
         YArray = "0,-15,-30,-45,-60";
+        PointerPressed += Diagram_PointerPressed;
+        PointerMoved += Diagram_PointerMoved;
+        PointerReleased += Diagram_PointerReleased;
     }
 
     /// <summary>
