@@ -367,12 +367,12 @@ public class DEQCompressDiagram : DiagramBase
         _currentPtParam = null;
         _isMouseDown = true;
         // The threshold handle is tested first, so it wins where the two hit boxes overlap.
-        if (_ppThreshold.Rect.Contains(e.GetPosition(this)))
+        if (CanChangeValue && _ppThreshold.Rect.Contains(e.GetPosition(this)))
         {
             _currentPtParam = _ppThreshold;
             e.Handled = true;
         }
-        else if (_ppEnd.Rect.Contains(e.GetPosition(this)))
+        else if (CanChangeValue && _ppEnd.Rect.Contains(e.GetPosition(this)))
         {
             _currentPtParam = _ppEnd;
             e.Handled = true;
