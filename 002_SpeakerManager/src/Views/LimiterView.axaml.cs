@@ -14,6 +14,6 @@ public partial class LimiterView : UserControl
         InitializeComponent();
     }
 
-    /// <summary>The page has no markup: LimiterView.2 builds it.</summary>
+    /// <summary>The page has no markup: LimiterView.Layout.axaml.cs builds it.</summary>
     private void InitializeComponent() => BuildLayout();
 }

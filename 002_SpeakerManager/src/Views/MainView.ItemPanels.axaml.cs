@@ -1,7 +1,8 @@
 /*
- * The item panels and templates that InitializeComponent (MainView.3) and BuildDeviceCard
- * (MainView.xaml.cs) ask for, joined to the builders of the other pieces: the device card, .6
- * input and output panels, .7 link panels and check boxes, .5 meter panels and templates.
+ * The item panels and templates that InitializeComponent (MainView.InitializeComponent.axaml.cs)
+ * and BuildDeviceCard (MainView.xaml.cs) ask for, joined to the builders of the other pieces: the
+ * device card, ListTemplates input and output panels, LinkCheckBoxes link panels and check boxes,
+ * MeterTemplates meter panels and templates.
  */
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;

@@ -23,7 +23,7 @@ namespace SpeakerManager.Views;
 
 public partial class DeviceControlView : UserControl
 {
-#if KEPT_OUT_OF_BUILD // DeviceControlView.4 builds the tree in code; its .axaml fragments are out of the build
+#if KEPT_OUT_OF_BUILD // DeviceControlView.InitializeComponent.axaml.cs builds the tree in code; its .axaml fragments are out of the build
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);

@@ -12,12 +12,12 @@ using Solralia.Common.Models.DTO.v3.Firmware.Responses;
 namespace MineDor.ViewModels;
 
 /// <summary>
-/// The members of pieces .7 and .8 that the window and the other pieces use (their other members
+/// The members of the UiControlEvents and SettingsCommands pieces that the window and the other pieces use (their other members
 /// stay in those pieces, out of the build), and the members the pieces call that none defines.
 /// </summary>
 public partial class MainWindowViewModel
 {
-    // Change handlers of the observable properties (from piece .7).
+    // Change handlers of the observable properties (from the UiControlEvents piece).
 
     partial void OnActiveTabChanged(string? value)
     {
@@ -282,7 +282,7 @@ public partial class MainWindowViewModel
         }
     }
 
-    // Members the pieces call (piece .8's boot-loop recovery, renamed to its callers' name).
+    // Members the pieces call (the SettingsCommands piece's boot-loop recovery, renamed to its callers' name).
 
     private async Task ShowBootLoopRecoveryPopup()
     {
@@ -492,7 +492,7 @@ public partial class MainWindowViewModel
         SelectedMusicReactColor = preset.Color;
     }
 
-    // Commands of pieces .7 and .8 that the window calls, on HidDeviceWrapper.WriteReport and the preferences.
+    // Commands of the UiControlEvents and SettingsCommands pieces that the window calls, on HidDeviceWrapper.WriteReport and the preferences.
 
     /// <summary>True turns the lights off (LightMode Off); false sends the selected light mode again.</summary>
     [RelayCommand]

@@ -1,8 +1,9 @@
 /*
- * The tab headers, channel items and item panels that InitializeComponent (DeviceControlView.4)
- * asks for, joined to the builders of the other pieces: .5 channel lists, .6 expander, the gain
- * closure, .7/.12 delay, RoomEqRoomGeqView delay item and GEQ, .14/.8 PEQ, .13 delay item and
- * crossover, .15 limiter, .10/.11 mixer. DEQ and compressor tiles stand in the two
+ * The tab headers, channel items and item panels that InitializeComponent asks for, joined to the
+ * builders of the other pieces: ChannelLists, ExpanderHeader, the gain closure,
+ * DelayHeader/OutputDelayHeader delay, RoomEqRoomGeqView delay item and GEQ,
+ * PeqHeader/OutputPeqHeader PEQ, DelayItemXOver delay item and crossover, LimiterHeader limiter,
+ * MixerOptions/MixerStrip mixer. DEQ and compressor tiles stand in the two
  * DeviceControlView*.axaml fragments, which cannot build as XAML; they are written here as the
  * fragments lay them out. No piece holds a header for mixer, preset, lock or setting: those show
  * their caption.

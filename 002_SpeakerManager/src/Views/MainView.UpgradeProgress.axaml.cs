@@ -16,7 +16,7 @@ namespace SpeakerManager.Views;
 
 public partial class MainView : UserControl
 {
-#if KEPT_OUT_OF_BUILD // MainView.3 builds the tree in code; there is no MainView.axaml
+#if KEPT_OUT_OF_BUILD // MainView.InitializeComponent.axaml.cs builds the tree in code; there is no MainView.axaml
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);
