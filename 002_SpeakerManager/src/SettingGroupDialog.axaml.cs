@@ -84,12 +84,12 @@ public partial class SettingGroupDialog : UserControl
 
             // One list is reused, first for members to remove and after Clear for members to add;
             // collecting first avoids changing ControlChannels while it is enumerated.
-            List<GroupChannelViewModel> willRomoveChannelViewModelList = [];
+            List<GroupChannelViewModel> willRemoveChannelViewModelList = [];
             foreach (GroupChannelViewModel groupChannelViewModel in mainViewModel.CurrentGroupViewModel.ControlChannels)
             {
                 if (!groupChannelViewModel.ChannelViewModel.IsGroupSelected)
                 {
-                    willRomoveChannelViewModelList.Add(groupChannelViewModel);
+                    willRemoveChannelViewModelList.Add(groupChannelViewModel);
                     groupChannelViewModel.ChannelViewModel.IsCanAddGroup = true; // 使得MainWindow中能添加到Group中
                 }
                 else
@@ -99,9 +99,9 @@ public partial class SettingGroupDialog : UserControl
                     groupChannelViewModel.ChannelViewModel.IsCanAddGroup = false;
                 }
             }
-            foreach (var gcvm in willRomoveChannelViewModelList)
+            foreach (var gcvm in willRemoveChannelViewModelList)
                 groupViewModel.ControlChannels.Remove(gcvm);
-            willRomoveChannelViewModelList.Clear();
+            willRemoveChannelViewModelList.Clear();
             foreach (DeviceViewModel deviceViewModel in mainViewModel.DeviceViewModelCollection)
             {
                 var channelVMCollection = (type == ChannelViewModelType.INPUT) ? (IEnumerable<ChannelViewModel>)deviceViewModel.InputViewModelCollection : deviceViewModel.OutputViewModelCollection;
@@ -127,13 +127,13 @@ public partial class SettingGroupDialog : UserControl
                         // after all existing members.
                         GroupChannelViewModel gcvm = new (deviceViewModel) {GroupChannelName = deviceViewModel.NameAndIpAddress, ChannelViewModel = channelViewModel};
                         channelViewModel.IsCanAddGroup = false;
-                        willRomoveChannelViewModelList.Add(gcvm);
+                        willRemoveChannelViewModelList.Add(gcvm);
                     }
                 }
             }
-            foreach (var gcvm in willRomoveChannelViewModelList)
+            foreach (var gcvm in willRemoveChannelViewModelList)
                 groupViewModel.ControlChannels.Add(gcvm);
-            willRomoveChannelViewModelList.Clear();
+            willRemoveChannelViewModelList.Clear();
 
             // An invalid name leaves the old one in place while the membership changes above still
             // apply.

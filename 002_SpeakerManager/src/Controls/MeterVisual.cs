@@ -195,7 +195,7 @@ namespace SpeakerManager.Controls
             private SKPath _path;
             SKColor? _background;
             SKColor _foreground;
-            IBrush _bursh;
+            IBrush _brush;
             float _min;
             float _max;
             float _value;
@@ -215,7 +215,7 @@ namespace SpeakerManager.Controls
                 _value = (float)value;
                 _active = isActive;
                 IsInvert = isInvert;
-                _bursh = foreground?.ToImmutable();
+                _brush = foreground?.ToImmutable();
 
                 if (background is ISolidColorBrush bsc)
                 {
@@ -437,7 +437,7 @@ namespace SpeakerManager.Controls
 
             private void UpdateShader()
             {
-                if (_bursh is ILinearGradientBrush lgb)
+                if (_brush is ILinearGradientBrush lgb)
                 {
                     var sp = lgb.StartPoint;
                     var ep = lgb.EndPoint;

@@ -109,7 +109,7 @@ namespace SpeakerManager.Controls
                         // The label steps down from Maximum by a sixth of the range per large tick
                         // and is rounded to a whole number, with midpoints going to even. Minimum
                         // 0 and Maximum 60 give 60, 50, 40, 30, 20, 10.
-                        var formattedTickText = SKPaintHelper.PaintHelper.GetFormattedText(tickText, FontFamily, _textBrush, (double)_textSize);
+                        var formattedTickText = SKPaintHelper.PaintHelper.GetFormattedText(tickText, FontFamily, _textBrush, _textSize);
                         context.DrawText(formattedTickText, new Point(x2 + 1, y2 - formattedTickText.Height / 2));
                     }
                     leftAligned = false;
@@ -133,7 +133,7 @@ namespace SpeakerManager.Controls
             // Draw tick label for the last large tick.
 
             double tickText2 = Math.Round(Minimum, 0);
-            var formattedTickText2 = SKPaintHelper.PaintHelper.GetFormattedText(tickText2.ToString(), FontFamily, _textBrush, (double)_textSize);
+            var formattedTickText2 = SKPaintHelper.PaintHelper.GetFormattedText(tickText2.ToString(), FontFamily, _textBrush, _textSize);
             context.DrawText(formattedTickText2, new Point(x2 + 1, y2 - formattedTickText2.Height / 2));
         }
 

@@ -521,23 +521,23 @@ namespace SpeakerManager.Services {
             public byte[] ToBytes() {
                 int size = 4 + 4 + 2 + ValidDataLen;
                 byte[] data = new byte[size];
-                int postion = 0;
+                int position = 0;
 
                 //FileSize
-                Array.Copy(BitConverter.GetBytes(FileSize), 0, data,postion, 4);
-                postion += 4;
+                Array.Copy(BitConverter.GetBytes(FileSize), 0, data,position, 4);
+                position += 4;
 
                 //FilePosition
-                Array.Copy(BitConverter.GetBytes(FilePosition), 0, data, postion, 4);
-                postion += 4;
+                Array.Copy(BitConverter.GetBytes(FilePosition), 0, data, position, 4);
+                position += 4;
                 
                 //ValidDataLen
-                Array.Copy(BitConverter.GetBytes(ValidDataLen), 0, data, postion, sizeof(UInt16));
-                postion += sizeof(UInt16);
+                Array.Copy(BitConverter.GetBytes(ValidDataLen), 0, data, position, sizeof(UInt16));
+                position += sizeof(UInt16);
                 
                 //FileData
-                Array.Copy(FileData, 0, data, postion, FileData.Length);
-                postion += FileData.Length;
+                Array.Copy(FileData, 0, data, position, FileData.Length);
+                position += FileData.Length;
 
                 return data;
             }

@@ -82,7 +82,7 @@ public class DataProvider
     /// </summary>
     public static int[] InputIndexes { get; } = { -1, -1, 0, 1, -1, 2, 3, 4, 5, 6, 7, 8 };
 
-    public static int[] PEQFrequencys { get; } =
+    public static int[] PEQFrequencies { get; } =
     {
         31, 63, 125, 200, 315, 500, 800, 1250, 2000, 3150, 6300, 12500, 15000, 17500, 20000
     };

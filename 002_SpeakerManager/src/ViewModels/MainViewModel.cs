@@ -531,8 +531,8 @@ namespace SpeakerManager.ViewModels
                 ModelConfigurations.Clear();
                 using (Stream modelStream = ((App)App.Current).GetModelConfigurationStream())
                 {
-                    var modells = JsonConvert.DeserializeObject(new StreamReader(modelStream, Encoding.GetEncoding("utf-8")).ReadToEnd()) as JArray;
-                    foreach (var model in modells)
+                    var models = JsonConvert.DeserializeObject(new StreamReader(modelStream, Encoding.GetEncoding("utf-8")).ReadToEnd()) as JArray;
+                    foreach (var model in models)
                     {
                         var mvm = new ModelConfiguration();
                         mvm.InputNumber = (int)model["inputNumber"];
@@ -560,8 +560,8 @@ namespace SpeakerManager.ViewModels
                 ModelConfigurations.Clear();
                 using (Stream modelStream = ((App)App.Current).GetModelConfigurationStream())
                 {
-                    var modells = JsonConvert.DeserializeObject(new StreamReader(modelStream, Encoding.GetEncoding("utf-8")).ReadToEnd()) as JArray;
-                    foreach (var model in modells)
+                    var models = JsonConvert.DeserializeObject(new StreamReader(modelStream, Encoding.GetEncoding("utf-8")).ReadToEnd()) as JArray;
+                    foreach (var model in models)
                     {
                         var mvm = new ModelConfiguration();
                         mvm.InputNumber = (int)model["inputNumber"];

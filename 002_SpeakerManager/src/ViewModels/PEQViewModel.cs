@@ -1,7 +1,7 @@
 /*
  * Holds one channel's parametric equaliser state: a master enable, a level meter, a reset trigger
  * and a list of filter sections. Each section starts at a frequency taken from
- * DataProvider.PEQFrequencys. The constructor picks one parameter type from two facts: whether the
+ * DataProvider.PEQFrequencies. The constructor picks one parameter type from two facts: whether the
  * model serves a group, and whether its channel is an input or an output. Every parameter shares
  * that type and the channel index. ToDSPParameterPayload packs the current values into a
  * fixed-layout payload for the device, and SetToViewModel writes a received payload back into the
@@ -64,7 +64,7 @@ namespace SpeakerManager.ViewModels
         #region 构造函数
         /// <summary>
         /// chn sets both FilterNum and how many sections are created, and section i takes entry i
-        /// of DataProvider.PEQFrequencys as its starting frequency.
+        /// of DataProvider.PEQFrequencies as its starting frequency.
         /// </summary>
         public PEQViewModel(string algorithmName, ChannelViewModel channelViewModel, int chn, bool isGroup = false)
         {
@@ -86,7 +86,7 @@ namespace SpeakerManager.ViewModels
             _sectionCollection = new ObservableCollection<FilterViewModel>();
             for ( int i = 0 ; i < chn ; i++ )
             {
-                FilterViewModel model = new FilterViewModel(ChannelViewModel.ChannelIndex, i, dspParamType, DataProvider.PEQFrequencys[i]);
+                FilterViewModel model = new FilterViewModel(ChannelViewModel.ChannelIndex, i, dspParamType, DataProvider.PEQFrequencies[i]);
                 SectionCollection.Add(model);
             }
 

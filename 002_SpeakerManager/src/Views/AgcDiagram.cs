@@ -265,7 +265,7 @@ namespace SpeakerManager.Views
                 // until the next press.
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppMeter))
                 {
-                    backColor = ColorScheme.FoucsPointColor;
+                    backColor = ColorScheme.FocusPointColor;
                 }
                 g.DrawGeometry(new SolidColorBrush(backColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), geometry);
             }
@@ -296,7 +296,7 @@ namespace SpeakerManager.Views
                 DrawingColor backColor = ColorScheme.PointColor;
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppRatio))
                 {
-                    backColor = ColorScheme.FoucsPointColor;
+                    backColor = ColorScheme.FocusPointColor;
                 }
                 g.DrawGeometry(new SolidColorBrush(backColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), geometry);
             }
@@ -334,7 +334,7 @@ namespace SpeakerManager.Views
                 DrawingColor backColor = ColorScheme.PointColor;
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppThreshold))
                 {
-                    backColor = ColorScheme.FoucsPointColor;
+                    backColor = ColorScheme.FocusPointColor;
                 }
                 g.DrawGeometry(new SolidColorBrush(backColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), geometry);
             }

@@ -27,7 +27,7 @@ namespace SpeakerManager.Views
         /// visible alpha.
         /// </summary>
         private Color _diagramPassCurveColor = Color.FromArgb(0, 091, 091, 091);
-        private Color _foucsPointColor = Color.FromArgb(255, 255, 000, 000);
+        private Color _focusPointColor = Color.FromArgb(255, 255, 000, 000);
         private Color _lineColor = Colors.Gray;
         private Color _mainLineColor = Colors.LightGray;
         private Color _pointColor = Color.Parse("#FF2CAED5");
@@ -128,13 +128,13 @@ namespace SpeakerManager.Views
             }
         }
 
-        public Color FoucsPointColor
+        public Color FocusPointColor
         {
-            get => _foucsPointColor;
+            get => _focusPointColor;
             set
             {
-                _foucsPointColor = value;
-                ColorValueChange?.Invoke(value, new ColorEventArgs(nameof(FoucsPointColor)));
+                _focusPointColor = value;
+                ColorValueChange?.Invoke(value, new ColorEventArgs(nameof(FocusPointColor)));
             }
         }
 

@@ -252,7 +252,7 @@ namespace SpeakerManager.Views
                 Color backColor = ColorScheme.PointColor;
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppEnd))
                 {
-                    backColor = ColorScheme.FoucsPointColor;
+                    backColor = ColorScheme.FocusPointColor;
                 }
                 g.DrawGeometry(new SolidColorBrush(backColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), geometry);
                 // The inner circle is drawn again with an almost fully transparent fill and the
@@ -299,7 +299,7 @@ namespace SpeakerManager.Views
                 Color backColor = ColorScheme.PointColor;
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppThreshold))
                 {
-                    backColor = ColorScheme.FoucsPointColor;
+                    backColor = ColorScheme.FocusPointColor;
                 }
                 g.DrawGeometry(new SolidColorBrush(backColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), geometry);
                 g.DrawGeometry(new SolidColorBrush(Color.FromArgb(2, 4, 2, 43), 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)), ellipseInnerGeometry);

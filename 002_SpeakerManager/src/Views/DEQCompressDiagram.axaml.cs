@@ -153,7 +153,7 @@ public class DEQCompressDiagram : DiagramBase
     readonly PointParam _ppEnd = new PointParam();
     readonly PointParam _ppStart = new PointParam();
     readonly PointParam _ppThreshold = new PointParam();
-    readonly PointParam _ppMaxEffct = new PointParam();
+    readonly PointParam _ppMaxEffect = new PointParam();
 
     public void InitializeComponent()
     {
@@ -179,8 +179,8 @@ public class DEQCompressDiagram : DiagramBase
     /// </summary>
     private void GetThreadPoint()
     {
-        double ppMaxEffctX = GetX(MaxEffect);
-        double ppMaxEffctY = GetX(MaxEffect);
+        double ppMaxEffectX = GetX(MaxEffect);
+        double ppMaxEffectY = GetX(MaxEffect);
         double ppEndX = GetX(MaxX);
         double ppEndY = GetY(Threshold + (GetMaxFreq() - Threshold) / Ratio);
         // Gives the plain ratio outputs at the two ends of the range. For example, with Threshold
@@ -219,16 +219,16 @@ public class DEQCompressDiagram : DiagramBase
                     {
                         ppEndY = GetY(minOutValue);
                     }
-                    ppMaxEffctX = GetX(maxDemValue);
-                    ppMaxEffctY = GetY(maxEffectLineOutGain);
-                    _ppMaxEffct.Point = new Point(ppMaxEffctX, ppMaxEffctY);
+                    ppMaxEffectX = GetX(maxDemValue);
+                    ppMaxEffectY = GetY(maxEffectLineOutGain);
+                    _ppMaxEffect.Point = new Point(ppMaxEffectX, ppMaxEffectY);
                 }
                 else
                 {
                     ppEndY = GetY(minOutY);
                     // (0,0) marks the max-effect point as absent; DrawLine checks for it and then
                     // draws only two segments.
-                    _ppMaxEffct.Point = new Point(0, 0);
+                    _ppMaxEffect.Point = new Point(0, 0);
                 }
                 _ppEnd.Point = new Point(ppEndX, ppEndY);
                 break;
@@ -258,15 +258,15 @@ public class DEQCompressDiagram : DiagramBase
                         ppEndX = GetX(minOutValue);
                     }
 
-                    ppMaxEffctX = GetX(maxEffectLineOutGain);
-                    ppMaxEffctY = GetY(maxDemValue);
+                    ppMaxEffectX = GetX(maxEffectLineOutGain);
+                    ppMaxEffectY = GetY(maxDemValue);
 
-                    _ppMaxEffct.Point = new Point(ppMaxEffctX, ppMaxEffctY);
+                    _ppMaxEffect.Point = new Point(ppMaxEffectX, ppMaxEffectY);
                 }
                 else
                 {
                     ppEndX = GetX(minOutY);
-                    _ppMaxEffct.Point = new Point(0, 0);
+                    _ppMaxEffect.Point = new Point(0, 0);
                 }
 
                 _ppEnd.Point = new Point(ppEndX, ppEndY);
@@ -295,15 +295,15 @@ public class DEQCompressDiagram : DiagramBase
                         ppEndX = GetX(maxOutValue);
                     }
 
-                    ppMaxEffctX = GetX(maxDemValue);
-                    ppMaxEffctY = GetY(peakDemValue);
+                    ppMaxEffectX = GetX(maxDemValue);
+                    ppMaxEffectY = GetY(peakDemValue);
 
-                    _ppMaxEffct.Point = new Point(ppMaxEffctX, ppMaxEffctY);
+                    _ppMaxEffect.Point = new Point(ppMaxEffectX, ppMaxEffectY);
                 }
                 else
                 {
                     ppEndX = GetX(maxOutY);
-                    _ppMaxEffct.Point = new Point(0, 0);
+                    _ppMaxEffect.Point = new Point(0, 0);
                 }
                 _ppEnd.Point = new Point(ppEndX, ppEndY);
                 break;
@@ -330,14 +330,14 @@ public class DEQCompressDiagram : DiagramBase
                         ppEndY = GetY(maxOutValue);
                     }
 
-                    ppMaxEffctX = GetX(peakDemValue);
-                    ppMaxEffctY = GetY(maxDemValue);
-                    _ppMaxEffct.Point = new Point(ppMaxEffctX, ppMaxEffctY);
+                    ppMaxEffectX = GetX(peakDemValue);
+                    ppMaxEffectY = GetY(maxDemValue);
+                    _ppMaxEffect.Point = new Point(ppMaxEffectX, ppMaxEffectY);
                 }
                 else
                 {
                     ppEndY = GetY(maxOutY);
-                    _ppMaxEffct.Point = new Point(0, 0);
+                    _ppMaxEffect.Point = new Point(0, 0);
                 }
 
                 _ppEnd.Point = new Point(ppEndX, ppEndY);
@@ -490,7 +490,7 @@ public class DEQCompressDiagram : DiagramBase
             var fillColor = ColorScheme.PointColor;
             if (_currentPtParam != null && _currentPtParam.Equals(_ppEnd))
             {
-                fillColor = ColorScheme.FoucsPointColor;
+                fillColor = ColorScheme.FocusPointColor;
             }
 
             g.DrawGeometry(new SolidColorBrush(fillColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor), 1), geometryGroup);
@@ -509,13 +509,13 @@ public class DEQCompressDiagram : DiagramBase
 
         // Rejects the (0,0) marker and any knee outside the plot area; in either case the curve
         // goes straight from the threshold to the end point.
-        if (_ppMaxEffct.Point.X != 0 && _ppMaxEffct.Point.Y != 0 &&
-            _ppMaxEffct.Point.X < CoordinateRect.Right && _ppMaxEffct.Point.Y > CoordinateRect.Top &&
-            _ppMaxEffct.Point.X > CoordinateRect.Left && _ppMaxEffct.Point.Y < CoordinateRect.Bottom)
+        if (_ppMaxEffect.Point.X != 0 && _ppMaxEffect.Point.Y != 0 &&
+            _ppMaxEffect.Point.X < CoordinateRect.Right && _ppMaxEffect.Point.Y > CoordinateRect.Top &&
+            _ppMaxEffect.Point.X > CoordinateRect.Left && _ppMaxEffect.Point.Y < CoordinateRect.Bottom)
         {
             g.DrawLine(linePen, _ppStart.Point, _ppThreshold.Point);
-            g.DrawLine(linePen, _ppThreshold.Point, _ppMaxEffct.Point);
-            g.DrawLine(linePen, _ppMaxEffct.Point, _ppEnd.Point);
+            g.DrawLine(linePen, _ppThreshold.Point, _ppMaxEffect.Point);
+            g.DrawLine(linePen, _ppMaxEffect.Point, _ppEnd.Point);
         }
         else
         {
@@ -550,7 +550,7 @@ public class DEQCompressDiagram : DiagramBase
             var fillColor = ColorScheme.PointColor;
             if (_currentPtParam != null && _currentPtParam.Equals(_ppThreshold))
             {
-                fillColor = ColorScheme.FoucsPointColor;
+                fillColor = ColorScheme.FocusPointColor;
             }
 
             g.DrawGeometry(new SolidColorBrush(fillColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor), 1), geometryGroup);

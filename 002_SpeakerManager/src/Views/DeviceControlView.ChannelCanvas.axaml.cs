@@ -60,11 +60,10 @@ namespace SpeakerManager.Views
             const double buttonWidth = 90;
             const int nameHeight = 24;
             const double rowHeight = 44;
-            const double rowSpacing = 17;
-            // Despite its name, this is the vertical gap between control rows, because y advances
-            // by rowHeight + columnSpacing per row. It is recomputed for each group so that the
-            // rows fill useableHeight.
-            double columnSpacing = 10;
+            const double columnGap = 17;
+            // The vertical gap between control rows: y advances by rowHeight + rowGap per row. It
+            // is recomputed for each group so that the rows fill useableHeight.
+            double rowGap = 10;
             const double controlPanelHeight = 10;
             const double useableHeight = 482;
             _ = deviceViewModel.DeviceTypeViewModel.InputNumber;
@@ -73,21 +72,21 @@ namespace SpeakerManager.Views
             int maxRow = deviceViewModel.DeviceTypeViewModel.InputNumber + 1;
             // With InputNumber = 8, maxRow = 9, the spacing is (482 − 4 − 396 − 10) / 7 = 72 / 7 ≈
             // 10.29. InputNumber must be at least 2, or the divisor is zero or negative.
-            columnSpacing = (useableHeight - 4 - (maxRow * rowHeight) - 10) / (maxRow - 2);
+            rowGap = (useableHeight - 4 - (maxRow * rowHeight) - 10) / (maxRow - 2);
             int visibleInputCount = deviceViewModel.DeviceTypeViewModel.GetInputVisibleNumber();
             this.flowCanvas.InputColumnCount = visibleInputCount;
             this.flowCanvas.InputRowCount = maxRow - 1;
             // The flow canvas's row pitch equals the y step between control rows, so the lines it
             // draws stay level with each row.
-            double linePadding = rowHeight + columnSpacing;
+            double linePadding = rowHeight + rowGap;
             this.flowCanvas.InLinePadding = linePadding;
             // The y value reduces to 4 + 10 + 22 + 24 = 60. The first control row starts at 4 + 24
             // + 10 = 38, so 60 is its vertical middle (38 + 44/2). The x value is 0 + 44 + 17 + 2
             // = 63.
-            this.flowCanvas.StartPoint = new Point(x + columnWidth + rowSpacing + 2, y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
+            this.flowCanvas.StartPoint = new Point(x + columnWidth + columnGap + 2, y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
             // Spans the visible input columns. With six visible columns, X = 63 + (5·44 + 4·17) −
             // 4 + (90 − 44) = 393, and y is the same as the start point.
-            this.flowCanvas.EndPoint = new Point(this.flowCanvas.StartPoint.X + (((visibleInputCount - 1) * columnWidth) + ((visibleInputCount - 2) * rowSpacing)) - 4 + (buttonWidth - columnWidth), y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
+            this.flowCanvas.EndPoint = new Point(this.flowCanvas.StartPoint.X + (((visibleInputCount - 1) * columnWidth) + ((visibleInputCount - 2) * columnGap)) - 4 + (buttonWidth - columnWidth), y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
             this.flowCanvas.DataContext = deviceViewModel.MixerViewModel;
             const float iconScale = 0.6f;
             // Walks every possible input column. An invisible column adds no controls and does not
@@ -211,13 +210,13 @@ namespace SpeakerManager.Views
 
                                     // If the icon resource is missing or is not an Image, the
                                     // toggle is left without content.
-                                    string key22 = (DataProvider.InputKeys[i - 1]);
-                                    Image grid22 = Application.Current.FindResource(key22) as Image;
-                                    if (grid22 != null)
+                                    string iconKey = (DataProvider.InputKeys[i - 1]);
+                                    Image iconImage = Application.Current.FindResource(iconKey) as Image;
+                                    if (iconImage != null)
                                     {
                                         Image icon2 = new Image()
                                         {
-                                            Source = grid22.Source,
+                                            Source = iconImage.Source,
                                             Width = columnWidth * iconScale,
                                             Height = rowHeight * iconScale,
                                         };
@@ -252,13 +251,13 @@ namespace SpeakerManager.Views
                                         button.Bind(IsEnabledProperty, binding);
                                     }
 
-                                    string key25 = (DataProvider.InputKeys[i - 1]);
-                                    Image grid25 = Application.Current.FindResource(key25) as Image;
-                                    if (grid25 != null)
+                                    string iconKey = (DataProvider.InputKeys[i - 1]);
+                                    Image iconImage = Application.Current.FindResource(iconKey) as Image;
+                                    if (iconImage != null)
                                     {
                                         Image icon = new Image()
                                         {
-                                            Source = grid25.Source,
+                                            Source = iconImage.Source,
                                             Width = columnWidth * iconScale,
                                             Height = rowHeight * iconScale,
                                         };
@@ -273,8 +272,8 @@ namespace SpeakerManager.Views
                             }
 
                             // After the header row y moves 24 + 10 = 34. After each control row it
-                            // moves 44 + columnSpacing.
-                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + columnSpacing;
+                            // moves 44 + rowGap.
+                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + rowGap;
                         }
                     }
                     else
@@ -300,13 +299,13 @@ namespace SpeakerManager.Views
                                 this.canvas.Children.Add(label);
                             }
 
-                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + columnSpacing;
+                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + rowGap;
                         }
                     }
 
                     // Column 1 is wider: it advances 90 + 17 = 107, while every other column
                     // advances 44 + 17 = 61.
-                    canvasX += i == 1 ? buttonWidth + rowSpacing : columnWidth + rowSpacing;
+                    canvasX += i == 1 ? buttonWidth + columnGap : columnWidth + columnGap;
                 }
             }
 
@@ -317,22 +316,22 @@ namespace SpeakerManager.Views
             // The output group starts past the inputs and labelDeviceSpace, plus 61 for each
             // hidden input or output column. With canvasX = 500, two hidden inputs and no hidden
             // outputs, x = 500 + 218 + 122 = 840.
-            x = canvasX + labelDeviceSpace + (deviceViewModel.DeviceTypeViewModel.GetHiddenInputNumber() * (columnWidth + rowSpacing)) + (hiddenOutputNumber * (columnWidth + rowSpacing));
+            x = canvasX + labelDeviceSpace + (deviceViewModel.DeviceTypeViewModel.GetHiddenInputNumber() * (columnWidth + columnGap)) + (hiddenOutputNumber * (columnWidth + columnGap));
             y = 6;
             canvasX = x;
             canvasY = y;
             maxRow = deviceViewModel.DeviceTypeViewModel.OutputNumber + 1;
             // The same fill formula as the inputs, but it starts from y = 6. With OutputNumber = 8
             // this gives (482 − 6 − 396 − 10) / 7 = 10.
-            columnSpacing = (useableHeight - y - (maxRow * rowHeight) - 10) / (maxRow - 2);
+            rowGap = (useableHeight - y - (maxRow * rowHeight) - 10) / (maxRow - 2);
             _ = deviceViewModel.DeviceTypeViewModel.OutputNumber;
             this.flowCanvas.OutputColumnCount = visibleOutputCount;
-            this.flowCanvas.OutLinePadding = rowHeight + columnSpacing;
+            this.flowCanvas.OutLinePadding = rowHeight + rowGap;
             this.flowCanvas.OutputRowCount = maxRow - 1;
             // As for the inputs, y = 6 + 10 + 22 + 24 = 62, which is the middle of the first
             // output row (6 + 34 + 22).
             this.flowCanvas.StartColPoint = new Point(x + 2, y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
-            this.flowCanvas.EndColPoint = new Point(this.flowCanvas.StartColPoint.X + (((visibleOutputCount - 1) * columnWidth) + ((visibleOutputCount - 2) * rowSpacing)) - 4 + (buttonWidth - columnWidth), y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
+            this.flowCanvas.EndColPoint = new Point(this.flowCanvas.StartColPoint.X + (((visibleOutputCount - 1) * columnWidth) + ((visibleOutputCount - 2) * columnGap)) - 4 + (buttonWidth - columnWidth), y + rowHeight + controlPanelHeight + (columnWidth / 2) + nameHeight - rowHeight);
             // Asks flowCanvas to redraw, since its counts and endpoints have just changed.
             this.flowCanvas.InvalidateVisual();
             // Output columns use OutputLabels and OutputKeys at index i directly, with no offset.
@@ -418,13 +417,13 @@ namespace SpeakerManager.Views
                                     checkBox.FontFamily = DataProvider.IconFontFamily;
                                     
 
-                                    string key25 = (DataProvider.OutputKeys[i]);
-                                    Image grid25 = Application.Current.FindResource(key25) as Image;
-                                    if (grid25 != null)
+                                    string iconKey = (DataProvider.OutputKeys[i]);
+                                    Image iconImage = Application.Current.FindResource(iconKey) as Image;
+                                    if (iconImage != null)
                                     {
                                         Image icon = new Image()
                                         {
-                                            Source = grid25.Source,
+                                            Source = iconImage.Source,
                                             Width = columnWidth * iconScale,
                                             Height = rowHeight * iconScale,
                                         };
@@ -452,13 +451,13 @@ namespace SpeakerManager.Views
                                         button.Bind(IsEnabledProperty, isEnableBinding);
                                     }
 
-                                    string key21 = (DataProvider.OutputKeys[i]);
-                                    Image grid21 = Application.Current.FindResource(key21) as Image;
-                                    if (grid21 != null)
+                                    string iconKey = (DataProvider.OutputKeys[i]);
+                                    Image iconImage = Application.Current.FindResource(iconKey) as Image;
+                                    if (iconImage != null)
                                     {
                                         Image icon = new Image()
                                         {
-                                            Source = grid21.Source,
+                                            Source = iconImage.Source,
                                             Width = columnWidth * iconScale,
                                             Height = rowHeight * iconScale,
                                         };
@@ -472,7 +471,7 @@ namespace SpeakerManager.Views
                                 }
                             }
 
-                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + columnSpacing;
+                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + rowGap;
                         }
                     }
                     else
@@ -496,13 +495,13 @@ namespace SpeakerManager.Views
                                 this.canvas.Children.Add(label);
                             }
 
-                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + columnSpacing;
+                            y += j == 0 ? nameHeight + controlPanelHeight : rowHeight + rowGap;
                         }
                     }
 
                     // Like input column 1, the second-to-last output column is 90 wide and
                     // advances 107. The others advance 61.
-                    canvasX += i == DataProvider.OutputColumn - 2 ? buttonWidth + rowSpacing : columnWidth + rowSpacing;
+                    canvasX += i == DataProvider.OutputColumn - 2 ? buttonWidth + columnGap : columnWidth + columnGap;
                 }
             }
         }
@@ -601,15 +600,15 @@ namespace SpeakerManager.Views
             if (sender is CheckBox checkBox)
             {
                 string key = checkBox.IsChecked.GetValueOrDefault() ? "muteImage2" : "muteImage";
-                Image grid = Application.Current.FindResource(key) as Image;
+                Image iconImage = Application.Current.FindResource(key) as Image;
                 const float iconScale = 0.6f;
                 // If the resource is missing, the previous icon stays. The new icon is 44 × 0.6 =
                 // 26.4 square, the same size as the icons created in LoadCanvas.
-                if (grid != null)
+                if (iconImage != null)
                 {
                     Image icon = new Image()
                     {
-                        Source = grid.Source,
+                        Source = iconImage.Source,
                         Width = 44 * iconScale,
                         Height = 44 * iconScale,
                     };

@@ -2,7 +2,7 @@
  * Drives navigation in the device page. Tag strings on buttons are parsed into a channel type, a
  * tab index and a channel number. GotoView then shows the detail panel, marks the chosen channel
  * as selected in the DeviceViewModel, and picks a tab in either the input or the output tab
- * control. Tab changes flow back through UpdateCurrentDSPDSPName, which stores the selected tab's
+ * control. Tab changes flow back through UpdateCurrentDSPViewName, which stores the selected tab's
  * Tag as the current DSP view name and, when no channel is selected, re-enters navigation for the
  * current input channel. Copy and paste act on the control held in CopyButton.Tag, and the preset
  * combo box is bound in code to the preset view model.
@@ -32,9 +32,9 @@ public partial class DeviceControlView : UserControl
         outputTabControl.IsVisible = !isShowInput;
         inputTabControl.IsVisible = isShowInput;
         (isShowInput ? inputTabControl : outputTabControl).SelectedIndex = index;
-        UpdateCurrentDSPDSPName();
+        UpdateCurrentDSPViewName();
     }
-    void UpdateCurrentDSPDSPName()
+    void UpdateCurrentDSPViewName()
     {
         if (DataContext is DeviceViewModel dc)
         {
@@ -197,7 +197,7 @@ public partial class DeviceControlView : UserControl
                 if (DataContext is DeviceViewModel dc1)
                 {
                     // Except for the mixer, opening a common page also selects input channel 0, so
-                    // a channel is selected afterwards and UpdateCurrentDSPDSPName does not
+                    // a channel is selected afterwards and UpdateCurrentDSPViewName does not
                     // redirect.
                     if (index != MixerIndex)
                         dc1.InputViewModelCollection[0].IsSelected = true;
@@ -290,7 +290,7 @@ public partial class DeviceControlView : UserControl
     {
         if (DataContext is DeviceViewModel dc)
         {
-            UpdateCurrentDSPDSPName();
+            UpdateCurrentDSPViewName();
         }
     }
 

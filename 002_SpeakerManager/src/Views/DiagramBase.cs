@@ -123,7 +123,7 @@ namespace SpeakerManager.Views
         /// Re-entrance flag for DrawEqBase. It is set while the EQ grid is drawing and cleared
         /// afterwards.
         /// </summary>
-        private bool _blnBusi;
+        private bool _isBusy;
         /// <summary>
         /// Parsed tick values. They are always replaced with a new array on re-parse and never
         /// edited in place.
@@ -423,7 +423,7 @@ namespace SpeakerManager.Views
 
 
         /// <summary>
-        /// Every assignment attaches ColorValueChangeHanele to the new helper. Each IsEnableChanged
+        /// Every assignment attaches ColorValueChangeHandle to the new helper. Each IsEnableChanged
         /// call creates a new helper, which then gets its own subscription.
         /// </summary>
         public ColorHelper ColorScheme
@@ -432,7 +432,7 @@ namespace SpeakerManager.Views
             set
             {
                 SetValue(ColorSchemeProperty, value);
-                ColorScheme.ColorValueChange += ColorValueChangeHanele;
+                ColorScheme.ColorValueChange += ColorValueChangeHandle;
             }
         }
 
@@ -475,7 +475,7 @@ namespace SpeakerManager.Views
         /// <summary>
         /// Receives colour changes from the current ColorHelper. It currently does nothing.
         /// </summary>
-        public void ColorValueChangeHanele(object sender, ColorEventArgs e)
+        public void ColorValueChangeHandle(object sender, ColorEventArgs e)
         {
         }
 
@@ -715,7 +715,7 @@ namespace SpeakerManager.Views
             }
 
             //频谱参数
-            var frequencys = new double[count];
+            var frequencies = new double[count];
             var amplitudes = new double[count];
 
             // With data, points are taken in list order until the first frequency above 22000 Hz.
@@ -728,7 +728,7 @@ namespace SpeakerManager.Views
                     var value = SpectrumParams[i].Frequency;
                     if (value > 22000) break;
                     drawSpectraCount++;
-                    frequencys[i] = value;
+                    frequencies[i] = value;
                     var amplitude = SpectrumParams[i].Amplitude;
                     amplitudes[i] = GetDBAmplitude(amplitude);
                 }
@@ -748,14 +748,14 @@ namespace SpeakerManager.Views
                     // Ceiling can make count one more than the pixel width. Clamping to Right
                     // keeps that last x from stepping past the plot.
                     if (x > CoordinateRect.Right) x = (long)CoordinateRect.Right;
-                    frequencys[i] = GetF(x);
+                    frequencies[i] = GetF(x);
                     x = x + step;
                     i++;
                 }
 
                 // GetF rises with x, so the frequencies are already ascending and the sort leaves
                 // them unchanged.
-                Array.Sort(frequencys);
+                Array.Sort(frequencies);
                 for (var i1 = 0; i1 < amplitudes.Length; i1++)
                 {
                     amplitudes[i1] = -200;
@@ -767,7 +767,7 @@ namespace SpeakerManager.Views
             // edges instead of spilling over the padding.
             for (long i = 0; i < _spectrumCurve.Length; i++)
             {
-                var x1 = GetX(frequencys[i]);
+                var x1 = GetX(frequencies[i]);
                 var y1 = GetRightY(amplitudes[i]);
                 y1 = y1 < CoordinateRect.Top ? CoordinateRect.Top : y1 > CoordinateRect.Bottom ? CoordinateRect.Bottom : y1;
                 x1 = x1 < CoordinateRect.Left ? CoordinateRect.Left : x1 > CoordinateRect.Right ? CoordinateRect.Right : x1;
@@ -1018,14 +1018,14 @@ namespace SpeakerManager.Views
         /// <summary>
         /// Unlike DrawBase, this places each grid line at the position of its value through GetY
         /// and GetX. The tick lists can therefore be uneven, for example 20, 30, 50 and 100 on a
-        /// logarithmic axis. The _blnBusi flag skips a nested call made while drawing is in
+        /// logarithmic axis. The _isBusy flag skips a nested call made while drawing is in
         /// progress.
         /// </summary>
         private void DrawEqBase(DrawingContext g)
         {
-            if (!_blnBusi)
+            if (!_isBusy)
             {
-                _blnBusi = true;
+                _isBusy = true;
                 Color color;
 
 
@@ -1052,7 +1052,7 @@ namespace SpeakerManager.Views
                 // GetRightY. It shares the horizontal lines already drawn for the left scale.
                 if (IsDrawRightMark)
                 {
-                    _blnBusi = true;
+                    _isBusy = true;
                     for (long i = 0; i < _rightYArray.Length; i++)
                     {
                         if (_rightYArray[i] == 0)
@@ -1101,7 +1101,7 @@ namespace SpeakerManager.Views
                         g.DrawText(ft, new Point(x - obj.Width / 2, CoordinateRect.Bottom + 2));
                     }
                 }
-                _blnBusi = false;
+                _isBusy = false;
             }
         }
 

@@ -532,13 +532,13 @@ public class DynamicEqualizerDiagram : DiagramBase
                     var rect1 = new Rect(c.X - PointWidth / 2, c.Y - PointWidth / 2, PointWidth, PointWidth);
                     var rect2 = new Rect(c.X - PointInnerWidth / 2, c.Y - PointInnerWidth / 2, PointInnerWidth,
                         PointInnerWidth);
-                    var point1 = new EllipseGeometry(rect1);
-                    var point2 = new EllipseGeometry(rect2);
+                    var outerCircle = new EllipseGeometry(rect1);
+                    var innerCircle = new EllipseGeometry(rect2);
                     var group = new GeometryGroup { FillRule = FillRule.EvenOdd };
-                    group.Children.Add(point1);
-                    group.Children.Add(point2);
+                    group.Children.Add(outerCircle);
+                    group.Children.Add(innerCircle);
                     var cb = ColorScheme.PointColor;
-                    if (biquadParam.Equals(CurrentMoveParam)) cb = ColorScheme.FoucsPointColor;
+                    if (biquadParam.Equals(CurrentMoveParam)) cb = ColorScheme.FocusPointColor;
                     var brush = new SolidColorBrush(cb, 1);
                     g.DrawGeometry(brush,
                         new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1)),

@@ -271,7 +271,7 @@ namespace SpeakerManager.Views
                 var ptBrush = new SolidColorBrush(ColorScheme.PointColor);
                 if (_currentPtParam!=null && _currentPtParam.Equals(_ppThreshold))
                 {
-                    ptBrush = new SolidColorBrush(ColorScheme.FoucsPointColor);
+                    ptBrush = new SolidColorBrush(ColorScheme.FocusPointColor);
                 }
 
                 g.DrawGeometry(ptBrush,
@@ -315,7 +315,7 @@ namespace SpeakerManager.Views
                 // Uses the focus colour while the end handle is the current selection.
                 if (_currentPtParam!=null && _currentPtParam.Equals(_ppEnd))
                 {
-                    ptBrush = new SolidColorBrush(ColorScheme.FoucsPointColor);
+                    ptBrush = new SolidColorBrush(ColorScheme.FocusPointColor);
                 }
 
                 g.DrawGeometry(ptBrush,

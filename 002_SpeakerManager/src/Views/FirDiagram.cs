@@ -439,9 +439,9 @@ public class FirDiagram : DiagramBase
             context.LineTo(_mPtCurve3.First(), false);
 
             var pen = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
-            var pen2 = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
+            var curveBrush = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
 
-            g.DrawGeometry(null, new Pen(pen2), geo);
+            g.DrawGeometry(null, new Pen(curveBrush), geo);
         }
     }
 
@@ -479,9 +479,9 @@ public class FirDiagram : DiagramBase
             context.LineTo(_mPtCurve.First(), false);
 
             var pen = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
-            var pen2 = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
+            var curveBrush = new SolidColorBrush(ColorScheme.DiagramCurveColor, 1);
 
-            g.DrawGeometry(null, new Pen(pen2, 2), geo);
+            g.DrawGeometry(null, new Pen(curveBrush, 2), geo);
         }
 
         var geo2 = new StreamGeometry();

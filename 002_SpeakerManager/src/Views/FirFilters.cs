@@ -269,9 +269,9 @@ public class FirFilters
             var FreqIndex = (int)Math.Floor(fIRcurveStr.LogFreq[i] / FreqUnit);
             double fr = (fIRcurveStr.LogFreq[i] / FreqUnit) - FreqIndex;
 
-            var mag = (double)Math.Sqrt((fIRcurveStr.Real[FreqIndex] * fIRcurveStr.Real[FreqIndex]) +
+            var mag = Math.Sqrt((fIRcurveStr.Real[FreqIndex] * fIRcurveStr.Real[FreqIndex]) +
                                         (fIRcurveStr.Imag[FreqIndex] * fIRcurveStr.Imag[FreqIndex]));
-            var mag2 = (double)Math.Sqrt((fIRcurveStr.Real[FreqIndex + 1] * fIRcurveStr.Real[FreqIndex + 1]) +
+            var mag2 = Math.Sqrt((fIRcurveStr.Real[FreqIndex + 1] * fIRcurveStr.Real[FreqIndex + 1]) +
                                          (fIRcurveStr.Imag[FreqIndex + 1] * fIRcurveStr.Imag[FreqIndex + 1]));
 
             Magnitude[i] = mag + ((mag2 - mag) * fr);
@@ -279,11 +279,11 @@ public class FirFilters
             // Values under 1e-7 are clamped to −140 dB, so Log10 never sees zero.
             if (Magnitude[i] < 0.0000001)
             {
-                Magnitude[i] = (double)(20.0 * Math.Log10(0.0000001));
+                Magnitude[i] = (20.0 * Math.Log10(0.0000001));
             }
             else
             {
-                Magnitude[i] = (double)(20.0 * Math.Log10(Magnitude[i]));
+                Magnitude[i] = (20.0 * Math.Log10(Magnitude[i]));
             }
         }
 
@@ -303,8 +303,8 @@ public class FirFilters
             var FreqIndex = (int)Math.Floor(fIRcurveStr.LogFreq[i] / FreqUnit);
             double fr = (double)(fIRcurveStr.LogFreq[i] / FreqUnit) - FreqIndex;
 
-            var ang = (double)Math.Atan2(fIRcurveStr.Imag[FreqIndex], fIRcurveStr.Real[FreqIndex]) * rad2degFactor;
-            var ang2 = (double)Math.Atan2(fIRcurveStr.Imag[FreqIndex + 1], fIRcurveStr.Real[FreqIndex + 1]) *
+            var ang = Math.Atan2(fIRcurveStr.Imag[FreqIndex], fIRcurveStr.Real[FreqIndex]) * rad2degFactor;
+            var ang2 = Math.Atan2(fIRcurveStr.Imag[FreqIndex + 1], fIRcurveStr.Real[FreqIndex + 1]) *
                        rad2degFactor;
 
             // Atan2 angles converted to degrees span ±180. Dividing by 9 maps that to ±20, the

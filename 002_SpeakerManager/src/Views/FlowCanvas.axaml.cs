@@ -193,11 +193,11 @@ public class FlowCanvas : Control
             // OutputRowCount items, and switch j joins input row j's end to output row i's start.
             for (int i = 0; i < OutputRowCount; i++)
             {
-                var pixcel = context1.InputMixerViewModelCollection[i];
+                var inputMixer = context1.InputMixerViewModelCollection[i];
 
-                for (int j = 0; j < pixcel.MixerModelCollection.Count; j++)
+                for (int j = 0; j < inputMixer.MixerModelCollection.Count; j++)
                 {
-                    if (pixcel.MixerModelCollection[j].Enable.Value == true)
+                    if (inputMixer.MixerModelCollection[j].Enable.Value == true)
                     {
                         context.DrawLine(new Pen(_brushes[j], 2), _inputEndPoints[j], _outputEndPoints[i]);
                     }

@@ -526,7 +526,7 @@ namespace SpeakerManager.Views
                         var pntColor = ColorScheme.PointColor;
                         if (bp.Equals(CurrentMoveParam))
                         {
-                            pntColor = ColorScheme.FoucsPointColor;
+                            pntColor = ColorScheme.FocusPointColor;
                         }
                         g.DrawGeometry(new SolidColorBrush(pntColor, 1), new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1), 1), myGeometryGroup);
 

@@ -196,26 +196,26 @@ namespace SpeakerManager.Views
             //画点
             if (CanChangeValue)
             {
-                var rect = new EllipseGeometry(_ppThreshold.Rect);
-                var rect2 = new EllipseGeometry(innerRectBound);
+                var outerCircle = new EllipseGeometry(_ppThreshold.Rect);
+                var innerCircle = new EllipseGeometry(innerRectBound);
                 // EvenOdd cancels the overlap of the two circles, so this fill paints only the
                 // ring between the outer and inner diameters; the inner circle is filled next on
                 // its own.
                 GeometryGroup group = new GeometryGroup { FillRule = FillRule.EvenOdd };
-                group.Children.Add(rect);
-                group.Children.Add(rect2);
+                group.Children.Add(outerCircle);
+                group.Children.Add(innerCircle);
                 var pColor = ColorScheme.PointColor;
                 // The ring takes the focus colour while the knee is the picked point, which is why
                 // a press invalidates.
                 if (_currentPtParam != null && _currentPtParam.Equals(_ppThreshold))
                 {
-                    pColor = ColorScheme.FoucsPointColor;
+                    pColor = ColorScheme.FocusPointColor;
                 }
 
                 g.DrawGeometry(new SolidColorBrush(pColor, 1),
                     new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1), 1), group);
                 g.DrawGeometry(new SolidColorBrush(Color.FromArgb(2, 4, 2, 43), 1),
-                    new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1), 1), rect2);
+                    new Pen(new SolidColorBrush(ColorScheme.PointPenColor, 1), 1), innerCircle);
             }
         }
 

@@ -126,14 +126,14 @@ public partial class LockView : UserControl
                     continue;
                 }
 
-                var button = new TextBlock();
+                var label = new TextBlock();
 
-                button.Text = (DataProvider.InputLabelDictionary[DataProvider.InputLockLabels[i - 1]]);
+                label.Text = (DataProvider.InputLabelDictionary[DataProvider.InputLockLabels[i - 1]]);
 
-                button.SetValue(Canvas.LeftProperty, x);
-                button.SetValue(Canvas.TopProperty, y);
+                label.SetValue(Canvas.LeftProperty, x);
+                label.SetValue(Canvas.TopProperty, y);
 
-                canvas.Children.Add(button);
+                canvas.Children.Add(label);
 
                 for (int j = 0; j < count_1; j++)
                 {
@@ -180,16 +180,16 @@ public partial class LockView : UserControl
                     //只渲染第二行
                     if (j != 0)
                     {
-                        var textbolock = new TextBlock();
-                        textbolock.Height = input_normal_height;
-                        textbolock.TextAlignment = TextAlignment.Center;
-                        textbolock.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center;
-                        textbolock.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right;
-                        textbolock.Text = value.ToString();
+                        var textBlock = new TextBlock();
+                        textBlock.Height = input_normal_height;
+                        textBlock.TextAlignment = TextAlignment.Center;
+                        textBlock.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center;
+                        textBlock.HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right;
+                        textBlock.Text = value.ToString();
 
-                        textbolock.SetValue(Canvas.LeftProperty, x + 10);
-                        textbolock.SetValue(Canvas.TopProperty, y + input_row_2_size / 2);
-                        canvas.Children.Add(textbolock);
+                        textBlock.SetValue(Canvas.LeftProperty, x + 10);
+                        textBlock.SetValue(Canvas.TopProperty, y + input_row_2_size / 2);
+                        canvas.Children.Add(textBlock);
                     }
 
                     y += j == 0 ? input_row_2_size + group_margin : input_normal_height + group_margin;
@@ -224,14 +224,14 @@ public partial class LockView : UserControl
                     continue;
                 }
 
-                var button = new TextBlock();
+                var label = new TextBlock();
 
-                button.Text = (DataProvider.OutputLabelDictionary[DataProvider.OutputLockLabels[i]]);
+                label.Text = (DataProvider.OutputLabelDictionary[DataProvider.OutputLockLabels[i]]);
 
-                button.SetValue(Canvas.LeftProperty, x);
-                button.SetValue(Canvas.TopProperty, y);
+                label.SetValue(Canvas.LeftProperty, x);
+                label.SetValue(Canvas.TopProperty, y);
 
-                canvas.Children.Add(button);
+                canvas.Children.Add(label);
 
 
                 for (int j = 0; j < count_1; j++)
@@ -275,15 +275,15 @@ public partial class LockView : UserControl
                     //只渲染第二行
                     if (j != 0)
                     {
-                        var textbolock = new TextBlock();
-                        textbolock.Height = input_normal_height;
-                        textbolock.TextAlignment = TextAlignment.Center;
-                        textbolock.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center;
-                        textbolock.Text = value.ToString();
+                        var textBlock = new TextBlock();
+                        textBlock.Height = input_normal_height;
+                        textBlock.TextAlignment = TextAlignment.Center;
+                        textBlock.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center;
+                        textBlock.Text = value.ToString();
 
-                        textbolock.SetValue(Canvas.LeftProperty, x);
-                        textbolock.SetValue(Canvas.TopProperty, y + input_row_2_size / 2);
-                        canvas.Children.Add(textbolock);
+                        textBlock.SetValue(Canvas.LeftProperty, x);
+                        textBlock.SetValue(Canvas.TopProperty, y + input_row_2_size / 2);
+                        canvas.Children.Add(textBlock);
                     }
                     y += j == 0 ? input_row_2_size + group_margin : input_normal_height + group_margin;
                 }

@@ -721,12 +721,12 @@ public partial class MainView : UserControl
         {
             // 测试 Step 0: 取得选择的测试文档
             Stream stream = await files[0].OpenReadAsync();
-            long streamLenght = stream.Length;
+            long streamLength = stream.Length;
             try
             {
                 using var streamReader = new BinaryReader(stream);
 
-                byte[] bytes = streamReader.ReadBytes((int)streamLenght);
+                byte[] bytes = streamReader.ReadBytes((int)streamLength);
 
                 // Each chunk is 2048 bytes and becomes a payload of len / 2 = 1024 samples.
                 int len = 2048;

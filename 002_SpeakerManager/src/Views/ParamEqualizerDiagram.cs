@@ -632,7 +632,7 @@ public class ParamEqualizerDiagram : DiagramBase
                             // Example: a pointer at 7.8 dB stores 7.8 on the entry but 7 in the
                             // view model, because the cast truncates toward zero; -3.7 becomes -3.
                             // Values outside the range are first clamped to -20 or 15.
-                            var d = (float)GetD(mousePoint.Y);
+                            var d = GetD(mousePoint.Y);
                             CurrentMoveParam.Gain = d > _gainMax ? _gainMax : d < _gainMin ? _gainMin : d;
                             ParamEqItems[CurrentMoveParam.Index].Gain.Value = (int)CurrentMoveParam.Gain;
                         }
@@ -641,7 +641,7 @@ public class ParamEqualizerDiagram : DiagramBase
                         {
                             // Frequency is clamped to 20..20000 Hz and truncated to whole hertz
                             // for the view model.
-                            var m = (float)GetF(mousePoint.X);
+                            var m = GetF(mousePoint.X);
                             CurrentMoveParam.Freq = m > 20000 ? 20000 : m < 20 ? 20 : m;
                             ParamEqItems[CurrentMoveParam.Index].Frequency.Value = (int)CurrentMoveParam.Freq;
                         }
@@ -780,7 +780,7 @@ public class ParamEqualizerDiagram : DiagramBase
             var innerColor = ColorScheme.PointColor;
             if (CurrentMoveParam != null && c.Index == CurrentMoveParam.Index)
             {
-                innerColor = ColorScheme.FoucsPointColor;
+                innerColor = ColorScheme.FocusPointColor;
                 //根据左右Qv Param的显示情况更新显示
                 c.QParam[0].IsShow = CurrentMoveParam.QParam[0].IsShow;
                 c.QParam[1].IsShow = CurrentMoveParam.QParam[1].IsShow;
@@ -872,9 +872,7 @@ public class ParamEqualizerDiagram : DiagramBase
         var log = logMaxQ - logMinQ;
         var logQ = Math.Log2(q);
 
-        var b = width1 + ((logMaxQ - logQ) / log) * (widthQ);
-
-        return b;
+        return width1 + ((logMaxQ - logQ) / log) * (widthQ);
     }
 
     #endregion

@@ -59,14 +59,14 @@ public partial class SettingView : UserControl
                     await MessageContentDialog.ShowMessage(Assets.Resources.GetString("InvalidName"));
                     return;
                 }
-                NetworkDeviceNamePayload  namePaylod = new NetworkDeviceNamePayload();
+                NetworkDeviceNamePayload  namePayload = new NetworkDeviceNamePayload();
                 byte[] tmp = System.Text.Encoding.ASCII.GetBytes(newDeviceName);
                 // Only tmp.Length bytes are written, so the name fills the start of the DeviceName
                 // array.
-                System.Array.Copy(tmp, namePaylod.DeviceName, tmp.Length);
+                System.Array.Copy(tmp, namePayload.DeviceName, tmp.Length);
                 // DeviceInfo.DeviceName is not changed here, so the shown name only changes if the
                 // view model updates it.
-                vm.SendPayLoad(DspControlType.DeviceNameConfigCmd, namePaylod);
+                vm.SendPayLoad(DspControlType.DeviceNameConfigCmd, namePayload);
             }
         }
     }
@@ -87,8 +87,8 @@ public partial class SettingView : UserControl
     /// </summary>
     private async void EditButton1_Click(object sender, RoutedEventArgs e)
     {
-        object? dataContx = DataContext;
-        SettingViewModel? setting = dataContx as SettingViewModel;
+        object? dataContext = DataContext;
+        SettingViewModel? setting = dataContext as SettingViewModel;
         if (setting != null)
         {
             FAContentDialog contentDialog = new FAContentDialog
@@ -111,8 +111,8 @@ public partial class SettingView : UserControl
             {
                 // DataContext is read again after the await, so the payload goes to the view model
                 // that is current when the dialog closes.
-                dataContx = DataContext;
-                SettingViewModel? vm = dataContx as SettingViewModel;
+                dataContext = DataContext;
+                SettingViewModel? vm = dataContext as SettingViewModel;
                 if (vm != null)
                 {
                     string ip = networkDialog.IpAddressTextBox.Text;
@@ -158,8 +158,8 @@ public partial class SettingView : UserControl
     /// </summary>
     private async void EditButton2_Click(object sender, RoutedEventArgs e)
     {
-        object? dataContx = DataContext;
-        SettingViewModel? setting = dataContx as SettingViewModel;
+        object? dataContext = DataContext;
+        SettingViewModel? setting = dataContext as SettingViewModel;
         if (setting != null)
         {
             FAContentDialog contentDialog = new FAContentDialog
@@ -177,8 +177,8 @@ public partial class SettingView : UserControl
             FAContentDialogResult result = await contentDialog.ShowAsync();
             if (result == FAContentDialogResult.Primary)
             {
-                dataContx = DataContext;
-                SettingViewModel? vm = dataContx as SettingViewModel;
+                dataContext = DataContext;
+                SettingViewModel? vm = dataContext as SettingViewModel;
                 if (vm != null)
                 {
                     string ip = networkDialog.IpAddressTextBox.Text;

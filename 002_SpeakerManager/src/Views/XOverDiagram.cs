@@ -360,42 +360,42 @@ public class XOverDiagram : DiagramBase
                 _tickCount = _stopwatchTimer.ElapsedMilliseconds;
                 // The pointer X is held between the pixel for 20000 and the pixel for 0 before it
                 // is converted to a frequency.
-                var num = GetX(20000.0);
-                var num2 = GetX(0.0);
-                var num3 = e.GetPosition(this).X;
-                if (num3 > num)
+                var maxX = GetX(20000.0);
+                var minX = GetX(0.0);
+                var pointerX = e.GetPosition(this).X;
+                if (pointerX > maxX)
                 {
-                    num3 = num;
+                    pointerX = maxX;
                 }
-                else if (num3 < num2)
+                else if (pointerX < minX)
                 {
-                    num3 = num2;
+                    pointerX = minX;
                 }
 
                 // The frequency difference since the last step is added to both cutoffs, so the
                 // pair moves together. For example, moving from X mapping to 1000 to X mapping to
                 // 1100 adds 100 to each.
-                var num4 = GetF(num3) - GetF(_lastMiddleX);
+                var freqDelta = GetF(pointerX) - GetF(_lastMiddleX);
                 XOverModel.HighPass.Frequency.Value =
-                    (float)Math.Clamp(XOverModel.HighPass.Frequency.Value + num4, 20.0, 20000.0);
+                    (float)Math.Clamp(XOverModel.HighPass.Frequency.Value + freqDelta, 20.0, 20000.0);
                 XOverModel.LowPass.Frequency.Value =
-                    (float)Math.Clamp(XOverModel.LowPass.Frequency.Value + num4, 20.0, 20000.0);
+                    (float)Math.Clamp(XOverModel.LowPass.Frequency.Value + freqDelta, 20.0, 20000.0);
 
                 // The clamped X is stored, so the next step measures from where this one ended.
-                _lastMiddleX = num3;
+                _lastMiddleX = pointerX;
                 return;
             }
 
             if (_isHighGainMouseDown)
             {
                 _tickCount = _stopwatchTimer.ElapsedMilliseconds;
-                var num5 = e.GetPosition(this).X;
+                var pointerX = e.GetPosition(this).X;
 
                 // The marker follows the pointer, and the frequency is clamped to 20..20000; a
                 // pointer left of the 20 gridline gives 20.
-                var num6 = GetF(num5);
-                var num7 = num6 > 20000f ? 20000f : num6 < 20f ? 20f : num6;
-                XOverModel.HighPass.Frequency.Value = num7;
+                var freq = GetF(pointerX);
+                var clampedFreq = freq > 20000f ? 20000f : freq < 20f ? 20f : freq;
+                XOverModel.HighPass.Frequency.Value = clampedFreq;
 
                 return;
             }
@@ -403,11 +403,11 @@ public class XOverDiagram : DiagramBase
             if (_isLowGainMouseDown)
             {
                 _tickCount = _stopwatchTimer.ElapsedMilliseconds;
-                var num8 = e.GetPosition(this).X;
+                var pointerX = e.GetPosition(this).X;
 
-                var num9 = GetF(num8);
-                var num10 = num9 > 20000f ? 20000f : num9 < 20f ? 20f : num9;
-                XOverModel.LowPass.Frequency.Value = num10;
+                var freq = GetF(pointerX);
+                var clampedFreq = freq > 20000f ? 20000f : freq < 20f ? 20f : freq;
+                XOverModel.LowPass.Frequency.Value = clampedFreq;
             }
         });
     }
@@ -436,7 +436,7 @@ public class XOverDiagram : DiagramBase
         var xval_high = new double[smpl];
         var yval_high = new double[smpl];
         var yval_Low = new double[smpl];
-        var num = GetF(CoordinateRect.Right) * 2f;
+        var sampleRate = GetF(CoordinateRect.Right) * 2f;
         var q_val = XOverModel.HighPass.Level;
 
         var filter_high = new Filters.FilterT
@@ -444,7 +444,7 @@ public class XOverDiagram : DiagramBase
             q = q_val,
             filter_type = (Filters.FilterType)XOverModel.HighPass.FilterType,
             freq = (int)XOverModel.HighPass.Frequency.Value,
-            fs = (int)num,
+            fs = (int)sampleRate,
             gain = 0.0,
             bandType = Filters.TbqType.BqHighPass,
             smpl = smpl
@@ -463,7 +463,7 @@ public class XOverDiagram : DiagramBase
             q = q_val,
             filter_type = (Filters.FilterType)XOverModel.LowPass.FilterType,
             freq = (int)XOverModel.LowPass.Frequency.Value,
-            fs = (int)num,
+            fs = (int)sampleRate,
             gain = 0.0,
             bandType = Filters.TbqType.BqLowPass,
             smpl = smpl
@@ -486,10 +486,10 @@ public class XOverDiagram : DiagramBase
         for (var k = 0; k < xval_high.Length; k++)
         {
             if (!(xval_high[k] > 0.0)) continue;
-            var num2 = !XOverModel.HighPass.Enable.Value ? 0.0 : yval_high[k];
-            var num3 = !XOverModel.LowPass.Enable.Value ? num2 : num2 + yval_Low[k];
-            num3 = num3 > GainMax ? GainMax : num3 < GainMin ? GainMin : num3;
-            _sumListPoints.Add(new Point(GetX(xval_high[k]), GetY(num3)));
+            var highGain = !XOverModel.HighPass.Enable.Value ? 0.0 : yval_high[k];
+            var sumGain = !XOverModel.LowPass.Enable.Value ? highGain : highGain + yval_Low[k];
+            sumGain = sumGain > GainMax ? GainMax : sumGain < GainMin ? GainMin : sumGain;
+            _sumListPoints.Add(new Point(GetX(xval_high[k]), GetY(sumGain)));
         }
 
         // The markers are created once and reused, so hit rectangles written during drawing
@@ -499,8 +499,8 @@ public class XOverDiagram : DiagramBase
         _lowGain ??= new XOverPointParam();
         // The middle marker sits halfway between the two cutoffs in screen X, converted back to a
         // frequency, and its gain is the mean of the two gains.
-        _middle.Freq = (float)(GetF((GetX(XOverModel.HighPass.Frequency.Value) +
-                                     GetX(XOverModel.LowPass.Frequency.Value)) / 2.0));
+        _middle.Freq = GetF((GetX(XOverModel.HighPass.Frequency.Value) +
+                                     GetX(XOverModel.LowPass.Frequency.Value)) / 2.0);
         _middle.Gain = (XOverModel.HighPass.Gain.Value + XOverModel.LowPass.Gain.Value) / 2.0;
         _highGain.Freq = (float)XOverModel.HighPass.Frequency.Value;
         _highGain.Gain = XOverModel.HighPass.Gain.Value;
@@ -519,30 +519,30 @@ public class XOverDiagram : DiagramBase
     /// </summary>
     private void DrawLowGainPoint(DrawingContext g)
     {
-        var num = new Point(GetX(_lowGain.Freq), GetY(_lowGain.Gain));
-        var num2 = new Rect(num.X - PointWidth / 2.0, num.Y - PointWidth / 2.0, PointWidth, PointWidth);
-        var num3 = new Rect(num.X - PointInnerWidth / 2.0, num.Y - PointInnerWidth / 2.0, PointInnerWidth,
+        var center = new Point(GetX(_lowGain.Freq), GetY(_lowGain.Gain));
+        var outerRect = new Rect(center.X - PointWidth / 2.0, center.Y - PointWidth / 2.0, PointWidth, PointWidth);
+        var innerRect = new Rect(center.X - PointInnerWidth / 2.0, center.Y - PointInnerWidth / 2.0, PointInnerWidth,
             PointInnerWidth);
-        var g2 = new EllipseGeometry(num2);
-        var g3 = new EllipseGeometry(num3);
+        var outerCircle = new EllipseGeometry(outerRect);
+        var innerCircle = new EllipseGeometry(innerRect);
         var fillGeometry = new GeometryGroup
         {
             FillRule = FillRule.EvenOdd,
             Children =
             {
-                g2,
-                g3
+                outerCircle,
+                innerCircle
             }
         };
-        _lowGain.Point = num;
-        _lowGain.RectPoint = new Rect(num.X - PointOuterWidth / 2.0, num.Y - PointOuterWidth / 2.0, PointOuterWidth,
+        _lowGain.Point = center;
+        _lowGain.RectPoint = new Rect(center.X - PointOuterWidth / 2.0, center.Y - PointOuterWidth / 2.0, PointOuterWidth,
             PointOuterWidth);
         var formattedText = GetFormattedText("L", 10.0);
         // The label is centred horizontally and its top is aligned with the top of the inner
         // circle.
-        g.DrawText(formattedText, new Point(num.X - formattedText.Width / 2.0, num.Y - PointInnerWidth / 2.0));
+        g.DrawText(formattedText, new Point(center.X - formattedText.Width / 2.0, center.Y - PointInnerWidth / 2.0));
         var color = ColorScheme.PointColor;
-        if (_isLowGainMouseDown) color = ColorScheme.FoucsPointColor;
+        if (_isLowGainMouseDown) color = ColorScheme.FocusPointColor;
         g.DrawGeometry(new SolidColorBrush(color), new Pen(new SolidColorBrush(ColorScheme.PointPenColor)),
             fillGeometry);
     }
@@ -553,28 +553,28 @@ public class XOverDiagram : DiagramBase
     /// </summary>
     private void DrawHighGainPoint(DrawingContext g)
     {
-        var num = new Point(GetX(_highGain.Freq), GetY(_highGain.Gain));
-        var num2 = new Rect(num.X - PointWidth / 2.0, num.Y - PointWidth / 2.0, PointWidth, PointWidth);
-        var num3 = new Rect(num.X - PointInnerWidth / 2.0, num.Y - PointInnerWidth / 2.0, PointInnerWidth,
+        var center = new Point(GetX(_highGain.Freq), GetY(_highGain.Gain));
+        var outerRect = new Rect(center.X - PointWidth / 2.0, center.Y - PointWidth / 2.0, PointWidth, PointWidth);
+        var innerRect = new Rect(center.X - PointInnerWidth / 2.0, center.Y - PointInnerWidth / 2.0, PointInnerWidth,
             PointInnerWidth);
-        var g2 = new EllipseGeometry(num2);
-        var g3 = new EllipseGeometry(num3);
+        var outerCircle = new EllipseGeometry(outerRect);
+        var innerCircle = new EllipseGeometry(innerRect);
         var fillGeometry = new GeometryGroup
         {
             FillRule = FillRule.EvenOdd,
             Children =
             {
-                g2,
-                g3
+                outerCircle,
+                innerCircle
             }
         };
-        _highGain.Point = num;
-        _highGain.RectPoint = new Rect(num.X - PointOuterWidth / 2.0, num.Y - PointOuterWidth / 2.0, PointOuterWidth,
+        _highGain.Point = center;
+        _highGain.RectPoint = new Rect(center.X - PointOuterWidth / 2.0, center.Y - PointOuterWidth / 2.0, PointOuterWidth,
             PointOuterWidth);
         var formattedText = GetFormattedText("H", 10.0);
-        g.DrawText(formattedText, new Point(num.X - formattedText.Width / 2.0, num.Y - PointInnerWidth / 2.0));
+        g.DrawText(formattedText, new Point(center.X - formattedText.Width / 2.0, center.Y - PointInnerWidth / 2.0));
         var color = ColorScheme.PointColor;
-        if (_isHighGainMouseDown) color = ColorScheme.FoucsPointColor;
+        if (_isHighGainMouseDown) color = ColorScheme.FocusPointColor;
         g.DrawGeometry(new SolidColorBrush(color), new Pen(new SolidColorBrush(ColorScheme.PointPenColor)),
             fillGeometry);
     }
