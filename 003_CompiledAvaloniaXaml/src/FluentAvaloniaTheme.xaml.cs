@@ -5,7 +5,7 @@ namespace CompiledAvaloniaXaml
     {
         partial class CheckmarkIconClosure
         {
-            public static object Build_359(global::System.IServiceProvider ctx)
+            public static object BuildNavigationBackButtonTheme(global::System.IServiceProvider ctx)
             {
             var __context = CreateContext(ctx);
             var __root = new global::Avalonia.Styling.ControlTheme();

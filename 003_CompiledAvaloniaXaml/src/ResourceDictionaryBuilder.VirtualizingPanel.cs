@@ -16,10 +16,10 @@ namespace CompiledAvaloniaXaml
                 // The panel is stored as the context's intermediate root before initialisation, so
                 // services resolved through the context can reach it.
                 ctx.IntermediateRoot = new global::Avalonia.Controls.VirtualizingStackPanel();
-                var rootd = ctx.IntermediateRoot;
-                ((global::System.ComponentModel.ISupportInitialize)(rootd)).BeginInit();
-                ((global::System.ComponentModel.ISupportInitialize)(rootd)).EndInit();
-                return rootd;
+                var panel = ctx.IntermediateRoot;
+                ((global::System.ComponentModel.ISupportInitialize)(panel)).BeginInit();
+                ((global::System.ComponentModel.ISupportInitialize)(panel)).EndInit();
+                return panel;
             }
         }
     }

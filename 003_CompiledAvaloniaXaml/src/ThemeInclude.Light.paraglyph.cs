@@ -23,7 +23,7 @@ namespace CompiledAvaloniaXaml
                 // The target property must be set before ProvideValue so the static resource
                 // lookup knows what it is resolving for, and cleared right after so it does not
                 // leak into later lookups.
-                __ctx_8_1.ProvideTargetProperty = XamlIlHelpers.zl();
+                __ctx_8_1.ProvideTargetProperty = XamlIlHelpers.ControlThemeBasedOnProperty();
                 var __avares_4 = __avares_5.ProvideValue((global::System.IServiceProvider)__ctx_10_6);
                 __ctx_8_1.ProvideTargetProperty = null;
                 // The cast throws if the "ExpanderToggleButtonTheme" resource is not a
@@ -43,7 +43,7 @@ namespace CompiledAvaloniaXaml
                 var __ctx_12_10 = __avares_9;
                 var __avares_11 = new global::Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"ExpanderChevronRightGlyph");
                 var __ctx_13_12 = __ctx_8_1;
-                __ctx_8_1.ProvideTargetProperty = XamlIlHelpers.zg();
+                __ctx_8_1.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var __avares_10 = __avares_11.ProvideValue((global::System.IServiceProvider)__ctx_13_12);
                 __ctx_8_1.ProvideTargetProperty = null;
                 __ctx_12_10.Value = __avares_10;

@@ -25,7 +25,7 @@ namespace CompiledAvaloniaXaml
             var ctx = CreateContext(parent);
             ctx.PushParent(dictionary);
             Deferred Of(Func<IServiceProvider, object> build) => new(XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<object>(build, ctx));
-            dictionary.AddDeferred("NavigationBackButtonTheme", Of(CheckmarkIconClosure.Build_359));
+            dictionary.AddDeferred("NavigationBackButtonTheme", Of(CheckmarkIconClosure.BuildNavigationBackButtonTheme));
             dictionary.AddDeferred("ExpanderToggleTheme", Of(ToggleButtonThemeBuilder.BuildExpanderToggleTheme));
             dictionary.AddNotSharedDeferred("CheckmarkIcon", Of(CheckmarkIconClosure.BuildCheckmarkIcon));
             dictionary["VirtualizingStackPanel"] = new ItemsPanelTemplate { Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(VirtualizingPanelBuilder.BuildVirtualizingStackPanel, ctx) };
@@ -60,7 +60,7 @@ namespace CompiledAvaloniaXaml
     internal static class XamlIlHelpers
     {
         // The target properties of ThemeInclude's two StaticResource lookups.
-        public static IPropertyInfo zl() => new ReflectionClrPropertyInfo(typeof(ControlTheme).GetProperty(nameof(ControlTheme.BasedOn))!);
-        public static IPropertyInfo zg() => new ReflectionClrPropertyInfo(typeof(Setter).GetProperty(nameof(Setter.Value))!);
+        public static IPropertyInfo ControlThemeBasedOnProperty() => new ReflectionClrPropertyInfo(typeof(ControlTheme).GetProperty(nameof(ControlTheme.BasedOn))!);
+        public static IPropertyInfo SetterValueProperty() => new ReflectionClrPropertyInfo(typeof(Setter).GetProperty(nameof(Setter.Value))!);
     }
 }
