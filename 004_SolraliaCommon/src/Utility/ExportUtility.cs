@@ -42,9 +42,7 @@ namespace Solralia.Common.Utility
 
             sl.SaveAs(memoryStream);
             memoryStream.Position = 0;
-            var reportBytes = memoryStream.ToArray();
-
-            return reportBytes;
+            return memoryStream.ToArray();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Solralia.Common.Utility
             // pattern is anchored, so the whole string must match, and colon separators do not
             // match.
             var macRegex = new Regex(@"^(([0-9A-Fa-f]{2}[-]){5}[0-9A-Fa-f]{2})$|^(([0-9A-Fa-f]{4}\.){2}[0-9A-Fa-f]{4})$");
-            return macRegex.IsMatch(macAddress.ToString());
+            return macRegex.IsMatch(macAddress);
         }
         /// <summary>
         /// Validates the respective model
