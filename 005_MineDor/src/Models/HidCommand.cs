@@ -39,7 +39,7 @@ public class HidCommand
         command[1] = 0x5A;
         command[2] = 0x70;
         command[3] = CommandId;
-        command[4] = (byte)LengthByte1;
+        command[4] = LengthByte1;
         command[5] = 0x00;
 
         for (int i = 0; i < data.Length; i++)

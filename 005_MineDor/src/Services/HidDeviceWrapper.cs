@@ -817,8 +817,7 @@ namespace MineDor.Services
                 sum += buffer[i];
             }
 
-            byte checksum = (byte)(0x100 - (sum & 0xFF));
-            return checksum;
+            return (byte)(0x100 - (sum & 0xFF));
 
         }
 

@@ -838,7 +838,7 @@ namespace MineDor.Services
                               Math.Abs(newSmoothed.B - prev.B);
 
             // Skip LED update only if color change is insignificant
-            if (colorChange < 2 && colorChange < 20)
+            if (colorChange < Deadband && colorChange < 20)
             {
                 // Change is measured against the stored unquantized colour, and that stored colour
                 // is left as it is here. Slow drifts of under 2 per frame therefore add up until

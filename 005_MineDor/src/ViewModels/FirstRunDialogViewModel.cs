@@ -191,10 +191,10 @@ namespace MineDor.ViewModels
             try
             {
                 var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                var kcPath = Path.Combine(appData, "MineDor");
-                if (!Directory.Exists(kcPath)) Directory.CreateDirectory(kcPath);
+                var appFolderPath = Path.Combine(appData, "MineDor");
+                if (!Directory.Exists(appFolderPath)) Directory.CreateDirectory(appFolderPath);
 
-                var flagPath = Path.Combine(kcPath, "DoNotLaunch.flag");
+                var flagPath = Path.Combine(appFolderPath, "DoNotLaunch.flag");
                 // The content is the UTC time of the choice in round-trip ("O") format; existence
                 // of the file is what records the opt-out.
                 File.WriteAllText(flagPath, DateTime.UtcNow.ToString("O"));

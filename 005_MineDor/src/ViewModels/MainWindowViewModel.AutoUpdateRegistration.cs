@@ -258,10 +258,10 @@ namespace MineDor.ViewModels
 
                 var request = new DeviceRegistrationRequest
                 {
-                    UserId = -1,  // -1 for anonymous registration (no authenticated user)
-                    ProductId = 41,  // 41 for MineDor
+                    UserId = ANONYMOUS_USER_ID,  // -1 for anonymous registration (no authenticated user)
+                    ProductId = MineDor.Data.Constants.PRODUCT_ID_PROMEDIALUMINA,  // 41 for MineDor
                     MacAddress = macAddress,
-                    RegisteredOnDeviceOsId = 3,  // 3 for Windows
+                    RegisteredOnDeviceOsId = MineDor.Data.Constants.OPERATINGSYSTEM_ID_WINDOWS,  // 3 for Windows
                     SerialNumber = fullSerialNumber,  // Concatenated serial number from HID strings
                     LastDetectedPrimaryFirmwareVersion = CurrentDevice.FirmwareVersion ?? "00.00.00",  // Use actual firmware version
                     LastCheckedForFirmwareUpdates = DateTimeOffset.Now

@@ -353,7 +353,7 @@ public partial class MainWindowViewModel
                 App.LoggingService?.LogInfo("[MainWindowViewModel] Boot loop recovery: No existing firmware file found, downloading latest firmware from server");
                 
                 // Get latest firmware information for the product from the server
-                FirmwareUpdateResponseDto? firmwareUpdateResponseDto = await SolraliaApiService.GetLatestFirmwareUpdateByProduct(41);
+                FirmwareUpdateResponseDto? firmwareUpdateResponseDto = await SolraliaApiService.GetLatestFirmwareUpdateByProduct(MineDor.Data.Constants.PRODUCT_ID_PROMEDIALUMINA);
                 
                 if (firmwareUpdateResponseDto is null)
                 {
@@ -578,11 +578,11 @@ public partial class MainWindowViewModel
 
     /// <summary>Aurora's cool (true) or warm (false) colour pair, as UpdateToggleStatesFromDeviceState reads them back.</summary>
     [RelayCommand]
-    private Task<bool> ApplyAuroraCoolWarmValues(bool poMode)
+    private Task<bool> ApplyAuroraCoolWarmValues(bool isCool)
     {
-        UserPreferences.AuroraCoolWarmToggle = poMode;
+        UserPreferences.AuroraCoolWarmToggle = isCool;
         SettingsManager.Save(UserPreferences);
-        var sent = CurrentDevice?.WriteReport(Commands.CustomRGB, poMode
+        var sent = CurrentDevice?.WriteReport(Commands.CustomRGB, isCool
             ? [0x00, 0x00, 0xFF, 0x00, 0xFF, 0xFF]
             : [0xFF, 0x00, 0x00, 0xFF, 0x7F, 0x00]) ?? false;
         return Task.FromResult(sent);

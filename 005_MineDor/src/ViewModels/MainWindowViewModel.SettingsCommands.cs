@@ -50,10 +50,10 @@ public partial class MainWindowViewModel : ViewModelBase
 
 
     [RelayCommand]
-    private async Task<bool> ApplyAuroraCoolWarmValues(bool poMode)
+    private async Task<bool> ApplyAuroraCoolWarmValues(bool isCool)
     {
         // Delegate to the Aurora plugin
-        return await AuroraPlugin.ApplyAuroraCoolWarmValues(poMode);
+        return await AuroraPlugin.ApplyAuroraCoolWarmValues(isCool);
     }
 
     

@@ -629,7 +629,7 @@ public partial class MainWindowViewModel : ViewModelBase
 			
 			// This asks for the latest firmware for the product identifier passed here. A null
 			// result ends the resume without touching the device.
-			var firmwareInfo = await SolraliaApiService.GetLatestFirmwareUpdateByProduct(41);
+			var firmwareInfo = await SolraliaApiService.GetLatestFirmwareUpdateByProduct(MineDor.Data.Constants.PRODUCT_ID_PROMEDIALUMINA);
 			
 			if (firmwareInfo == null)
 			{
