@@ -3,7 +3,7 @@
 // %APPDATA%\MineDor on Windows), encrypted by the app's own SecureAppSettings/SecureConfigService; an
 // optional third argument is the app update feed (App_UpdateUrl). Not AOT: the app's JSON takes reflection.
 //   dotnet run stubs/minedor-secure-config.cs -- http://127.0.0.1:5077/api/ local-key [feed]
-#:project ../005_MineDor/MineDor.csproj
+#:project ../MineDor/MineDor.csproj
 #:property PublishAot=false
 
 MineDor.Services.SecureAppSettings.UpdateSecureConfiguration(apiKey: args[1], apiUrl: args[0]);

@@ -1,4 +1,4 @@
-// Example of 004_SolraliaCommon's jobs as a library. The S3 part talks to the endpoint that
+// Example of Solralia.Common's jobs as a library. The S3 part talks to the endpoint that
 // AWS_ENDPOINT_URL_S3 names (moto_server on 127.0.0.1, see README).
 using Amazon;
 using Amazon.Runtime;
