@@ -88,14 +88,10 @@ namespace MineDor.Views
 
             // The picture and name are fixed, so every tile shows the same product whatever device
             // it is bound to.
-            Bitmap heroBitmap;
-            using (var heroStream = AssetLoader.Open(new Uri("avares://MineDor/Assets/Images/Hero/promedia_lumina_hero.png")))
-            {
-                heroBitmap = new Bitmap(heroStream);
-            }
+            using var heroStream = AssetLoader.Open(new Uri("avares://MineDor/Assets/Images/Hero/promedia_lumina_hero.png"));
             var heroImage = new Image
             {
-                Source = heroBitmap
+                Source = new Bitmap(heroStream)
             };
             contentGrid.Children.Add(heroImage);
 
