@@ -37,9 +37,9 @@ public partial class SettingGroupDialog : UserControl
     {
         if (DataContext is MainViewModel mainViewModel)
         {
-            // The group's first member decides whether input or output channels are listed, so the
-            // group must hold at least one channel or this index throws.
-            ChannelViewModelType type = mainViewModel.CurrentGroupViewModel.ControlChannels[0].ChannelViewModel.ChannelViewModelType;
+            // The group's own channel model decides whether input or output channels are listed,
+            // so a group whose members were all removed still opens.
+            ChannelViewModelType type = mainViewModel.CurrentGroupViewModel.ChannelViewModel.ChannelViewModelType;
             groupNameTextBox.Text = mainViewModel.CurrentGroupViewModel.GroupName;
             foreach (DeviceViewModel deviceViewModel in mainViewModel.DeviceViewModelCollection)
             {
@@ -80,7 +80,7 @@ public partial class SettingGroupDialog : UserControl
         if (DataContext is MainViewModel mainViewModel)
         {
             GroupViewModel groupViewModel = mainViewModel.CurrentGroupViewModel;
-            ChannelViewModelType type = mainViewModel.CurrentGroupViewModel.ControlChannels[0].ChannelViewModel.ChannelViewModelType;
+            ChannelViewModelType type = mainViewModel.CurrentGroupViewModel.ChannelViewModel.ChannelViewModelType;
 
             // One list is reused, first for members to remove and after Clear for members to add;
             // collecting first avoids changing ControlChannels while it is enumerated.

@@ -267,7 +267,8 @@ public class DeviceTests
         var bands = source.PeqViewModel.SectionCollection.Take(6).ToList();
         source.Gain.Value = -9;
         bands.ForEach(b => (b.Frequency.Value, b.Gain.Value) = (100 + b.Id * 50, -2));
-        Until(() => Held(device, dvm, source.PeqViewModel.SectionCollection[5].Gain) == -20);
+        var edited = bands.SelectMany(b => new IDSPParameter[] { b.Frequency, b.Gain }).Append(source.Gain).ToList();
+        Until(() => edited.All(p => Held(device, dvm, p) == Convert.ToInt32(p.DSPValue)));
 
         var page = Page();
         page.GotoInputView(0);

@@ -118,6 +118,14 @@ public class PresetDeviceTests
         Assert.Equal(3, held[0]);
         Assert.Equal(bytes[1..], held[1..]);
 
+        // A chunk past the end of its file ends that transfer only.
+        var refused = false;
+        dvm.DataService.OnFlashPresetSceneFilePayloadGet += (s, e) => refused = true;
+        var stray = DataConverter.ToBytes(new DataPacket(DspControlType.PresetSceneFilePayloadCmd, new FileTransferParamPayload(10, 20, new byte[5])));
+        dvm.DataService.AddNetDataToList(null, ref stray);
+        Until(() => refused);
+        Dispatcher.UIThread.RunJobs();
+
         // Export: the device's chunks are put together and written to the chosen file.
         var written = new MemoryStream();
         dvm.ExportFileOpener = () => Task.FromResult<Stream>(written);

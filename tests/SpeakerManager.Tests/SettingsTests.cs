@@ -166,6 +166,21 @@ public class SettingsTests
         foreach (var member in new[] { a.InputViewModelCollection[0], a.InputViewModelCollection[1], b.InputViewModelCollection[0] })
             Assert.Equal((-10, 4.5), (member.Gain.Value, member.PeqViewModel.SectionCollection[2].Gain.Value));
         Assert.Equal(0, b.InputViewModelCollection[1].Gain.Value);
+
+        // A group whose members were all unticked opens again, and a channel ticked then joins it.
+        main.CurrentGroupViewModel = group;
+        foreach (var member in group.ControlChannels)
+            member.ChannelViewModel.IsGroupSelected = false;
+        new SettingGroupDialog { DataContext = main }.ModifyGroup();
+        Assert.Empty(group.ControlChannels);
+        var again = new SettingGroupDialog { DataContext = main };
+        var window = new Window { Content = again };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        b.InputViewModelCollection[1].IsGroupSelected = true;
+        again.ModifyGroup();
+        window.Close();
+        Assert.Same(b.InputViewModelCollection[1], Assert.Single(group.ControlChannels).ChannelViewModel);
     }
 
     [AvaloniaFact]
@@ -181,6 +196,15 @@ public class SettingsTests
         // The stand-in's 1 kHz tone is the peak of a drawn spectrum (the first ones may still hold the previous test's stream).
         Until(() => diagram.SpectrumParams?.Count > 0 && diagram.SpectrumParams.MaxBy(r => r.Amplitude)!.Frequency is > 990 and < 1010);
         Assert.True(diagram.IsDrawSpectrum);
+    }
+
+    [Fact]
+    public void AfterALostAudioPacketTheLaterSamplesStayInTheirTimeSlots()
+    {
+        var buffer = new CircularBuffer<int>(8);
+        foreach (var t in new uint[] { 0, 2, 6, 8, 10 })   // the packet at 4 is lost
+            buffer.Write([(int)t, (int)t + 1], t, 1);
+        Assert.Equal([8, 9, 10, 11, 0, 0, 6, 7], buffer.Buffer);
     }
 
     private static bool LogsIn(Device device, string password)

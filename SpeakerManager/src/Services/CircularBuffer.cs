@@ -90,11 +90,10 @@ public class CircularBuffer<T>
             }
             
             // 开始时间赋值
-            if (WriteIndex == 0)
+            if (TotalWriteCount == 0)
             {
-                // WriteIndex is 0 at start, after a reset, or whenever the running write count
-                // reaches a multiple of Capacity. In each case the incoming timestamp becomes slot
-                // 0.
+                // Nothing is written at start or after a reset, so the incoming timestamp becomes
+                // slot 0. Later the wrap below moves the start timestamp on with the slots.
                 AlgorithmTypeIndex = algorithmTypeIndex;
                 StartTimeStamp = timeStamp;
             }

@@ -852,7 +852,7 @@ namespace SpeakerManager.Services {
             public DeviceLoginPayload(string username, string password) {
                 //username
                 Username =  new byte[16];
-                byte[] temp = Encoding.ASCII.GetBytes("user");
+                byte[] temp = Encoding.ASCII.GetBytes(username);
                 Array.Copy(temp, Username, temp.Length);
                 //password
                 Password = new byte[7];

@@ -277,15 +277,17 @@ namespace SpeakerManager.Services
                 {
                     while (_dspParameterSendQueue.Count > 0)
                     {
+                        var pending = parameter;
                         while (!_dspParameterSendQueue.TryDequeue(out parameter))
                         {
                             Thread.Sleep(1);
                         }
 
-                        if (lastParameter != null && lastParameter.DspControlItem != parameter.DspControlItem)
+                        // A run of one parameter is sent once, at its end; the value is read when sent.
+                        if (pending != parameter)
                         {
-                            SendDSPParameters(parameter);
-                            lastParameter = parameter;
+                            SendDSPParameters(pending);
+                            lastParameter = pending;
                         }
                     }
                     var end = DateTime.Now;
@@ -326,6 +328,12 @@ namespace SpeakerManager.Services
 
                 // 将数据包添加到队列
                 AddNetDataToList(_remote, ref recvBuff);
+            }
+            catch (SocketException e)
+            {
+                // A reply refused by an unreachable host ends only this receive; listening goes on.
+                Console.WriteLine(e);
+                _client.BeginReceive(ReceiveCallback, null);
             }
             catch (Exception e)
             {
@@ -611,6 +619,7 @@ namespace SpeakerManager.Services
                         || (long)payload.FilePosition + payload.FileData.Length > PresetFileTransmissionDataService.TempBytes.Length;
                     if (chunkOutOfRange || (PresetFileTransmissionDataService.ReceivedSize + payload.FileData.Length) > payload.FileSize)
                     {
+                        PresetFileTransmissionDataService.ClearTempBytes();
                         OnFlashPresetSceneFilePayloadGet?.Invoke(this, new AudioDataEventArgs(uid, DSPParamGetResult.Error));
                         OnPresetSceneFilePayloadGetStatusRes?.Invoke(this, new AudioDataEventArgs(uid, DSPParamGetResult.End));
                     }

@@ -735,7 +735,7 @@ public partial class MainView : UserControl
 
                 MainViewModel? mainViewModel = this.DataContext as MainViewModel;
 
-                if (mainViewModel is not null)
+                if (mainViewModel is not null && mainViewModel.CurrentDeviceViewModel is not null)
                 {
                     await Task.Run(()=> {
                         // Only full chunks that end strictly before the end of the file are sent.
