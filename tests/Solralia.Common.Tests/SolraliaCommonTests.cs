@@ -2,9 +2,11 @@ using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
 using ClosedXML.Excel;
+using System.ComponentModel.DataAnnotations;
 using Solralia.Common.Helpers;
 using Solralia.Common.Models.Api;
 using Solralia.Common.Models.DTO.v2;
+using Solralia.Common.Models.RequestAndResponse;
 using Solralia.Common.Models.RequestAndResponse.v2.Requests;
 using Solralia.Common.Utility;
 
@@ -53,6 +55,12 @@ public class SolraliaCommonTests
         Assert.True(new UserEmailParameter { Email = "\"someone@example.com\"" }.IsValid());
         Assert.False(new UserEmailParameter { Email = "someone@example.com" }.IsValid());
         Assert.True(new CreateUserRequest { Auth0UserId = "a", FirstName = "F", LastName = "L", Email = "some+one@example.museum" }.IsValid());
+
+        // A release form's minimum app versions are labelled by the platform they hold.
+        var release = new FirmwareUpdateRequestModel { MinAndroidVersion = null! };
+        var errors = new List<ValidationResult>();
+        Validator.TryValidateObject(release, new ValidationContext(release), errors, true);
+        Assert.Contains("Android", errors.Single(e => e.MemberNames.Contains(nameof(release.MinAndroidVersion))).ErrorMessage);
     }
 
     [Fact]

@@ -20,18 +20,17 @@ namespace Solralia.Common.Utility
             var uploadRequest = new TransferUtilityUploadRequest();
 
             // A null or empty sub directory uploads to the bucket root. Otherwise the sub
-            // directory is joined to the bucket name with a slash.
+            // directory is joined to the file name with a slash, as the key's prefix.
+            uploadRequest.BucketName = bucketName;
             if (string.IsNullOrEmpty(subDirectoryInBucket))
             {
-                uploadRequest.BucketName = bucketName;
+                uploadRequest.Key = fileNameInS3;
             }
             else
             {
-                uploadRequest.BucketName = bucketName + "/" + subDirectoryInBucket;
+                uploadRequest.Key = subDirectoryInBucket + "/" + fileNameInS3;
             }
 
-            // The key is the file name only, and the sub directory travels in the bucket name.
-            uploadRequest.Key = fileNameInS3;
             uploadRequest.InputStream = inputStream;
 
             await fileTransferUtility.UploadAsync(uploadRequest);
@@ -52,16 +51,16 @@ namespace Solralia.Common.Utility
 
             var uploadRequest = new TransferUtilityUploadRequest();
 
+            uploadRequest.BucketName = bucketName;
             if (string.IsNullOrEmpty(subDirectoryInBucket))
             {
-                uploadRequest.BucketName = bucketName;
+                uploadRequest.Key = fileNameInS3;
             }
             else
             {
-                uploadRequest.BucketName = bucketName + "/" + subDirectoryInBucket;
+                uploadRequest.Key = subDirectoryInBucket + "/" + fileNameInS3;
             }
 
-            uploadRequest.Key = fileNameInS3;
             uploadRequest.FilePath = localFilePath;
 
             await fileTransferUtility.UploadAsync(uploadRequest);

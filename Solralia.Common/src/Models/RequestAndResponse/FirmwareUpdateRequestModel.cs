@@ -68,15 +68,11 @@ namespace Solralia.Common.Models.RequestAndResponse
         [Required]
         public DateTimeOffset ExpirationDate { get; set; } = DateTimeOffset.Now.AddYears(3);
 
-        /// <summary>
-        /// The display name says iOS but the property holds the Android minimum. The next field is
-        /// swapped in the same way.
-        /// </summary>
-        [Display(Name = "Minimum iOS App Version Required")]
+        [Display(Name = "Minimum Android App Version Required")]
         [Required]
         public string MinAndroidVersion { get; set; } = "1.0";
 
-        [Display(Name = "Minimum Android App Version Required")]
+        [Display(Name = "Minimum iOS App Version Required")]
         [Required]
         public string MiniOSVersion { get; set; } = "1.0";
 
