@@ -10,6 +10,7 @@ using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
 using MineDor.Controls;
 using MineDor.Data;
+using MineDor.Enums;
 using MineDor.Models;
 using MineDor.Services;
 using MineDor.ViewModels;
@@ -129,6 +130,9 @@ public sealed class DeviceTests : IDisposable
         Assert.Equal("Aurora", vm.SelectedLightModeItem?.Key);
         Wait(300);
         lock (received) Assert.DoesNotContain(received, l => l.StartsWith("command 0x0F")); // the LED level is shown, not sent back
+
+        Speaker.Set(Speaker.Fields["light"], (byte)LightMode.DynamicLighting);
+        WaitFor(() => vm.IsDynamicLightingEnabled && vm.SelectedLightModeIndex == 6);
     }
 
     [AvaloniaFact]
@@ -254,6 +258,7 @@ public sealed class DeviceTests : IDisposable
         await vm.SetAutoStandbyTimerCommand.ExecuteAsync(300);
         Assert.Equal(new byte[] { 0x2C, 0x01 }, State(49, 2));
         WaitFor(() => vm.SelectedAutoStandbyItem?.Key == "5 Minutes");
+        Assert.Equal(State(48), vm.CurrentDevice!.AutoStandbyTimer);
 
         await vm.UIToneToggleCommand.ExecuteAsync(false);
         Assert.Equal(0, State(52));

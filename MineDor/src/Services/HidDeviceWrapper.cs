@@ -343,9 +343,9 @@ namespace MineDor.Services
             PowerModeAutoStandby = buffer[45];
             PowerState = buffer[46];
             OperatingMode = buffer[47];
-            // Bytes 49–50 are read as one little-endian 16-bit value. For example, 0x2C 0x01 gives
-            // 300.
-            AutoStandbyTimer = BitConverter.ToUInt16(buffer, 48);
+            // Byte 48 is the timer. Bytes 49–50 are read as one little-endian 16-bit value. For
+            // example, 0x2C 0x01 gives 300.
+            AutoStandbyTimer = buffer[48];
             AutoStandbyTimeout = BitConverter.ToUInt16(buffer, 49);
             LedLevel = buffer[51];
             UITones = buffer[52] == 1;

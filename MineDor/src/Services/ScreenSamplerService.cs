@@ -109,9 +109,9 @@ namespace MineDor.Services
         public double _smoothingFactor = 50.0;
         public double _vibrancy = 100.0;
 
-        // Resource optimization: Pool and reuse objects
-        private readonly Dictionary<string, ColorResult> _prevSmoothed8Bit = new();
-        private readonly Dictionary<string, Queue<ColorResult>> _smoothingHistory = new();
+        // Resource optimization: Pool and reuse objects. Both zones' threads write these at once.
+        private readonly ConcurrentDictionary<string, ColorResult> _prevSmoothed8Bit = new();
+        private readonly ConcurrentDictionary<string, Queue<ColorResult>> _smoothingHistory = new();
 
         private const int Deadband = 2;
 
@@ -539,7 +539,7 @@ namespace MineDor.Services
                 if (!OperatingSystem.IsWindows())
                 {
                     using var zone = CaptureZoneStandIn(x, y);
-                    return zone == null ? new ColorResult(0, 0, 0) : ExtractSubZoneColor(zone, 0, 0, _sampleWidth, _sampleHeight);
+                    return zone == null ? new ColorResult(0, 0, 0) : ExtractSubZoneColor(zone, 0, 0, zone.Width, zone.Bgr!.Length / 3 / zone.Width);
                 }
 
                 // Try BitBlt API first
@@ -719,17 +719,17 @@ namespace MineDor.Services
                 int stride = data.Stride;
 
                 // Validate bitmap data
-                if (stride <= 0 || stride > _sampleWidth * 4)
+                if (stride <= 0 || stride > data.Width * 4)
                 {
                     Console.WriteLine($"[ScreenSampler] Invalid stride detected: {stride}, skipping pixel processing");
                     return new ColorResult(0, 0, 0);
                 }
 
                 // Sample every 3rd pixel for performance
-                for (int y = 0; y < _sampleHeight; y += 3)
+                for (int y = 0; y < data.Height; y += 3)
                 {
                     byte* row = ptr + (y * stride);
-                    for (int x = 0; x < _sampleWidth; x += 3)
+                    for (int x = 0; x < data.Width; x += 3)
                     {
                         byte* pixel = row + (x * 3);
                         totalB += pixel[0];

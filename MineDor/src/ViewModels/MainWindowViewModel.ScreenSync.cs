@@ -146,6 +146,7 @@ using System.Threading.Tasks;
                  // Off maps to the default branch above, so PrimaryColorVisible becomes true for
                  // it as well; only LightsOn and BrightnessEnabled tell Off apart.
                  LightsOn = mode != LightMode.Off; // Turn off lighting if mode is Off
+                 IsDynamicLightingEnabled = mode is LightMode.DynamicLighting or LightMode.DynamicLightingFB;
                  
                  // Update the LightMode dropdown to reflect the device's current light mode
                  if (mode != LightMode.Off) // Don't update for Off mode as it's not in the dropdown
@@ -313,9 +314,7 @@ using System.Threading.Tasks;
                  // Initialize or update the ObservableCollection
                  if (CurrentPeqValues == null)
                  {
-                     // On the first update the collection is created empty and this update's bands
-                     // are not added; the next EqBands event fills it.
-                     CurrentPeqValues = new ObservableCollection<EQBand>();
+                     CurrentPeqValues = new ObservableCollection<EQBand>(v);
                  }
                  else
                  {

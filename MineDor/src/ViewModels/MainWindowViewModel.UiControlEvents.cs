@@ -305,10 +305,10 @@ public partial class MainWindowViewModel : ViewModelBase
     [RelayCommand]
     private void ToggleMute()
     {
-        // Mute has three states. If already muted, mute is sent again and the volume stays at 0.
-        // If unmuted with a non-zero volume, that volume is stored and then zeroed. Otherwise the
-        // stored volume is restored and mute is cleared.
-        if (IsMutualMute)
+        // Mute has three states. If muted but the volume was raised, mute is sent again and the
+        // volume goes back to 0. If unmuted with a non-zero volume, that volume is stored and then
+        // zeroed. Otherwise the stored volume is restored and mute is cleared.
+        if (IsMutualMute && MasterVolume != 0)
         {
             SoundService.SetMute(true);
             MasterVolume = 0;
