@@ -277,17 +277,16 @@ namespace SpeakerManager.Services
                 {
                     while (_dspParameterSendQueue.Count > 0)
                     {
-                        var pending = parameter;
+                        lastParameter = parameter;
                         while (!_dspParameterSendQueue.TryDequeue(out parameter))
                         {
                             Thread.Sleep(1);
                         }
 
                         // A run of one parameter is sent once, at its end; the value is read when sent.
-                        if (pending != parameter)
+                        if (lastParameter != parameter)
                         {
-                            SendDSPParameters(pending);
-                            lastParameter = pending;
+                            SendDSPParameters(lastParameter);
                         }
                     }
                     var end = DateTime.Now;
