@@ -131,13 +131,21 @@ public sealed class SettingsTests : IDisposable
         // As the app's Initialize leaves a connected speaker.
         vm.CurrentDevice = new HidDeviceWrapper(device) { DevicePreferences = new MineDor.Models.DevicePreferences() };
 
+        // The write counts reach the view model on the UI thread.
+        var offUiThread = false;
+        vm.PropertyChanged += (_, e) => offUiThread |= e.PropertyName == nameof(vm.HidSuccessCount) && !Dispatcher.UIThread.CheckAccess();
+
         // Quality: six sub-zones a side, slots 1,2,3 are the left zone's top row.
         vm.SelectedPerformanceMode = PerformanceMode.Quality;
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
-        WaitFor(() => device.LastScreenFrame() != null);
+        WaitFor(() => device.LastScreenFrame() != null && vm.HidSuccessCount > 1);
         var slots = device.LastScreenFrame()!;
         Assert.Equal([Green, Green, Green], slots[..3]);
         Assert.All(slots[6..], s => Assert.Equal(Blue, s));
+
+        // A new base rate moves the sampler that runs at the old one.
+        vm.ScreenSamplerService!.UpdateBasePollingRate(50);
+        Assert.Equal(50, vm.ScreenSamplerService.CurrentPollingRate);
 
         // Stopping falls back to Static, with the sampler gone.
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
@@ -171,6 +179,7 @@ public sealed class SettingsTests : IDisposable
         WaitFor(() => device.LastScreenFrame() != null);
         Assert.All(device.LastScreenFrame()![6..], s => Assert.NotEqual(Blue, s)); // washed out
         await vm.StartScreenPollingCommand.ExecuteAsync(null);
+        Assert.False(offUiThread);
     }
 
     // --- PC volume ---

@@ -1191,12 +1191,13 @@ namespace MineDor.Services
         {
             lock (_pollingRateLock)
             {
+                bool atMinimum = _currentPollingRate == _minPollingRate;
                 _basePollingRate = newBaseRate;
                 _minPollingRate = newBaseRate;
                 _maxPollingRate = Math.Max(newBaseRate * 4, 200); // Max 4x base rate or 200ms
 
                 // Adjust current rate if it's currently at minimum
-                if (_currentPollingRate == _minPollingRate)
+                if (atMinimum)
                 {
                     _currentPollingRate = newBaseRate;
                     UpdatePollingTimer();

@@ -606,7 +606,7 @@ using System.Threading.Tasks;
                 CurrentDevice.WriteReport(Commands.CustomLightingMode, buffer);
                 
                 // Only update UI on successful write
-                UpdateScreenSyncPollingRateUI();
+                Avalonia.Threading.Dispatcher.UIThread.Post(UpdateScreenSyncPollingRateUI);
                 App.LoggingService.LogInfo($"Screen React: Updated colors - TL:{topLeft} BL:{bottomLeft} TR:{topRight} BR:{bottomRight}");
             }
          });
@@ -650,7 +650,7 @@ using System.Threading.Tasks;
                 CurrentDevice.WriteReport(Commands.CustomLightingMode, buffer);
                 
                 // Only update UI on successful write
-                UpdateScreenSyncPollingRateUI();
+                Avalonia.Threading.Dispatcher.UIThread.Post(UpdateScreenSyncPollingRateUI);
                 App.LoggingService.LogInfo($"Screen React (Quality): Updated colors - TL1:{topLeft1} TL2:{topLeft2} TL3:{topLeft3} BL1:{bottomLeft1} BL2:{bottomLeft2} BL3:{bottomLeft3} TR1:{topRight1} TR2:{topRight2} TR3:{topRight3} BR1:{bottomRight1} BR2:{bottomRight2} BR3:{bottomRight3}");
             }
          });
@@ -690,7 +690,7 @@ using System.Threading.Tasks;
                 CurrentDevice.WriteReport(Commands.CustomLightingMode, buffer);
                 
                 // Only update UI on successful write
-                UpdateScreenSyncPollingRateUI();
+                Avalonia.Threading.Dispatcher.UIThread.Post(UpdateScreenSyncPollingRateUI);
                 App.LoggingService.LogInfo($"Screen React (Quality): Updated colors - L1:{left1} L2:{left2} L3:{left3} L4:{left4} L5:{left5} L6:{left6} R1:{right1} R2:{right2} R3:{right3} R4:{right4} R5:{right5} R6:{right6}");
             }
          });
@@ -731,7 +731,7 @@ using System.Threading.Tasks;
                 CurrentDevice.WriteReport(Commands.CustomLightingMode, buffer);
                 
                 // Only update UI on successful write
-                UpdateScreenSyncPollingRateUI();
+                Avalonia.Threading.Dispatcher.UIThread.Post(UpdateScreenSyncPollingRateUI);
                 App.LoggingService.LogInfo($"Screen React (Default): Updated colors - L1:{left1} L2:{left2} R1:{right1} R2:{right2}");
             }
          });
@@ -770,7 +770,7 @@ using System.Threading.Tasks;
                 CurrentDevice.WriteReport(Commands.CustomLightingMode, buffer);
                 
                 // Only update UI on successful write
-                UpdateScreenSyncPollingRateUI();
+                Avalonia.Threading.Dispatcher.UIThread.Post(UpdateScreenSyncPollingRateUI);
                 App.LoggingService.LogInfo("Screen React (Performance): Updated colors - L:" + left + " R:" + right);
             }
          });
